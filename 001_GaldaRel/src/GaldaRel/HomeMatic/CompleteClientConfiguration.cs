@@ -1,0 +1,6 @@
+namespace GaldaRel;
+
+public class CompleteClientConfiguration : RouterCommandResponse
+{
+    public string ConfigurationFileContent { get; set; }
+}

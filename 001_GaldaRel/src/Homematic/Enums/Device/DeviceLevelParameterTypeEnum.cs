@@ -1,0 +1,8 @@
+namespace GaldaRel.Homematic.Enums;
+
+public enum DeviceLevelParameterTypeEnum
+{
+    None,
+    Percent,
+    Degree,
+}

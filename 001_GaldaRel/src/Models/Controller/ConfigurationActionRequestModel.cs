@@ -1,0 +1,11 @@
+using GaldaRel.Enums;
+using DALDANEX.Logging.Serilog;
+
+namespace GaldaRel.Models.Controller
+{
+    public class ConfigurationActionRequestModel
+    {
+        public string ConfigurationAction { get; set; }
+        public string Parameter { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GaldaRel.Models.Controller
+{
+    public class HomematicAddWatchChannelRequestModel
+    {
+        public string ChannelAddress { get; set; }
+    }
+}

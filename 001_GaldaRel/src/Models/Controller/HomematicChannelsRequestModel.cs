@@ -1,0 +1,7 @@
+namespace GaldaRel.Models.Controller
+{
+    public class HomematicChannelsRequestModel
+    {
+        public string Scopes { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace GaldaRel.Models.Controller
+{
+    [Serializable]
+    public class HomematicDeleteVpnUserResultModel
+    {
+        public string StdOutput { get; set; }
+        public string StdError { get; set; }
+        public int ExitCode { get; set; }
+        public string Error { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GaldaRel.Models.Controller
+{
+    public class HomematicEmptyRequestModel
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GaldaRel.Models.Controller
+{
+    public class HomematicDeleteVpnUserRequestModel
+    {
+        public string Username { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using GaldaRel.Models.Controller;
+using Newtonsoft.Json;
+
+namespace GaldaRel.Models
+{
+    public class AlexaDefaultConnectedHomeDeferredResponse
+    {
+        [JsonProperty("event")]
+        public AlexaDefaultConnectedHomeResultEventWithoutEndpoint ResultEvent { get; set; }
+    }
+}

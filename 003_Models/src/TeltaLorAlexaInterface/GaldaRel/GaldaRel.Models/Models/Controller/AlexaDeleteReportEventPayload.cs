@@ -1,0 +1,8 @@
+using GaldaRel.Models.AlexaSmartHome;
+
+namespace GaldaRel.Models.Controller
+{
+    public class AlexaDeleteReportEventPayload : AlexaSmartHomeEndpoints, IAlexaEventPayload
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace GaldaRel.Models.Controller
+{
+    public class SmartHomeRequestEndpointCookie
+    {
+        public SmartHomeRequestEndpointCookie()
+        {
+
+        }
+    }
+}

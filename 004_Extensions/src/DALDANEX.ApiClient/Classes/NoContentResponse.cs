@@ -1,0 +1,4 @@
+namespace DALDANEX.ApiClient.Classes
+{
+    public class NoContentResponse { }
+}

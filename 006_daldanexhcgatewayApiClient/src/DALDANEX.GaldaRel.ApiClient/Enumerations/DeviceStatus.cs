@@ -1,0 +1,9 @@
+namespace DALDANEX.GaldaRel.ApiClient.Enumerations;
+
+public enum DeleteDeviceStatus
+{
+    Inventory,
+    NotProcessed,
+    FailedToSend,
+    Deleted
+}
