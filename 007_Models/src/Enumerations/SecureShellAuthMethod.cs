@@ -1,0 +1,9 @@
+namespace DALDANEX.SecureShell.Enumerations
+{
+    public enum SecureShellAuthMethod
+    {
+        None,
+        UsernamePassword,
+        PublicKey
+    }
+}

@@ -1,0 +1,8 @@
+namespace DALDANEX.SecureShell.Enumerations
+{
+    public enum SecureShellExecuteProcessType
+    {
+        Local,
+        SecureShell
+    }
+}
