@@ -6,12 +6,12 @@ namespace DALDANEX.ApiClient.Classes
         public string Url { get; set; }
         public string BaseUrl { get; set; }
 
-        public static ApiClientEndpoint For<TEnum>(TEnum endpoint, string url, string differentBaseUrl = null) where TEnum : Enum
+        public static ApiClientEndpoint For<TEnum>(TEnum endpoint, string path, string differentBaseUrl = null) where TEnum : Enum
         {
             return new ApiClientEndpoint
             {
                 Identifier = $"{endpoint}",
-                Url = url,
+                Url = path,
                 BaseUrl = differentBaseUrl
             };
         }

@@ -1,0 +1,10 @@
+namespace DALDANEX.ApiClient.Enumerations
+{
+    public enum AuthorizationType
+    {
+        Invalid,
+        Anonymous,
+        Basic,
+        Bearer
+    }
+}
