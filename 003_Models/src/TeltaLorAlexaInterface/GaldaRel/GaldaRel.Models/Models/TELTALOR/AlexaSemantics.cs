@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Interfaces;
 using Newtonsoft.Json;
 
@@ -30,7 +31,7 @@ namespace DALDANEX.Amazon.Alexa.Models.AlexaScheme.Semantics
                 Directive = directive == Enumerations.SemanticActionDirective.SetMode ?
                     new ActionMappingDirective
                     {
-                        Name = $"{directive.ToString()}",
+                        Name = directive.AlexaApiValue(),
                         Payload = new ActionMappingDirectiveSetModePayload
                         {
                             Mode = mode
@@ -39,7 +40,7 @@ namespace DALDANEX.Amazon.Alexa.Models.AlexaScheme.Semantics
                     directive == Enumerations.SemanticActionDirective.SetRangeValue ?
                     new ActionMappingDirective
                     {
-                        Name = $"{directive.ToString()}",
+                        Name = directive.AlexaApiValue(),
                         Payload = new ActionMappingDirectiveSetRangeValuePayload
                         {
                             RangeValue = rangeValue.Value
@@ -48,7 +49,7 @@ namespace DALDANEX.Amazon.Alexa.Models.AlexaScheme.Semantics
                     directive == Enumerations.SemanticActionDirective.AdjustRangeValue ?
                     new ActionMappingDirective
                     {
-                        Name = $"{directive.ToString()}",
+                        Name = directive.AlexaApiValue(),
                         Payload = new ActionMappingDirectiveAdjustRangeValuePayload
                         {
                             RangeValueDelta = rangeValue.Value,

@@ -1,0 +1,8 @@
+namespace GaldaRel.Models
+{
+    public enum AlexaResultNamespace
+    {
+        AlexaConnectedHomeControl,
+        AlexaConnectedHomeDiscovery
+    }
+}
