@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using ILogger = Serilog.ILogger;
 
 namespace GaldaRel;
 
@@ -355,7 +356,7 @@ public class GatewayNetworkConfiguration : IGatewayNetworkConfiguration
       ILogger logger)
     {
         IConfigurationSection section = configuration.GetSection(sectionName);
-        if (!ConfigurationExtensions.Exists(section))
+        if (!section.Exists())
             throw new InvalidOperationException("Unable to bind gateway network configuration for application configuration. The configuration section '" + sectionName + "' was not found");
         string dockerHost = configuration["Configuration:DockerHost"];
         IGatewayNetworkConfiguration config = ConfigurationBinder.Get<GatewayNetworkConfiguration>((IConfiguration)section).WithBootstrapLogger(logger).WithDockerHost(dockerHost);

@@ -27,6 +27,7 @@ using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.DataProtection.AuthenticatedEncryption;
 using Microsoft.AspNetCore.DataProtection.AuthenticatedEncryption.ConfigurationModel;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.HttpOverrides;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
@@ -46,6 +47,8 @@ using OpenTelemetry;
 using OpenTelemetry.Metrics;
 using Serilog;
 using Swashbuckle.AspNetCore.SwaggerGen;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
+using IPNetwork = Microsoft.AspNetCore.HttpOverrides.IPNetwork;
 
 namespace DALDANEX.WebHost.Classes;
 

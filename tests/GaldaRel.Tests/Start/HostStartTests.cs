@@ -1,0 +1,19 @@
+using GaldaRel.Tests.Support;
+using Xunit;
+
+namespace GaldaRel.Tests.Start;
+
+[Collection(GaldaRelHostCollection.Name)]
+public class HostStartTests(GaldaRelHostFixture host)
+{
+    [Fact]
+    public async Task ProgramListensWithHttpsOnMainPortAndHttpOnRpcPort()
+    {
+        using var main = await host.Main.GetAsync("/");
+        using var rpc = await host.Rpc.GetAsync("/");
+
+        Assert.Equal(Uri.UriSchemeHttps, host.Main.BaseAddress!.Scheme);
+        Assert.True((int)main.StatusCode is >= 200 and < 600, host.Output);
+        Assert.True((int)rpc.StatusCode is >= 200 and < 600, host.Output);
+    }
+}

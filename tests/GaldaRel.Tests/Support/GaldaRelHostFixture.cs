@@ -1,0 +1,163 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Xunit;
+
+namespace GaldaRel.Tests.Support;
+
+/// <summary>
+/// Starts the program from its start (Program.cs in GaldaRel.dll) as a child process with real Kestrel on free
+/// loopback ports, waits until it listens and stops it at the end. The program reads its appsettings.json,
+/// then appsettings.Test.json (environment 'Test'), then the command-line settings of <see cref="Settings"/>.
+/// One instance is shared by all test classes in the collection <see cref="GaldaRelHostCollection"/>.
+/// </summary>
+public sealed class GaldaRelHostFixture : IAsyncLifetime
+{
+    private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
+
+    private readonly StringBuilder _output = new();
+    private Process? _process;
+
+    /// <summary>Main port: HTTPS (self-signed certificate)</summary>
+    public int MainPort { get; } = FreeLoopbackPort();
+
+    /// <summary>XML-RPC port (Network:RpcPorts[0]): plain HTTP</summary>
+    public int RpcPort { get; } = FreeLoopbackPort();
+
+    /// <summary>BIN-RPC port (Network:RpcPorts[1])</summary>
+    public int BinRpcPort { get; } = FreeLoopbackPort();
+
+    /// <summary>Client of the main port, certificate validation off</summary>
+    public HttpClient Main { get; private set; } = default!;
+
+    /// <summary>Client of the XML-RPC port</summary>
+    public HttpClient Rpc { get; private set; } = default!;
+
+    /// <summary>What the program wrote to stdout and stderr so far</summary>
+    public string Output
+    {
+        get
+        {
+            lock (_output)
+            {
+                return _output.ToString();
+            }
+        }
+    }
+
+    /// <summary>
+    /// Settings passed as command-line arguments; they override appsettings.json and appsettings.Test.json.
+    /// Add settings that depend on this run (e.g. URLs of stand-ins started before the program) here.
+    /// </summary>
+    private Dictionary<string, string> Settings() => new()
+    {
+        ["Network:ExternalAddress"] = $"127.0.0.1:{MainPort}",
+        ["Network:LocalAddress"] = $"127.0.0.1:{MainPort}",
+        ["Network:RpcPorts:0"] = RpcPort.ToString(),
+        ["Network:RpcPorts:1"] = BinRpcPort.ToString(),
+    };
+
+    public async Task InitializeAsync()
+    {
+        var startInfo = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+        {
+            WorkingDirectory = AppContext.BaseDirectory,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+        };
+        startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GaldaRel.dll"));
+        foreach (var (key, value) in Settings())
+        {
+            startInfo.ArgumentList.Add($"--{key}={value}");
+        }
+        startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Test";
+
+        _process = new Process { StartInfo = startInfo };
+        _process.OutputDataReceived += (_, e) => AppendOutput(e.Data);
+        _process.ErrorDataReceived += (_, e) => AppendOutput(e.Data);
+        _process.Start();
+        _process.BeginOutputReadLine();
+        _process.BeginErrorReadLine();
+
+        var handler = new HttpClientHandler { ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator };
+        Main = new HttpClient(handler) { BaseAddress = new Uri($"https://127.0.0.1:{MainPort}") };
+        Rpc = new HttpClient { BaseAddress = new Uri($"http://127.0.0.1:{RpcPort}") };
+
+        var stopwatch = Stopwatch.StartNew();
+        while (!await AcceptsConnections(MainPort) || !await AcceptsConnections(RpcPort))
+        {
+            if (_process.HasExited || stopwatch.Elapsed > StartTimeout)
+            {
+                throw new InvalidOperationException($"The program did not start listening on {MainPort} and {RpcPort}:\n{Output}");
+            }
+
+            await Task.Delay(200);
+        }
+    }
+
+    public async Task DisposeAsync()
+    {
+        Main?.Dispose();
+        Rpc?.Dispose();
+
+        if (_process == null)
+        {
+            return;
+        }
+
+        if (!_process.HasExited)
+        {
+            _process.Kill(entireProcessTree: true);
+        }
+
+        await _process.WaitForExitAsync();
+        _process.Dispose();
+    }
+
+    private void AppendOutput(string? line)
+    {
+        if (line == null)
+        {
+            return;
+        }
+
+        lock (_output)
+        {
+            _output.AppendLine(line);
+        }
+    }
+
+    private static async Task<bool> AcceptsConnections(int port)
+    {
+        using var client = new TcpClient();
+        try
+        {
+            await client.ConnectAsync(IPAddress.Loopback, port);
+            return true;
+        }
+        catch (SocketException)
+        {
+            return false;
+        }
+    }
+
+    private static int FreeLoopbackPort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+}
+
+/// <summary>
+/// Test classes marked [Collection(GaldaRelHostCollection.Name)] share one running program
+/// </summary>
+[CollectionDefinition(Name)]
+public sealed class GaldaRelHostCollection : ICollectionFixture<GaldaRelHostFixture>
+{
+    public const string Name = "GaldaRel host";
+}
