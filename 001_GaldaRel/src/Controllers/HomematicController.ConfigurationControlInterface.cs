@@ -1,10 +1,5 @@
-using GaldaRel.Clients;
-using GaldaRel.Configuration;
 using GaldaRel.Enums;
 using GaldaRel.Models.Controller;
-using GaldaRel.Services;
-using DALDANEX.HConnect.Backend.ApiClient.Models.Version1._0;
-using DALDANEX.Security.Encoding;
 using Microsoft.AspNetCore.Authentication.Cookies;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;

@@ -1,15 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using GaldaRel.Configuration;
 using GaldaRel.Enums;
 using GaldaRel.Homematic;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Models.Channels;
 using GaldaRel.Models.Controller;
-using GaldaRel.Models.Device;
-using GaldaRel.Models.XmlApi;
-using GaldaRel.Services;
 using DALDANEX.SecureShell.Extensions;
 
 namespace GaldaRel.Controllers

@@ -1,11 +1,6 @@
-using GaldaRel.Configuration;
 using GaldaRel.Models.Controller;
-using GaldaRel.Services;
-using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Enums;
 using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Interfaces;
 using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Models;
-using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Services;
-using DALDANEX.Security.Encoding;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,6 +1,4 @@
-using GaldaRel.Configuration;
 using GaldaRel.Models.Controller;
-using GaldaRel.Services;
 using DALDANEX.SecureShell.Extensions;
 using Microsoft.Extensions.Logging;
 using System;

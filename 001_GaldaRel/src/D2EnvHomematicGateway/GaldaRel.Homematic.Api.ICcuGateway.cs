@@ -126,7 +126,7 @@ public interface ICcuGateway
 
     IEnumerable<AlexaSmartHomeDevice> GetAllValidAlexaSmartHomeDevices();
 
-    IEnumerable<HomematicProgram> GetHomematicPrograms();
+    IEnumerable<DALDANEX.Homematic.ApiClient.Models.XmlApi.HomematicProgram> GetHomematicPrograms();
 
     IEnumerable<Room> GetHomematicRooms();
 

@@ -1,5 +1,4 @@
 using GaldaRel.Controllers;
-using GaldaRel.Else;
 using GaldaRel.Enums;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Homematic.Enums;

@@ -174,7 +174,7 @@ public class AlexaEventGateway : IAlexaEventGateway
             var alexaHeader = AlexaEventDirectiveHeader(alexaEvent);
 
             var toSendEndpoint = GetEndpoint(token.AccessToken, alexaEvent.ApplianceId);
-            var toSendContext = alexaEvent.EventContext == null ? null : new AlexaDefaultConnectedHomeResultContext(alexaEvent.EventContext);
+            var toSendContext = alexaEvent.EventContext == null ? null : new AlexaDefaultConnectedHomeResultContext((IEnumerable<AlexaResponseReportProperties>)alexaEvent.EventContext);
             var toSendEvent = new AlexaDefaultConnectedHomeResultEvent(alexaHeader, toSendEndpoint, alexaEvent.Payload);
 
             if (withRequestScope != null)

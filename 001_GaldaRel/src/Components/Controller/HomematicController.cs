@@ -8,7 +8,6 @@ using GaldaRel.Controllers.Base;
 using GaldaRel.Enums;
 using GaldaRel.Extensions;
 using GaldaRel.HostedService.Enums;
-using GaldaRel.HostedService.Eventing.Enqueuing;
 using GaldaRel.HostedService.Interfaces;
 using GaldaRel.HttpFilter;
 using GaldaRel.Models;

@@ -1,4 +1,3 @@
-using GaldaRel.ClientConfiguration.Models;
 using GaldaRel.Controllers;
 using GaldaRel.Enums;
 using GaldaRel.Homematic.Api;
@@ -8,7 +7,6 @@ using GaldaRel.Homematic.Manager.Interfaces;
 using GaldaRel.Models;
 using GaldaRel.Models.Configuration;
 using Newtonsoft.Json.Linq;
-using GaldaRel.Interfaces;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Configurations;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations;
@@ -586,7 +584,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
             return operatableChannels;
         }
 
-        public override IEnumerable<(HomematicDeviceActionEnum action, HomematicDeviceActionValueType valueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction)
+        public override IEnumerable<(HomematicDeviceActionEnum DeviceAction, HomematicDeviceActionValueType ValueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction)
         {
             return Enumerable.Empty<(HomematicDeviceActionEnum action, HomematicDeviceActionValueType valueType)>();
         }

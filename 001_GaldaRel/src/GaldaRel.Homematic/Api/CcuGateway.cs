@@ -1,20 +1,10 @@
 using GaldaRel.Enums;
-using GaldaRel.Helpers;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Homematic.Entities.Attributes;
-using GaldaRel.Homematic.Entities.XmlApi;
-using GaldaRel.Homematic.Entities.XmlApi.Enums;
-using GaldaRel.Homematic.Entities.XmlApi.Exceptions;
-using GaldaRel.Homematic.Entities.XmlApi.Query.QueryRequests;
-using GaldaRel.Homematic.Entities.XmlApi.Query.QueryResponses;
-using GaldaRel.Homematic.Entities.XmlApi.Query.QueryValues;
-using GaldaRel.Homematic.Entities.XmlApi.Script.ScriptRequests;
 using DALDANEX.DependencyInjection.Attributes;
 using Newtonsoft.Json;
 using GaldaRel.Extensions;
 using System.Xml.Linq;
-using GaldaRel.Homematic.Entities.XmlApi.WireLess.WireLessRequests;
-using GaldaRel.Homematic.Entities.XmlApi.WireLess.WireLessResponses;
 
 
 namespace GaldaRel.Homematic.Api

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using DALDANEX.Homematic.ApiClient.Models.HomematicWebApi;
 using DALDANEX.Homematic.ApiClient.Models.XmlApi;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Extensions;
@@ -12,16 +11,11 @@ using GaldaRel.Enums;
 using Microsoft.AspNetCore.Mvc;
 using System.Net.Http;
 using static System.Net.Mime.MediaTypeNames;
-using GaldaRel.CustomAttributes;
-using GaldaRel.Amazon;
-using Amazon.Alexa.Models;
 using GaldaRel.Models;
 using Microsoft.AspNetCore.Http.Features;
 using GaldaRel.Controllers.Base;
-using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Object;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using GaldaRel.Authentication;
 using Newtonsoft.Json.Serialization;
 
 namespace GaldaRel.Controllers

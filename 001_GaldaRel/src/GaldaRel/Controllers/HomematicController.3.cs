@@ -9,18 +9,7 @@ using GaldaRel.Extensions;
 using GaldaRel.Homematic.Api;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Controllers.Base;
-using DALDANEX.Homematic.ApiClient.Enums;
-using DALDANEX.GaldaRel.ApiClient.Models.Requests;
-using DALDANEX.GaldaRel.ApiClient.Utils;
-using HConnectNetCoreLibrary.Attributes;
-using GaldaRel.Configuration;
-using DALDANEX.GaldaRel.ApiClient.Models.Responses;
-using GaldaRel.Binding.Homematic;
-using DALDANEX.Homematic.ApiClient.Binding;
-using static GaldaRel.Binding.Homematic.SerializableHomematicChannel;
 using Microsoft.AspNetCore.WebUtilities;
-using DALDANEX.Homematic.ApiClient.Models.Configuration;
-using DALDANEX.Homematic.ApiClient.Utils;
 
 namespace GaldaRel.Controllers;
 

@@ -1,7 +1,6 @@
 namespace GaldaRel.Controllers
 {
     using ConnectedDevices.Configuration.Models;
-    using Encryption;
     using Extensions;
     using Homematic.Api;
     using Homematic.Entities;
@@ -11,7 +10,6 @@ namespace GaldaRel.Controllers
     using GaldaRel.Models.Controller;
     using Microsoft.AspNetCore.Mvc;
     using Microsoft.Extensions.Logging;
-    using Models.Action;
     using Models.ClientLog;
     using NetConfig;
     using Newtonsoft.Json;

@@ -12,14 +12,9 @@ using GaldaRel.Homematic.Entities;
 using GaldaRel.HttpFilter;
 using GaldaRel.Models;
 using GaldaRel.Models.Controller;
-using GaldaRel.Models.Encryption;
 using GaldaRel.XmlRpc;
-using DALDANEX.Amazon.Alexa.Models.Directives.Request;
-using DALDANEX.Amazon.Alexa.Models.Directives.Response;
 using DALDANEX.Amazon.Alexa.Models.Events;
-using DALDANEX.Amazon.Alexa.Models.HttpResponse;
 using DALDANEX.Encryption;
-using DALDANEX.Encryption.Exceptions;
 using DALDANEX.Homematic.ApiClient.Models.XmlApi;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Configuration;
@@ -159,7 +154,7 @@ public partial class HomematicController : BaseController
         }
     }
 
-    private async Task<IActionResult> GetInformation_CustomInformation(GetInformationRequestModeModel model, AlexaRequestValues alexaRequestValues)
+    private async Task<IActionResult> GetInformation_SystemvariableContent(GetInformationRequestModeModel model, AlexaRequestValues alexaRequestValues)
     {
         var variableId = model.CustomInformationVariableId.GetValueOrDefault(0);
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DalSoft.Hosting.BackgroundQueue;
-using HConnectApiClients.Gateway.Models;
 using GaldaRel.Extensions;
 using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Interfaces;
 using GaldaRel.Controllers.Base;

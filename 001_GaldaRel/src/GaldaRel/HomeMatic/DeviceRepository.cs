@@ -5,8 +5,6 @@ using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using System.Text;
 using GaldaRel.Enums;
-using GaldaRel.Exceptions.Application;
-using GaldaRel.Exceptions.Device;
 using GaldaRel.Homematic.Api;
 using GaldaRel.Homematic.Entities;
 using GaldaRel.Homematic.Enums;

@@ -10,7 +10,6 @@ using GaldaRel.Models;
 using GaldaRel.Models.ClientLog;
 using GaldaRel.NetConfig.Interfaces;
 using GaldaRel.XmlRpc;
-using GaldaRel.XmlRpc.Homematic;
 using GaldaRel.XmlRpc.Manager;
 using DALDANEX.DependencyInjection.Attributes;
 using DALDANEX.DependencyInjection.Base;

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using GaldaRel.Controllers;
+using GaldaRel.Homematic.Api;
 using GaldaRel.HostedService.Interfaces;
 using GaldaRel.Models.Configuration;
 using GaldaRel.Network;

@@ -9,11 +9,8 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 
 using GaldaRel.Models.ClientLog;
-using GaldaRel.Models.ViewModels;
 using GaldaRel.Network;
 using GaldaRel.NetConfig;
-using GaldaRel.NetConfig.Handlers;
-using GaldaRel.Utilities;
 using GaldaRel.XmlRpc.Enums;
 
 namespace GaldaRel.XmlRpc

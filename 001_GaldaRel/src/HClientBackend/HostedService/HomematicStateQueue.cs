@@ -1,6 +1,5 @@
 using DALDANEX.HConnect.Backend.ApiClient;
 using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
-using DALDANEX.HConnect.Backend.ApiClient.Implementation;
 using DALDANEX.DependencyInjection.Attributes;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

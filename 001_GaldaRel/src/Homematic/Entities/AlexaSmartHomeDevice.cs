@@ -7,7 +7,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using GaldaRel.ClientConfiguration.Models;
 using GaldaRel.ConnectedDevices.Configuration.Models;
 using GaldaRel.Controllers;
 using GaldaRel.Enums;
@@ -1817,7 +1816,7 @@ public class AlexaSmartHomeDevice
             string[] allIseIdDetailsArray = allIseIdDetails.Split("##");
             int virtualEntertainmentDeviceIseId = Convert.ToInt32(allIseIdDetailsArray[0]);
             string targetDeviceAlexaSmartgomeName = allIseIdDetailsArray[1];
-            VirtualEntertainmentDevice? dev = gateway.DiscoveredEntertainmentDevices.FirstOrDefault(ded => ded.IseId == virtualEntertainmentDeviceIseId);
+            GaldaRel.Models.Smarthome.Entertainment.Models.VirtualEntertainmentDevice? dev = gateway.DiscoveredEntertainmentDevices.FirstOrDefault(ded => ded.IseId == virtualEntertainmentDeviceIseId);
             await gateway.ExecuteVirtualEntertainmentDeviceCommand(dev, newValue, targetDeviceAlexaSmartgomeName, allIseIdDetailsArray, parameterInfo);
             OperateOnDeviceResult result = new() {HomematicAction = OperateOnDeviceActionEnum.None, Result = DeviceActionResultEnum.None, NoFurtherOperation = true};
             return result;

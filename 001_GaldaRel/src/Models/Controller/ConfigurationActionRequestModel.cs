@@ -1,5 +1,4 @@
 using GaldaRel.Enums;
-using DALDANEX.Logging.Serilog;
 
 namespace GaldaRel.Models.Controller
 {

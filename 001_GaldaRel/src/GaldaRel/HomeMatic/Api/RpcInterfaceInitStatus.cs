@@ -1,4 +1,3 @@
-using GaldaRel.Constants;
 using GaldaRel.XmlRpc;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

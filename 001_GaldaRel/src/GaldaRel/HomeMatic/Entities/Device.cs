@@ -11,7 +11,6 @@ using GaldaRel.Enums;
 using GaldaRel.Extensions;
 using GaldaRel.Homematic.Entities.Attributes;
 using GaldaRel.Homematic.Enums;
-using GaldaRel.ModelExtensions;
 using GaldaRel.Models;
 using GaldaRel.Models.ClientLog;
 using GaldaRel.Models.Configuration;
@@ -19,7 +18,6 @@ using GaldaRel.NetConfig;
 
 using HConnectNetCoreLibrary.Extensions;
 
-using DALDANEX.Homematic.ApiClient.Models.HomeGear;
 using DALDANEX.Homematic.ApiClient.Models.XmlApi;
 
 using Microsoft.Extensions.DependencyInjection;

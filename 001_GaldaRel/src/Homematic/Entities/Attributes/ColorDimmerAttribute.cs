@@ -3,7 +3,6 @@ using GaldaRel.Enums;
 using GaldaRel.Extensions;
 using GaldaRel.Homematic.Entities.Attributes.Base;
 using GaldaRel.Homematic.Enums;
-using GaldaRel.Homematic.Extensions;
 using GaldaRel.Models;
 using GaldaRel.Models.Configuration;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;

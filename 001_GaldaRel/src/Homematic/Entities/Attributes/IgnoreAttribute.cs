@@ -3,7 +3,6 @@ using GaldaRel.Homematic.Entities.Attributes.Base;
 using GaldaRel.Homematic.Enums;
 using GaldaRel.Models;
 using DALDANEX.Homematic.ApiClient;
-using DALDANEX.Homematic.ApiClient.Attributes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

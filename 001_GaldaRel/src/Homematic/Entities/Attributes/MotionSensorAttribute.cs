@@ -5,7 +5,6 @@ using GaldaRel.Homematic.Enums;
 using GaldaRel.Models;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;
 using DALDANEX.Homematic.ApiClient;
-using DALDANEX.Homematic.ApiClient.Attributes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

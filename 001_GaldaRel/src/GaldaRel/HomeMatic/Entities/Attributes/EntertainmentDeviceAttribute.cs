@@ -3,7 +3,6 @@ using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations;
 using Serilog;
 using GaldaRel.Controllers;
-using GaldaRel.DataCache;
 using GaldaRel.Enums;
 using GaldaRel.Models;
 using GaldaRel.Models.Configuration;
@@ -431,7 +430,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
             return operatableChannels;
         }
 
-        public override IEnumerable<(HomematicDeviceActionEnum actionValue, HomematicDeviceActionValueType valueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction) =>
+        public override IEnumerable<(HomematicDeviceActionEnum DeviceAction, HomematicDeviceActionValueType ValueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction) =>
             Enumerable.Empty<(HomematicDeviceActionEnum actionValue, HomematicDeviceActionValueType valueType)>();
 
         public override string FormatAdditionalDeviceActionValue(HomematicDeviceActionValueType valueType, string valueToFormat) => 

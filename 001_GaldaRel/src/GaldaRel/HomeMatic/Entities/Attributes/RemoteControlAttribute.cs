@@ -4,7 +4,6 @@ using System.Linq;
 using GaldaRel.Controllers;
 using GaldaRel.Enums;
 using GaldaRel.Homematic.Entities.Attributes.Base;
-using GaldaRel.Homematic.Entities.Mappers;
 using GaldaRel.Homematic.Enums;
 using GaldaRel.Models;
 using GaldaRel.Models.Configuration;

@@ -1,6 +1,5 @@
 using GaldaRel.Controllers;
 using GaldaRel.Enums;
-using GaldaRel.Helpers;
 using GaldaRel.Homematic.Entities.Attributes.Base;
 using GaldaRel.Homematic.Enums;
 using GaldaRel.Models;

@@ -313,7 +313,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
         }
 
         /// <inheritdoc />
-        public override IEnumerable<(HomematicDeviceActionEnum deviceAction, HomematicDeviceActionValueType valueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction) => Enumerable.Empty<(HomematicDeviceActionEnum deviceAction, HomematicDeviceActionValueType valueType)>();
+        public override IEnumerable<(HomematicDeviceActionEnum DeviceAction, HomematicDeviceActionValueType ValueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction) => Enumerable.Empty<(HomematicDeviceActionEnum deviceAction, HomematicDeviceActionValueType valueType)>();
 
         /// <inheritdoc />
         public override string FormatAdditionalDeviceActionValue(HomematicDeviceActionValueType valueType, string valueToFormat) => valueToFormat;

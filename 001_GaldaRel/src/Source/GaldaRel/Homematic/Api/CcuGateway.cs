@@ -14,7 +14,7 @@ public partial class CcuGateway : ICcuGateway
 {
     #region Methods
     /// <inheritdoc />
-    public async Task<Gateway.DeleteDevicesRequestResult> DeleteDevices(ICollection<Gateway.DeletableDevice> devicesToRemove, bool scopedUsersOnly, string[]? forScopedUsernames)
+    public async Task<Gateway.DeleteDevicesRequestResult> DeleteDevicesAsync(ICollection<Gateway.DeletableDevice> devicesToRemove, bool scopedUsersOnly, params string[] forScopedUsernames)
     {
         var forUsername = ClientConfiguration.Username;
         var partialScope = AlexaEventGateway.GetRequestScope();

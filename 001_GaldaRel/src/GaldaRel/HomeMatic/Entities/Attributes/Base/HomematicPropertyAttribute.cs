@@ -49,7 +49,7 @@ public abstract class HomematicPropertyAttribute : Attribute
     public abstract List<OperatableChannel> GetOperatableChannels(List<Channel> deviceChannels, HConnectClientConfiguration config);
     public abstract List<Channel> GetValidChannels(List<Channel> devChannels, HConnectClientConfiguration config);
     public abstract List<Capability> GetCapabilities(IEnumerable<OperatableChannel> operatableChannels);
-    public abstract IEnumerable<(HomematicDeviceActionEnum, HomematicDeviceActionValueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction);
+    public abstract IEnumerable<(HomematicDeviceActionEnum DeviceAction, HomematicDeviceActionValueType ValueType)> GetAdditionalDeviceActions(HomematicDeviceActionEnum deviceAction);
     public abstract string FormatAdditionalDeviceActionValue(HomematicDeviceActionValueType valueType, string valueToFormat);
 
     public bool CanOperate => CanTurnOn || CanTurnOff || CanTurnOnWithLevel;

@@ -1,5 +1,4 @@
 using GaldaRel.Controllers;
-using GaldaRel.Converter;
 using GaldaRel.Enums;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations;
 using Microsoft.Extensions.Logging;

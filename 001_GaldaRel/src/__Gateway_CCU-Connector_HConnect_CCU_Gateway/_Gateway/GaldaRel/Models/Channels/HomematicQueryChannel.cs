@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 namespace GaldaRel.Models.Channels
 {
+    using Homematic = GaldaRel.Homematic;
+
     public class HomematicQueryChannel
     {
         private List<Homematic.HomematicQueryChannelInformationEnum> QueryInformations { get; }

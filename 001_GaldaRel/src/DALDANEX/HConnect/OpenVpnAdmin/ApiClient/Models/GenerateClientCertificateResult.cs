@@ -1,0 +1,9 @@
+namespace DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Models;
+
+/// <summary>
+/// The result of generating a client certificate of a VPN client.
+/// </summary>
+public class GenerateClientCertificateResult
+{
+    // TODO(area F): members and implementation (see the callers)
+}

@@ -1,0 +1,19 @@
+namespace GaldaRel.ConnectedDevices.Configuration.Enumerations;
+
+/// <summary>
+/// The kinds of device configuration read from the CCU.
+/// </summary>
+public enum DeviceConfigTypeEnum
+{
+    // TODO(area D): members and values beyond those the callers use
+    None,
+    HomematicDevice,
+    HomematicApiDevice = HomematicDevice,
+    HomematicRegaDevice = HomematicDevice,
+    HomematicStateDevice,
+    HomematicRoom,
+    HomematicTrade,
+    HomematicProgram,
+    HomematicVariable,
+    HueConfiguration
+}
