@@ -1,17 +1,102 @@
+using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Extensions;
+using DALDANEX.ApiClient.Extensions;
 using DALDANEX.DependencyInjection.Extensions;
+using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
+using DALDANEX.HConnect.Backend.ApiClient.Interfaces;
+using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Interfaces;
+using DALDANEX.Homematic.ApiClient.Extensions;
+using DALDANEX.SecureShell.Extensions;
 using DALDANEX.WebHost.Classes;
+using DalSoft.Hosting.BackgroundQueue.DependencyInjection;
 using GaldaRel;
+using GaldaRel.Enums;
+using GaldaRel.HostedService.Interfaces;
+using GaldaRel.HostedService.Services;
+using GaldaRel.NetConfig;
+using GaldaRel.NetConfig.Interfaces;
+using GaldaRel.XmlRpc.RequestHandler;
 using Serilog;
 
 var builder = DaldanexWebHostBuilder.CreateBuilder(args)
     .AddSerilog()
     .UseCertificate(out _)
+    .WithApplicationAliveService<ApplicationAliveParts>()
     .AddControllers();
 
-builder.Services.UseAutoRegistration();
+// API clients and the libraries first: UseAutoRegistration scans the loaded assemblies only
+builder.Services
+    .UseApiClient<IBackendApiClient>()
+    .UseApiClient<IOpenVpnAdminApiClient>()
+    .AddAlexaEventGatewayApiClient()
+    .AddHomematicApiClient()
+    .UseSecureShellManager()
+    .AddBackgroundQueue(e => Log.Error(e, "Background work item failed"), maxConcurrentCount: 10)
+    .AddHttpContextAccessor()
+    .AddSingleton<HConnectBinRpcRequestHandler>()
+    .AddSingleton(sp =>
+    {
+        var routerConfiguration = new RouterConfiguration(sp);
+        sp.GetRequiredService<IConfiguration>().GetSection("Router").Bind(routerConfiguration);
+        return routerConfiguration;
+    })
+    .AddHostedService<ClientConnectionProcessor>()
+    .AddHostedService<ClientStateChangeProcessor>()
+    .AddHostedService<DeviceDiscoveryProcessor>()
+    .AddHostedService<XmlRpcMessageProcessor>()
+    .AddHostedService<GatewayWatcherHostedService>()
+    .AddHostedService<HomematicStateHostedService>()
+    .UseAutoRegistration();
 
 var network = GatewayNetworkConfiguration.FromConfigurationSection(builder.Services, builder.Configuration, "Network", Log.Logger);
 
-await builder.BuildApp(bindings: network.Bindings)
-    .MapControllers()
-    .RunAsync();
+var app = builder.BuildApp(bindings: network.Bindings).MapControllers();
+
+// Router mode: the CCUs of the VPN clients; self-hosted: the one CCU of the section "Configuration"
+var services = builder.GetApplicationServiceProvider();
+var configuration = (IConfigurationRoot)services.GetRequiredService<IConfiguration>();
+var router = services.GetRequiredService<IHConnectRouter>();
+var backendUrl = configuration["ApiClients:BackendApiClient:BaseUrl"];
+var version = typeof(HConnectRouter).Assembly.GetName().Version!.ToString();
+var client = configuration.GetSection("Configuration");
+bool started;
+if (router.Mode == RouterMode.RealRouter)
+{
+    started = router.SetupRouter(router.RouterConfiguration)
+              && router.SetupWebserviceAsRouter(configuration["Router:AdminPassword"], backendUrl, version, configuration["Router:VirtualIpAddress"])
+              && router.Start();
+}
+else
+{
+    router.SetupSelfHostedRouter();
+    started = router.SetupWebserviceAsSelfHostedRouter(client["Username"], client["Password"], backendUrl, client["MasterUserScope"],
+                  configuration["GatewayMode"] ?? "SelfHosted", client["HomematicHostname"], version, client["DockerHost"])
+              && router.Start()
+              && await services.GetRequiredService<IHConnectClientDirectory>()
+                               .SingleConfigurationSetup(configuration, client["Username"], Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
+}
+
+if (!started)
+{
+    Log.Error("The router could not be set up and started ({Mode})", router.Mode);
+}
+else if (router.Mode != RouterMode.RealRouter)
+{
+    services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => _ = ConnectSelfHostedClientAsync(client["Username"], client["Password"]));
+}
+
+await app.RunAsync();
+
+// Initializes the RPC event interfaces of the self-hosted CCU (the listeners run now) and queues its device discovery
+async Task ConnectSelfHostedClientAsync(string username, string accountSecret)
+{
+    var directory = services.GetRequiredService<IHConnectClientDirectory>();
+    if (directory.TryGetGateway(username, out var gateway))
+    {
+        gateway.AccountSecret = accountSecret;
+        if (await directory.AddGateway(username, gateway))
+        {
+            router.NotifyHomematicState(username, HomematicStatusEnum.Connecting);
+            services.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(username, gateway);
+        }
+    }
+}

@@ -48,7 +48,7 @@ public static class StandInHost
         var ccu = new CcuStandIn(builder.Configuration.GetSection("StandIns:Ccu"));
         builder.Services.AddSingleton(ccu);
 
-        IStandIn[] standIns = [ccu];
+        IStandIn[] standIns = [ccu, new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway"))];
 
         builder.WebHost.ConfigureKestrel(kestrel =>
         {

@@ -5,5 +5,13 @@ namespace GaldaRel;
 /// </summary>
 public class RouterCommandResponse
 {
-    // TODO(area F): members and implementation (see the callers)
+    /// <summary>
+    /// Gets or sets a value indicating whether the command failed.
+    /// </summary>
+    public bool HasFailure { get; set; }
+
+    /// <summary>
+    /// Gets or sets the message describing the failure.
+    /// </summary>
+    public string FailureMessage { get; set; }
 }

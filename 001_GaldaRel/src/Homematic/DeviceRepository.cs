@@ -34,8 +34,8 @@ public partial class DeviceRepository : IDeviceRepository
             if (!devices.TryGetValue(deviceKey, out AlexaSmartHomeDevice? device))
                 device = ServiceProvider.GetRequiredService<AlexaSmartHomeDevice>()
                                         .ForDeviceType(AlexaSmartHomeDeviceTypeEnum.ControlSysvarDevice)
-                                        .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.SWITCH)
-                                        .WithApplianceCategories(AlexaSmartHomeApplianceCategory.OTHER);
+                                        .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.Switch)
+                                        .WithApplianceCategories(AlexaSmartHomeApplianceCategory.None);
 
             if (string.IsNullOrEmpty(device.ApplianceId))
             {
@@ -125,8 +125,8 @@ public partial class DeviceRepository : IDeviceRepository
         {
             AlexaSmartHomeDevice device = ServiceProvider.GetRequiredService<AlexaSmartHomeDevice>()
                                                          .ForDeviceType(AlexaSmartHomeDeviceTypeEnum.SysvarDevice)
-                                                         .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.SWITCH)
-                                                         .WithApplianceCategories(AlexaSmartHomeApplianceCategory.OTHER);
+                                                         .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.Switch)
+                                                         .WithApplianceCategories(AlexaSmartHomeApplianceCategory.None);
             device.ApplianceId = $"HCSV_{systemvariable.IseId}";
             device.ManufacturerName = ClientConfiguration.CustomDeviceManufacturerName;
             device.ModelName = $"HMGW: SYSTEM_VARIABLE";
@@ -157,8 +157,8 @@ public partial class DeviceRepository : IDeviceRepository
         Logger.LogInformation("Repository is creating special devices. Devicelist follows");
         AlexaSmartHomeDevice device = ServiceProvider.GetRequiredService<AlexaSmartHomeDevice>()
                                                      .ForDeviceType(AlexaSmartHomeDeviceTypeEnum.DeviceDiscoveryDevice)
-                                                     .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.SWITCH)
-                                                     .WithApplianceCategories(AlexaSmartHomeApplianceCategory.OTHER);
+                                                     .WithDisplayCategories(AlexaSmartHomeDeviceDisplayCategory.Switch)
+                                                     .WithApplianceCategories(AlexaSmartHomeApplianceCategory.None);
         device.ApplianceId = $"HCSD_DEVDISC";
         device.ManufacturerName = ClientConfiguration.CustomDeviceManufacturerName;
         device.ModelName = $"HMGW: VG_SPECIAL_DEVICES";

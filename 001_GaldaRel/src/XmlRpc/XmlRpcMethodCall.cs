@@ -160,7 +160,7 @@ namespace GaldaRel.XmlRpc
 		public async Task<RpcCommandResult> Execute(
 			string authorizationUsername, string authorizationPassword,
 			RpcClient client,
-			int timeoutMilliSeconds, bool isInitOrDeInit, bool enableTrace = false, string traceIdentifier = "")
+			int timeoutMilliSeconds, bool isInitOrDeInit = false, bool enableTrace = false, string traceIdentifier = "")
 		{
 			var isBinRpcRequest = false;
 			int port;

@@ -12,7 +12,7 @@ public enum AlexaEventGatewayEventType
     DeleteReport,
     AddOrUpdateReport,
 
-    // TODO(area A): names used by 001 callers for a proactive change report
+    // the names 001 uses for a proactively reported change report
     ChangeReport = ProactivelyReportedChangeReport,
     ProactiveState = ProactivelyReportedChangeReport
 }

@@ -5,7 +5,9 @@ namespace DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Enumerations;
 /// </summary>
 public enum AlexaEventGatewayStatus
 {
-    // TODO(area A): values; Success, Successful and NoError are the names 001 callers test for an accepted event
+    /// <summary>
+    /// The event gateway accepted the event (HTTP 202). Success, Successful and NoError are the names 001 tests for it.
+    /// </summary>
     Accepted,
     Success = Accepted,
     Successful = Accepted,

@@ -5,6 +5,8 @@ namespace DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Enumerations;
 /// </summary>
 public enum AlexaGatewayEventSource
 {
-    // TODO(area A): members and values beyond those the callers use
+    /// <summary>
+    /// A request to expose the devices of the gateway to Alexa (AddOrUpdateReport events).
+    /// </summary>
     ExposeDevicesRequest
 }

@@ -5,5 +5,8 @@ namespace GaldaRel.BackgroundQueueHandler;
 /// </summary>
 public interface IHomematicQueryStateHandlerFactory
 {
-    // TODO(area G): members (see the callers)
+    /// <summary>
+    /// Creates a new handler.
+    /// </summary>
+    IHomematicQueryStateHandler Create();
 }

@@ -44,8 +44,8 @@ namespace GaldaRel.Controllers
                         : numTurnedOff == 1 ? $" Soll ich {singleTheseUtterance} nun {askTurnOnUtterance}?" : $" Soll ich {theseUtterance} nun {askTurnOnUtterance}?")
                         : string.Empty;
 
-                    sessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.Operate : OnYesActionEnum.NothingPossible;
-                    sessionData.OnYesOnOffAction = turnOnActionPossible ? (askedWhichNot ? OnYesOnOffActionEnum.TurnOff : OnYesOnOffActionEnum.TurnOn) : OnYesOnOffActionEnum.NothingPossible;
+                    sessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.Operate : OnYesActionEnum.None;
+                    sessionData.OnYesOnOffAction = turnOnActionPossible ? (askedWhichNot ? OnYesOnOffActionEnum.TurnOff : OnYesOnOffActionEnum.TurnOn) : OnYesOnOffActionEnum.None;
 
                     response = askedWhichNot
                         ? numTunrnedOn == 1 ? $"<speak>{singleFollowingUtterance} {singleDeviceUtterance}{roomAndPrefix} {singleAreUtterance} nicht {areTurnedOffUtterance}: {turnedOnString}.{askTurnOnTurnOffUtterance}</speak>" : $"<speak>{followingUtterance} {deviceUtterance}{roomAndPrefix} {areUtterance} nicht {areTurnedOffUtterance}: {turnedOnString}.{askTurnOnTurnOffUtterance}</speak>"
@@ -78,7 +78,7 @@ namespace GaldaRel.Controllers
                     : numTunrnedOn == 1 ? $" Soll ich {singleTheseUtterance} nun {askTurnOffUtterance}?" : $" Soll ich {theseUtterance} nun {askTurnOffUtterance}?")
                     : string.Empty;
 
-                sessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.Operate : OnYesActionEnum.NothingPossible;
+                sessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.Operate : OnYesActionEnum.None;
                 sessionData.OnYesOnOffAction = askedWhichNot ? OnYesOnOffActionEnum.TurnOn : OnYesOnOffActionEnum.TurnOff;
 
                 response = askedWhichNot ? numTurnedOff == 1 ? $"<speak>{singleFollowingUtterance} {singleDeviceUtterance}{roomAndPrefix} {singleAreUtterance} nicht {areTurnedOnUtterance}: {turnedOffString}.{askTurnOffTurnOnUtterance}</speak>"
@@ -167,7 +167,7 @@ namespace GaldaRel.Controllers
                 }
 
                 controlMode = (ThermostateControlModeEnum)int.Parse(value.RequestedDatapointValues[OperationDatapointNameEnum.controlMode]);
-                if (setTemperature <= minTemperature || (controlMode == ThermostateControlModeEnum.AUTO && setTemperature < ecoTemperature))
+                if (setTemperature <= minTemperature || (controlMode == ThermostateControlModeEnum.Auto && setTemperature < ecoTemperature))
                 {
                     offCount++;
                     turnedOffDevices.Add(value.AlexaSmartHomeDevice);

@@ -522,7 +522,7 @@ namespace GaldaRel.Controllers
 
             var discoveryResult = await this.Gateway.DiscoverDevices(clientLog, false, false, false);
 
-            if (discoveryResult.StreamState == StreamStateEnum.Succeeded)
+            if (discoveryResult.StreamState == ConnectedDevices.Configuration.Enumerations.DeviceConfigStreamStateEnum.Success)
             {
                 this.Logger.LogDebug("CCU connectivity of user '{User}' validated successfully", username);
                 return connectivityResult;

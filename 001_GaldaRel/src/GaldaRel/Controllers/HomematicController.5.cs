@@ -154,9 +154,9 @@ public partial class HomematicController : BaseController
         }
     }
 
-    private async Task<IActionResult> GetInformation_SystemvariableContent(GetInformationRequestModeModel model, AlexaRequestValues alexaRequestValues)
+    private async Task<IActionResult> GetInformation_SystemvariableContent(int variableId, string additionalUtteranceParameter)
     {
-        var variableId = model.CustomInformationVariableId.GetValueOrDefault(0);
+        var model = new GetInformationRequestModeModel { AdditionalUtteranceParameter = additionalUtteranceParameter };
 
         // Message aus Variable holen über LAteinit und IDs
         var systemVariable = Gateway.GetSystemvariable(variableId);

@@ -141,7 +141,7 @@ public partial class HomematicController : BaseController
 				var logger = ClientLog.CreateClientLogger(Gateway.ClientConfiguration.Username, LogEntryCategoryEnum.Debug, LogEntryEventTypeEnum.DeviceDiscovery);
 				
 				var deviceDiscoveryResult = Gateway.DiscoverDevices(logger).Result;
-				if (deviceDiscoveryResult.StreamState != ConnectedDevices.Configuration.Models.StreamState.Ok)
+				if (deviceDiscoveryResult.StreamState != ConnectedDevices.Configuration.Enumerations.DeviceConfigStreamStateEnum.Success)
 				{
 					return null;
 				}

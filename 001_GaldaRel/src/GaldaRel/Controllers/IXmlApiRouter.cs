@@ -1,3 +1,6 @@
+using System.Threading.Tasks;
+using DALDANEX.Homematic.ApiClient.Enumerations;
+
 namespace GaldaRel.Controllers;
 
 /// <summary>
@@ -5,5 +8,13 @@ namespace GaldaRel.Controllers;
 /// </summary>
 public interface IXmlApiRouter
 {
-    // TODO(area G): members (see the callers)
+    /// <summary>
+    /// Selects the CCU of the user by its client configuration.
+    /// </summary>
+    IXmlApiRouter ForUser(string username);
+
+    /// <summary>
+    /// Reads or creates the XML-API token of the CCU, using the session id of the authorized CCU url.
+    /// </summary>
+    Task<(XmlApiResultStatus ConnectionBack, string TokenBack)> AddXmlApiAuthorizationAsync(string authorizedCcuUrl);
 }

@@ -5,5 +5,13 @@ namespace GaldaRel.Controllers;
 /// </summary>
 public class w<T>
 {
-    // TODO(area G): members and implementation (see the callers)
+    /// <summary>
+    /// The wrapped result value.
+    /// </summary>
+    public T Value { get; }
+
+    public w(T value)
+    {
+        Value = value;
+    }
 }

@@ -5,7 +5,6 @@ namespace GaldaRel.Enums;
 /// </summary>
 public enum AlexaSmartHomeDeviceTypeEnum
 {
-    // TODO(area C): members and values beyond those the callers use
     RealDevice,
     SysvarDevice,
     ControlSysvarDevice,

@@ -5,6 +5,5 @@ namespace GaldaRel.Enums;
 /// </summary>
 public enum ApplicationAliveParts
 {
-    // TODO(area F): members and values beyond those the callers use
     XmlRpcMessageHandler
 }

@@ -1,9 +1,37 @@
 namespace GaldaRel.Enums;
 
 /// <summary>
-/// The names of configuration sections.
+/// The names of configuration sections: <see cref="Configuration"/> holds the settings of a client
+/// (see <see cref="GaldaRel.Models.HConnectClientConfiguration"/>), the other names are its sub sections.
 /// </summary>
 public enum ConfigSectionNamesEnum
 {
-    // TODO(area D): members and values beyond those the callers use
+    Configuration,
+    HeaterConfiguration,
+    LouvreConfiguration,
+    RemoteControlConfig,
+    RoomThermostateHandling,
+    HomematicTrades,
+    SystemRoomNames,
+    SystemFunctionNames,
+    ProblemWords,
+    WherePrefixes,
+    NameReversals,
+    IgnoreChannelPatterns,
+    SpecialRoomDeviceConfiguration,
+    CustomCommandSequences,
+    ConfigurationPrograms,
+    ConfigurationCustomChannelOptions,
+    ConfigurationQueryVariablesOptions,
+    ConfigurationControlVariablesOptions,
+    VirtualEntertainmentDevices,
+    EntertainmentChannels,
+    ConfigurationHomematicEventsOptions,
+    ConfigurationIftttApiKeysOptions,
+    ConfigurationIftttEventsOptions,
+    ConfigurationPushoverApiKeysOptions,
+    ConfigurationPushoverEventsOptions,
+    ConfigurationSmsRecipientsOptions,
+    ConfigurationSmsEventsOptions,
+    ConfigurationDoorbellEventsOptions
 }

@@ -1,9 +1,15 @@
 namespace GaldaRel.Exceptions;
 
 /// <summary>
-/// The CCU did not return all requested values.
+/// The CCU did not return the requested values.
 /// </summary>
 public class HomematicGetValuesException : Exception
 {
-    // TODO(area D): members and implementation (see the callers)
+    /// <summary>
+    /// Creates the exception.
+    /// </summary>
+    /// <param name="message">The message.</param>
+    public HomematicGetValuesException(string message) : base(message)
+    {
+    }
 }

@@ -5,5 +5,12 @@ namespace GaldaRel.Exceptions;
 /// </summary>
 public class HomematicRequestException : Exception
 {
-    // TODO(area D): members and implementation (see the callers)
+    /// <summary>
+    /// Creates the exception.
+    /// </summary>
+    /// <param name="message">The message.</param>
+    /// <param name="innerException">The exception that caused it.</param>
+    public HomematicRequestException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
 }

@@ -1,9 +1,16 @@
 namespace GaldaRel.Exceptions;
 
 /// <summary>
-/// An unexpected failure of a request to the CCU.
+/// A request to the CCU failed with an unexpected error.
 /// </summary>
 public class HomematicUnhandledException : Exception
 {
-    // TODO(area D): members and implementation (see the callers)
+    /// <summary>
+    /// Creates the exception.
+    /// </summary>
+    /// <param name="message">The message.</param>
+    /// <param name="innerException">The exception that caused it.</param>
+    public HomematicUnhandledException(string message, Exception innerException) : base(message, innerException)
+    {
+    }
 }

@@ -1,3 +1,6 @@
+using GaldaRel.Homematic.Entities;
+using GaldaRel.Models.Smarthome.Entertainment.Models;
+
 namespace GaldaRel.Homematic;
 
 /// <summary>
@@ -5,5 +8,18 @@ namespace GaldaRel.Homematic;
 /// </summary>
 public class AlexaCompatibleDevicesResult
 {
-    // TODO(area D): members and implementation (see the callers)
+    /// <summary>
+    /// The devices exposed to Alexa.
+    /// </summary>
+    public List<AlexaSmartHomeDevice> SmartHomeDevices { get; set; } = new();
+
+    /// <summary>
+    /// The TV channels of the virtual entertainment devices.
+    /// </summary>
+    public List<EntertainmentDeviceTvChannel> EntertainmentDeviceTvChannels { get; set; } = new();
+
+    /// <summary>
+    /// The virtual entertainment devices.
+    /// </summary>
+    public List<VirtualEntertainmentDevice> VirtualEntertainmentDevices { get; set; } = new();
 }

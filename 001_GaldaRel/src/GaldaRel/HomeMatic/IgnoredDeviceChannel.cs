@@ -1,3 +1,11 @@
+using System.Reflection;
+using System.Runtime.Serialization;
+
+using GaldaRel.Homematic.Api;
+using GaldaRel.Homematic.Entities;
+
+using Newtonsoft.Json;
+
 namespace GaldaRel.Homematic;
 
 /// <summary>
@@ -5,5 +13,34 @@ namespace GaldaRel.Homematic;
 /// </summary>
 public class IgnoredDeviceChannel
 {
-    // TODO(area C): members and implementation (see the callers)
+    /// <summary>
+    /// Gets or sets the device of the channel.
+    /// </summary>
+    [JsonIgnore]
+    public Device Device { get; set; }
+
+    /// <summary>
+    /// Gets or sets the real (original) name of the channel.
+    /// </summary>
+    public string RealChannelname { get; set; }
+
+    /// <summary>
+    /// Gets or sets the reason why the channel is ignored.
+    /// </summary>
+    public IgnoredDeviceChannelReason IgnoreReasonValue { get; set; }
+
+    /// <summary>
+    /// Gets the readable reason why the channel is ignored.
+    /// </summary>
+    public string IgnoreReason => typeof(IgnoredDeviceChannelReason).GetField(IgnoreReasonValue.ToString())?.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? IgnoreReasonValue.ToString();
+
+    /// <summary>
+    /// Gets the ignored device channels of the last device discovery of a gateway.
+    /// </summary>
+    /// <param name="gateway">The gateway.</param>
+    /// <returns>The ignored device channels; empty when the gateway has not discovered devices yet</returns>
+    public static IEnumerable<IgnoredDeviceChannel> OfGateway(ICcuGateway gateway)
+    {
+        return gateway?.DeviceRepository?.GetIgnoredDeviceChannels() ?? Enumerable.Empty<IgnoredDeviceChannel>();
+    }
 }

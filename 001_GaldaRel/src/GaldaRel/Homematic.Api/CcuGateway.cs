@@ -94,65 +94,80 @@ public partial class CcuGateway : ICcuGateway
 
     private IEnumerable<DevicelistDevice> CreateDeviceListDevicesFromRpc(RpcClient rpcClient)
     {
-        var commonDevicesProps = rpcClient.DeviceCommonProperties
-                                     .Where(p => p.DeviceAddress != p.ChannelAddress)
-                                     .ToList()
-                                 ?? [];
+        foreach (var rpcDevice in rpcClient.Devices)
+        {
+            var dxd = new DevicelistDevice
+            {
+                Address = rpcDevice.DeviceAddress,
+                DeviceType = rpcDevice.DeviceType,
 
-        var channels = rpcClient.AllDeviceMetadata
-                           .Where(d => d.HasValue && d.Value.Values != null && d.Value.Values.ContainsKey("VALUES")).SelectMany(metadata =>
-                           {
-                               return metadata?.Values?.SelectMany(a => a.Value.Select(v => new SimpleRpcDeviceMetadata
-                               {
-                                   DeviceAddress = a.Key,
-                                   ChannelAddress = v.Key,
-                                   Description = v.Value.Description,
-                                   Unit = v.Value.Unit,
-                                   Flags = v.Value.Flags.TryConvert<RpcDeviceMetadataFlags>() ?? RpcDeviceMetadataFlags.None,
-                                   Operations = v.Value.Operations.TryConvert<RpcDeviceMetadataOperations>() ?? RpcDeviceMetadataOperations.None,
-                                   ValueType = v.Value.ValueType.TryConvert<RpcDeviceMetadataValueType>() ?? RpcDeviceMetadataValueType.Unknown
-                               })) ?? [];
-                           })
-                           .Select(metadata =>
-                           {
-                               return new DevicelistDeviceChannel
-                               {
-                                   Address = metadata.ChannelAddress,
-                                   Direction = metadata.Flags.HasFlag(RpcDeviceMetadataFlags.Writable)
-                                       ? GetDirectionString((int)RpcDeviceMetadataFlags.Writable)
-                                       : GetDirectionString((int)RpcDeviceMetadataFlags.Readable),
-                                   Index = 1,
-                                   Name = metadata.Description,
-                                   ReadyConfig = true,
-                                   Paramset = new EnumDevicelistChannelType()
-                                       .ToString(),
-                                   Type = "VARDP",
-                                   Ise_id = (commonDevicesProps.SingleOrDefault(p => p.DeviceAddress == metadata.ChannelAddress)
-                                           ?.Id ?? 1)
-                                       .ToString()
-                               };
-                           }).ToList();
+                Interface = rpcDevice.Interface,
+                Channels = new List<DevicelistChannel>()
+            };
 
-        return rpcClient
-               .DeviceCommonProperties
-               .Where(p => p.DeviceAddress == p.Address)
-               .Select(d => new DevicelistDevice
-               {
-                   Address = d.Address,
-                   DeviceType = d.Type,
-                   Name = d.Name,
-                   Ise_id = d.Id.ToString(),
-                   Interface = rpcClient.InterfaceType switch
-                   {
-                       BidCosInterface.BidCosRf => "BidCos-RF",
-                       BidCosInterface.BidCosWired => "BidCos-Wired",
-                       BidCosInterface.IpBidCosRf => "BidCos-RF",
-                       BidCosInterface.HmIpRf => "HmIP-RF",
-                       BidCosInterface.VirtualDevices => "VirtualDevices",
-                       _ => "BidCos-RF"
-                   },
-                   Channels = channels.Where(c => c.Address.StartsWith(d.Address.NormalizeChannelAddress())).ToList()
-               });
+            var rpcChannels = rpcClient.Channels
+               .Where(rpcc => rpcc.Parent == rpcDevice.DeviceAddress && rpcc.Index != 0);
+
+            foreach (var rpcChannel in rpcChannels)
+            {
+                var channelType = rpcChannel.ChannelType switch
+                {
+                    "LUXMETER" => "17",
+                    "KEY" => "32",
+                    "POWERMETER" => "17",
+                    "WS_TH" => "17",
+                    "WS_CS" => "17",
+                    "EVENT_INTERFACE" => "17",
+                    "SENSOR" => "17",
+                    "BLIND" => "36",
+                    "SHUTTER_CONTACT" => "37",
+                    "VIRTUAL_KEY" => "29",
+                    "SWITCH" => "26",
+                    "DIMMER" => "27",
+                    "WEATHER" => "22",
+                    "WEATHER_RECEIVER" => "22",
+                    "WEATHER_TRANSMIT" => "22",
+                    "SYSTEM" => "17",
+                    "VIRTUAL_DIMMER" => "27",
+                    "CONDITION_POWER" => "17",
+                    "CONDITION_CURRENT" => "17",
+                    "CONDITION_VOLTAGE" => "17",
+                    "CONDITION_FREQUENCY" => "17",
+                    "MOTION_DETECTOR" => "17",
+                    "POWERMETER_IGL" => "17",
+                    "SMOKE_DETECTOR" => "17",
+                    "SMOKE_DETECTOR_TEAM_V2" => "17",
+                    "THERMALCONTROL_TRANSMIT" => "17",
+                    "SWITCH_TRANSMIT" => "26",
+                    "SIGNAL_CHIME" => "17",
+                    "REMOTECONTROL_RECEIVER" => "17",
+                    "SWITCH_INTERFACE" => "26",
+                    "WINDOW_SWITCH_RECEIVER" => "26",
+                    "CLIMATECONTROL_RECEIVER" => "17",
+                    "CLIMATECONTROL_RT_RECEIVER" => "17",
+                    "CLIMATECONTROL_RT_TRANSCEIVER" => "17",
+                    "WRAPPER" => "17",
+                    _ => "0"
+                };
+
+                dxd.Channels.Add(new DevicelistChannel
+                {
+                    Address = rpcChannel.ChannelAddress,
+                    Index = rpcChannel.Index.ToString(),
+                    Type = channelType,
+                    Direction = this.GetDirectionString(rpcChannel.Direction),
+                    AesAvailable = rpcChannel.AesActive.ToString().ToLower(),
+                    Operate = "true",
+                    ParentDevice = "0",
+                    ReadyConfig = "true",
+                    TransmissionMode = "DEFAULT",
+                    Visible = "true",
+                    GroupPartner = string.Empty,
+                });
+            }
+
+            yield return dxd;
+        }
     }
 
     private DeviceList CreateDeviceListFromRpc()

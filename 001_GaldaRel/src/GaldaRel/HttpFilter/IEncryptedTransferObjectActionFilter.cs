@@ -1,3 +1,5 @@
+using System;
+
 namespace GaldaRel.HttpFilter;
 
 /// <summary>
@@ -5,5 +7,13 @@ namespace GaldaRel.HttpFilter;
 /// </summary>
 public interface IEncryptedTransferObjectActionFilter
 {
-    // TODO(area G): members (see the callers)
+    /// <summary>
+    /// The type of the model the transfer object is decrypted into.
+    /// </summary>
+    Type ModelType { get; set; }
+
+    /// <summary>
+    /// Whether and when the gateway of the user is resolved.
+    /// </summary>
+    RequestGatewayMode GatewayMode { get; set; }
 }

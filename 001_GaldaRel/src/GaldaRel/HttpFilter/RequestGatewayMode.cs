@@ -5,9 +5,23 @@ namespace GaldaRel.HttpFilter;
 /// </summary>
 public enum RequestGatewayMode
 {
-    // TODO(area G): members and values beyond those the callers use
+    /// <summary>
+    /// The gateway of the user is resolved before the action runs; without it the request fails.
+    /// </summary>
     Required,
+
+    /// <summary>
+    /// The action does not use a gateway.
+    /// </summary>
     NotNeeded,
+
+    /// <summary>
+    /// The gateway is resolved when the action first uses it.
+    /// </summary>
     OnDemand,
+
+    /// <summary>
+    /// The gateway is evaluated later, by the action itself.
+    /// </summary>
     NotEvaluated
 }

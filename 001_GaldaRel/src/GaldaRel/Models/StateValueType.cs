@@ -5,7 +5,6 @@ namespace GaldaRel.Models;
 /// </summary>
 public enum StateValueType
 {
-    // TODO(area C): members and values beyond those the callers use
     String,
     Boolean,
     Double,

@@ -233,7 +233,7 @@ namespace GaldaRel.NetConfig
 
             OnRouterLogging("Starting BinRpcServer on " + ipAddress);
 
-            var bothAddresses = HConnectIpAddress.ValidateAndCreateIpV4(ipAddress, DockerHost, logOutput: true, bindToAny: true, bindToLink: false);
+            var bothAddresses = HConnectIpAddress.ValidateAndCreateIpV4(ipAddress, DockerHost);
 
             if (!bothAddresses.IsValid)
             {

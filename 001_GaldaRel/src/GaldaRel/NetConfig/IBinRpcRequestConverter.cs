@@ -1,3 +1,5 @@
+using GaldaRel.Controllers;
+
 namespace GaldaRel.NetConfig;
 
 /// <summary>
@@ -5,5 +7,8 @@ namespace GaldaRel.NetConfig;
 /// </summary>
 public interface IBinRpcRequestConverter
 {
-    // TODO(area E): members (see the callers)
+    /// <summary>
+    /// Gets the Homematic events of the BIN-RPC request of <paramref name="rpcDocument"/>; false when there are none.
+    /// </summary>
+    bool TryGetEvents(EnqueuedRpcEventDocument rpcDocument, out ICollection<HomematicEvent> homematicEvents);
 }

@@ -5,6 +5,5 @@ namespace GaldaRel.NetConfig;
 /// </summary>
 public enum LogEntryCategoryEnum
 {
-    // TODO(area F): members and values beyond those the callers use
     Debug
 }

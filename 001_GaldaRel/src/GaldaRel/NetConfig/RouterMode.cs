@@ -5,7 +5,6 @@ namespace GaldaRel.NetConfig;
 /// </summary>
 public enum RouterMode
 {
-    // TODO(area F): members and values beyond those the callers use
     Undefined,
     RealRouter,
     SelfHosted

@@ -1,9 +1,17 @@
 namespace GaldaRel.XmlRpc;
 
 /// <summary>
-/// Reads a BIN-RPC message from a request object.
+/// Reads a BIN-RPC message from a request or response object.
 /// </summary>
-public class BinRpcMessageReader
+public class BinRpcMessageReader : IBinRpcMessageReader
 {
-    // TODO(area E): members and implementation (see the callers)
+    private BinRpcMessage Message { get; }
+
+    public BinRpcMessageReader(BinRpcMessage message)
+    {
+        Message = message ?? throw new ArgumentNullException(nameof(message));
+    }
+
+    /// <inheritdoc />
+    public BinRpcMessage ReadMessage() => Message;
 }

@@ -27,6 +27,7 @@ using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Enumerations;
 using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Interfaces;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations;
+using DALDANEX.DependencyInjection.Attributes;
 using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -35,6 +36,7 @@ using Newtonsoft.Json;
 
 namespace GaldaRel.Homematic.Entities;
 
+[AutoRegisterTransient]
 public class AlexaSmartHomeDevice
 {
     #region Properties
@@ -814,9 +816,9 @@ public class AlexaSmartHomeDevice
 
             DeviceActionOldValue oldValueResult = GetOldValue(httpClientFactory, deviceAction);
 
-            if (deviceAction.ActionValues.DeviceActionError != DeviceActionResultEnum.None)
+            if (oldValueResult.DeviceActionError != DeviceActionResultEnum.None)
             {
-                return new OperateResult(GetDeviceActionErrorResult(deviceAction.DeviceActionError, requestValues, Enumerable.Empty<ReportProperty>(), 0, 0));
+                return new OperateResult(GetDeviceActionErrorResult(oldValueResult.DeviceActionError, requestValues, Enumerable.Empty<ReportProperty>(), 0, 0));
             }
 
             metric.AddMetric("Get old value", true);
@@ -1028,7 +1030,7 @@ public class AlexaSmartHomeDevice
     {
         switch (VirtualGroupType)
         {
-            case VirtualGroupTypeEnum.DeviceNoneGroupLevel:
+            case VirtualGroupTypeEnum.None:
             {
                 OperatableChannel? firstOperatableChannel = OperatableChannels.FirstOrDefault();
 
@@ -1779,7 +1781,7 @@ public class AlexaSmartHomeDevice
     {
         switch (parameter.ValueCalculationOperation)
         {
-            case NewValueCalculationOperationEnum.None:
+            case NewValueCalculationOperationEnum.Nothing:
                 return DeviceActionResultEnum.None;
 
             default:

@@ -198,10 +198,11 @@ namespace GaldaRel.XmlRpc
 			}
 
 			var methodname = tokenMethodname.Value<string>();
+			HomematicEvent evt;
 			switch (methodname)
 			{
 				case "event":
-					if (ProcessEvent(requestToken, out var evt))
+					if (ProcessEvent(requestToken, out evt))
 						break;
 
 					return false;

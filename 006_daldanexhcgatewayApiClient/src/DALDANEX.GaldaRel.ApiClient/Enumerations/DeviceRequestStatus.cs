@@ -17,5 +17,10 @@ public enum DeleteDeviceRequestStatus
      /// </summary>
      PartiallyFailed,
      
-     Failed
+     Failed,
+     NoValidDevicesFound = NoDevices,
+     NoDevicesSelected = NoDevicesToDelete,
+     AllDeleted = Success,
+     PartialSuccess = PartiallyFailed,
+     AllAlreadyDeleted
 }

@@ -5,5 +5,9 @@ public enum DeleteDeviceStatus
     Inventory,
     NotProcessed,
     FailedToSend,
-    Deleted
+    Deleted,
+    NoError = Inventory,
+    Pending = NotProcessed,
+    Failed = FailedToSend,
+    Complete = Deleted
 }

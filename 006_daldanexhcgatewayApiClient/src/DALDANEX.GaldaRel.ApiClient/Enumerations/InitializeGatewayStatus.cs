@@ -5,6 +5,18 @@ namespace DALDANEX.GaldaRel.ApiClient.Enumerations;
 /// </summary>
 public enum InitializeGatewayStatus
 {
-    // TODO(area A): further values
+    /// <summary>
+    /// The gateway is initialized.
+    /// </summary>
+    Success,
+
+    /// <summary>
+    /// The gateway could not be initialized.
+    /// </summary>
+    Failure,
+
+    /// <summary>
+    /// The gateway api refused the request (HTTP 401/403).
+    /// </summary>
     RequestUnauthorized
 }

@@ -239,7 +239,7 @@ public partial class HomematicController : BaseController
         var mv = mvs.FirstOrDefault(mv => mv.ErrorOccured);
         if (mv != null)
         {
-            return GetInformationResult(withSsml: false, mv.ErrorString!);
+            return GetInformationResult(operationSuccessful: false, mv.ErrorString!);
         }
 
         var resultMv = mvs.FirstOrDefault();
@@ -315,22 +315,22 @@ public partial class HomematicController : BaseController
                 AlexaSessionDataTurnedOnOffDevices? responseSessionData = SessionCache.GetSession<AlexaSessionDataTurnedOnOffDevices>(responseSessionId);
                 if (responseSessionData == null)
                 {
-                    return GetSpeechInformationResult(speechAnsValue: "Es tut mir leid, aber es ist ein Fehler aufgetreten. Die benötigen Session-Daten konnten nicht ermittelt werden.",
-                                                        isEndResponse: false, isOpenResponse: false, isOpenResponseWithoutPrompt: false, repromptText: "");
+                    return GetSpeechInformationResult(speechData: "Es tut mir leid, aber es ist ein Fehler aufgetreten. Die benötigen Session-Daten konnten nicht ermittelt werden.",
+                                                        asSsml: false, noCard: false, leaveSessionOpen: false, variantCardData: "");
                 }
 
                 if (responseSessionData.OnYesAction == OnYesActionEnum.TellWhich)
                 {
-                    responseSessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.TurnOnOffAction : OnYesActionEnum.Nothing;
+                    responseSessionData.OnYesAction = turnOnActionPossible ? OnYesActionEnum.Operate : OnYesActionEnum.None;
                     return GetSpeechInformationResult(responseSessionData.TellWhichSpeechData, true, false, turnOnActionPossible, "");
                 }
 
                 var devices = responseSessionData.OnYesOnOffAction == OnYesOnOffActionEnum.TurnOn ? responseSessionData.TurnedOffDevices : responseSessionData.TurnedOnDevices;
-                var action = responseSessionData.OnYesOnOffAction == OnYesOnOffActionEnum.TurnOn ? HomematicDeviceActionRequestEnum.TurnOn : HomematicDeviceActionRequestEnum.TurnOff;
+                var action = responseSessionData.OnYesOnOffAction == OnYesOnOffActionEnum.TurnOn ? HomematicDeviceActionRequestEnum.TurnOnRequest : HomematicDeviceActionRequestEnum.TurnOffRequest;
 
                 string speech = await AlexaSmartHomeDevice.OperateMultiple(ClientLog, HttpClientFactory, devices, Gateway, action, simulateOnly, scope, true,
                                                                             deviceUtterance, singleDeviceUtterance, actionUtterance, singleActionUtterance, turnedOnUtterance, turnedOffUtterance,
-                                                                            room, roomPrefix, requestValues);
+                                                                            room, roomPrefix, requestValues, new object[1]);
 
 
                 LogInformation(responseSessionData.OnYesOnOffAction == OnYesOnOffActionEnum.TurnOn ? "Result          : Devices turned on" : "Result          : Devices turned off");
@@ -357,11 +357,11 @@ public partial class HomematicController : BaseController
                 AlexaSessionDataTurnedOnOffDevices? responseSessionData = SessionCache.GetSession<AlexaSessionDataTurnedOnOffDevices>(responseSessionId);
                 if (responseSessionData == null)
                 {
-                    return GetSpeechInformationResult(speechAnsValue: "Es tut mir leid, aber es ist ein Fehler aufgetreten. Die benötigen Session-Daten konnten nicht ermittelt werden.",
-                                                        isEndResponse: false, isOpenResponse: false, isOpenResponseWithoutPrompt: false, repromptText: "");
+                    return GetSpeechInformationResult(speechData: "Es tut mir leid, aber es ist ein Fehler aufgetreten. Die benötigen Session-Daten konnten nicht ermittelt werden.",
+                                                        asSsml: false, noCard: false, leaveSessionOpen: false, variantCardData: "");
                 }
 
-                var (success, msg) = await responseSessionData.SetVariableDevice.SetSystemVariable(HttpClientFactory, Gateway, turnOn: false, resetValue);
+                var (success, msg) = await responseSessionData.SetVariableDevice.SetSystemVariable(HttpClientFactory, Gateway, simulateOnly: false, resetValue);
                 string speech = msg;
 
                 if (success)

@@ -58,7 +58,7 @@ namespace GaldaRel.Controllers
             IdentifyQueryChannels(allDevices, allChannels, tradeMissingDevices, OperationDatapointNameEnum.queryOnOffState, HomematicQueryChannelInformationEnum.MissingTrade);
 
             //THERMOSTAT:
-            Dictionary<int, AlexaSmartHomeDevice> heaterDevices = Gateway.GetAlexaHeaterDevices(string.Empty, string.Empty, includeWindowContact: true);
+            Dictionary<int, AlexaSmartHomeDevice> heaterDevices = Gateway.GetAlexaHeaterDevices(string.Empty, string.Empty, getResultsForStateChannels: true);
             IdentifyQueryChannels(allDevices, allChannels, heaterDevices, OperationDatapointNameEnum.getTemperature, HomematicQueryChannelInformationEnum.TemperatureInformation);
             IdentifyQueryChannels(allDevices, allChannels, heaterDevices, OperationDatapointNameEnum.getHumidity, HomematicQueryChannelInformationEnum.HumidityInformation);
             IdentifyQueryChannels(allDevices, allChannels, heaterDevices, OperationDatapointNameEnum.controlMode, HomematicQueryChannelInformationEnum.HeaterStateInformation);
@@ -191,10 +191,10 @@ namespace GaldaRel.Controllers
 
                 clientLogger = ClientLog.CreateClientLogger(Gateway.ClientConfiguration.Username, LogEntryCategoryEnum.Debug, LogEntryEventTypeEnum.DeviceDiscovery);
 
-                var discoverDevicesResult = await Gateway.DiscoverDevices(clientLogger, discoveryHead: force ? false : null);
+                var discoverDevicesResult = await Gateway.DiscoverDevices(clientLogger, useFileCache: force ? false : null);
 
 
-                if (discoverDevicesResult.StreamState != DeviceConfigStreamState.OK)
+                if (discoverDevicesResult.StreamState != ConnectedDevices.Configuration.Enumerations.DeviceConfigStreamStateEnum.Success)
                 {
                     if (model.ReturnUserError)
                     {

@@ -41,7 +41,7 @@ public static class DeviceConfigurationExtensions
                 {
                     var errorMessage = deviceConfigHttpGetResult.DeviceConfig.GetDeviceConfigStreamError();
                     errorMessages.Add(errorMessage);
-                    deviceConfigHttpGetResult.HttpResponseMessage.Log(logger);
+                    deviceConfigHttpGetResult.HttpResponseMessage.Log(logger, false);
                     failedResult = checkResult;
                 }
             }

@@ -5,7 +5,6 @@ namespace GaldaRel.ClientConfiguration.Enumerations;
 /// </summary>
 public enum LouvreLamellaDeviceAction
 {
-    // TODO(area B): members and values beyond those the callers use
     NONE,
     SETVALUE,
     TOGGLE

@@ -18,6 +18,7 @@ using GaldaRel.NetConfig;
 
 using HConnectNetCoreLibrary.Extensions;
 
+using DALDANEX.DependencyInjection.Attributes;
 using DALDANEX.Homematic.ApiClient.Models.XmlApi;
 
 using Microsoft.Extensions.DependencyInjection;
@@ -29,6 +30,7 @@ using Newtonsoft.Json;
 
 namespace GaldaRel.Homematic.Entities
 {
+    [AutoRegisterTransient]
     public class Device : InvalidateableObjectBase
     {
         #region Private Fields

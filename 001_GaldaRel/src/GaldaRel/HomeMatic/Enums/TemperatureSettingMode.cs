@@ -5,7 +5,6 @@ namespace GaldaRel.Homematic.Enums;
 /// </summary>
 public enum TemperatureSettingMode
 {
-    // TODO(area B): members and values beyond those the callers use
     NONE,
     FIXED,
     ECO,

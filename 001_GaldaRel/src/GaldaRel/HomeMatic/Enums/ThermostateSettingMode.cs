@@ -5,7 +5,6 @@ namespace GaldaRel.Homematic.Enums;
 /// </summary>
 public enum ThermostateSettingMode
 {
-    // TODO(area B): members and values beyond those the callers use
     NONE,
     AutoMode,
     ManuMode,

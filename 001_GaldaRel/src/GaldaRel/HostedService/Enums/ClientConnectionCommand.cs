@@ -5,7 +5,6 @@ namespace GaldaRel.HostedService.Enums;
 /// </summary>
 public enum ClientConnectionCommand
 {
-    // TODO(area F): members and values beyond those the callers use
     TriggerRegularClient,
     TriggerOpenVpnClient
 }

@@ -1,9 +1,16 @@
 namespace GaldaRel.HostedService.Interfaces;
 
+using System.Threading;
+using System.Threading.Tasks;
+
 /// <summary>
 /// Runs the queued device discoveries.
 /// </summary>
 public interface IDeviceDiscoveryServiceHandler
 {
-    // TODO(area F): members (see the callers)
+    /// <summary>
+    /// Runs the queued device discoveries until the service stops.
+    /// </summary>
+    /// <param name="ctk">Stops the handling.</param>
+    Task HandleDeviceDiscoveries(CancellationToken ctk);
 }

@@ -1,9 +1,16 @@
 namespace GaldaRel.HostedService.Interfaces;
 
+using System.Threading;
+using System.Threading.Tasks;
+
 /// <summary>
 /// Reports the queued CCU states to the backend.
 /// </summary>
 public interface IHomematicStateServiceHandler
 {
-    // TODO(area F): members (see the callers)
+    /// <summary>
+    /// Sends the queued states to the backend once.
+    /// </summary>
+    /// <param name="cancellationToken">Stops the handling.</param>
+    Task HandleHomematicStates(CancellationToken cancellationToken);
 }

@@ -1,3 +1,5 @@
+using GaldaRel.Controllers;
+
 namespace GaldaRel.HostedService.Interfaces;
 
 /// <summary>
@@ -5,5 +7,18 @@ namespace GaldaRel.HostedService.Interfaces;
 /// </summary>
 public interface IXmlRpcEventQueue
 {
-    // TODO(area E): members (see the callers)
+    /// <summary>
+    /// Enqueues a received document.
+    /// </summary>
+    Task EnqueueAsync(EnqueuedRpcEventDocument document);
+
+    /// <summary>
+    /// Gets the number of queued documents.
+    /// </summary>
+    int GetQueueCount();
+
+    /// <summary>
+    /// Dequeues up to <paramref name="maxEntries"/> documents; <paramref name="available"/> is the number queued before.
+    /// </summary>
+    IEnumerable<EnqueuedRpcEventDocument> Dequeue(out int available, int maxEntries = 25);
 }

@@ -5,7 +5,13 @@ namespace GaldaRel.Middleware.Models;
 /// </summary>
 public enum HConnectRequestExceptionType
 {
-    // TODO(area G): members and values beyond those the callers use
+    /// <summary>
+    /// No reason given.
+    /// </summary>
     NotSet,
+
+    /// <summary>
+    /// The gateway (CCU) of the user is not connected.
+    /// </summary>
     GatewayNotConnected
 }

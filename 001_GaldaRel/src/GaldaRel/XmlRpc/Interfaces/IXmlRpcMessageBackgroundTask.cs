@@ -1,3 +1,5 @@
+using GaldaRel.Controllers;
+
 namespace GaldaRel.XmlRpc.Interfaces;
 
 /// <summary>
@@ -5,5 +7,9 @@ namespace GaldaRel.XmlRpc.Interfaces;
 /// </summary>
 public interface IXmlRpcMessageBackgroundTask
 {
-    // TODO(area E): members (see the callers)
+    /// <summary>
+    /// Converts the documents into Homematic events and handles them; returns the processing stats
+    /// when <paramref name="withStats"/> is set, else null.
+    /// </summary>
+    Task<XmlEventProcessStats> Run(EnqueuedRpcEventDocument[] documents, bool withStats);
 }

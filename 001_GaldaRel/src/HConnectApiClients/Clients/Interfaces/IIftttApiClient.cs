@@ -5,5 +5,8 @@ namespace HConnectApiClients.Clients.Interfaces;
 /// </summary>
 public interface IIftttApiClient
 {
-    // TODO(area E): members (see the callers)
+    /// <summary>
+    /// Triggers the IFTTT webhook event with up to three values; true when IFTTT accepted it.
+    /// </summary>
+    Task<bool> TriggerEventAsync(string apiKey, string eventname, string value1, string value2, string value3);
 }

@@ -5,5 +5,13 @@ namespace HConnectApiClients.Clients.Interfaces;
 /// </summary>
 public interface IXmlRpcApiClient
 {
-    // TODO(area E): members (see the callers)
+    /// <summary>
+    /// Posts the XML-RPC method call <paramref name="xml"/> to <paramref name="url"/> (HTTP basic authorization
+    /// when <paramref name="authorizationUsername"/> is set).
+    /// </summary>
+    /// <returns>The response body; "UNAUTHORIZED" when the CCU rejects the authorization; "UNAVAILABLE" when
+    /// the interface does not accept connections on init/de-init (<paramref name="isInitOrDeInit"/>); null when the call failed.</returns>
+    Task<string> PostAsync(string url, string authorizationUsername, string authorizationPassword, string xml,
+        IDictionary<string, string> additionalHeaders, int timeoutMilliseconds, bool isInitOrDeInit,
+        bool enableTrace = false, string traceIdentifier = "");
 }

@@ -421,7 +421,7 @@ namespace GaldaRel.Controllers
 		{
 			Logger.LogInformation("HomematicVirtualRoomGroupChannels requested. Returning channels from cache");
 
-			var virtualRoomGroupChannels = Gateway.GetVirtualRoomGroupDevices();
+			var virtualRoomGroupChannels = Gateway.GetVirtualRoomGroupDevices(GetModel<HomematicChannelsRequestModel>().Scopes);
 			EncryptModelResult();
 			return Content(AlexaConnectedHomeResult.GetHomematicVirtualRoomGroupChannelsConfirmation(virtualRoomGroupChannels));
 		}

@@ -1,6 +1,7 @@
 using GaldaRel.ClientConfiguration.Enumerations;
 using GaldaRel.Controllers;
 using GaldaRel.Enums;
+using GaldaRel.Homematic.Enums;
 using GaldaRel.Models;
 using GaldaRel.Models.Configuration;
 using DALDANEX.Amazon.Alexa.Models.AlexaScheme.Capabilities;
@@ -62,10 +63,10 @@ public partial class WindowBlindAttribute
 
         var devSemantics = AlexaSemantics.Include(null!,
             ActionMapping.For(
-                    lowerAction ? ActionMapping.ActionToDirective(SemanticAction.Lower, SemanticActionDirective.AdjustValue, lowerPercent.Value) :
-                                    ActionMapping.ActionToDirective(SemanticAction.Lower, SemanticActionDirective.SetValue, lowerValue),
-                    raiseAction ? ActionMapping.ActionToDirective(SemanticAction.Raise, SemanticActionDirective.AdjustValue, raisePercent.Value) :
-                                    ActionMapping.ActionToDirective(SemanticAction.Raise, SemanticActionDirective.SetValue, raiseValue)
+                    lowerAction ? ActionMapping.ActionToDirective(SemanticAction.Lower, SemanticActionDirective.SetValue, lowerPercent.Value) :
+                                    ActionMapping.ActionToDirective(SemanticAction.Lower, SemanticActionDirective.AdjustValue, lowerValue),
+                    raiseAction ? ActionMapping.ActionToDirective(SemanticAction.Raise, SemanticActionDirective.SetValue, raisePercent.Value) :
+                                    ActionMapping.ActionToDirective(SemanticAction.Raise, SemanticActionDirective.AdjustValue, raiseValue)
 
                 )
         );

@@ -5,7 +5,6 @@ namespace GaldaRel.ConnectedDevices.Configuration.Enumerations;
 /// </summary>
 public enum DeviceConfigStreamStateEnum
 {
-    // TODO(area D): members and values beyond those the callers use
     Success,
     Successfull = Success,
     Failure

@@ -5,7 +5,6 @@ namespace GaldaRel.ConnectedDevices.Configuration.Enumerations;
 /// </summary>
 public enum DeviceConfigTypeEnum
 {
-    // TODO(area D): members and values beyond those the callers use
     None,
     HomematicDevice,
     HomematicApiDevice = HomematicDevice,

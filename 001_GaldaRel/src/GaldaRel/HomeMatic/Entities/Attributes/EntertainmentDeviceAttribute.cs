@@ -134,7 +134,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.Setpoint),
                             typeof(object),
                             typeof(decimal),
-                            (o) => new { Value = (decimal)o, Scale = "CELSIUS" }
+                            (o) => new { value = (decimal)o, scale = "CELSIUS" }
                         ));
                     }
                     else if (IsHomematicIp)
@@ -155,7 +155,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.SetPointTemperature),
                             typeof(object),
                             typeof(decimal),
-                            (o) => new { Value = (decimal)o, Scale = "CELSIUS" }
+                            (o) => new { value = (decimal)o, scale = "CELSIUS" }
                         ));
                     }
                     else
@@ -176,7 +176,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.SetTemperature),
                             typeof(object),
                             typeof(decimal),
-                            (o) => new { Value = (decimal)o, Scale = "CELSIUS" }
+                            (o) => new { value = (decimal)o, scale = "CELSIUS" }
                         ));
 
                     }
@@ -213,7 +213,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                         DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.ActualTemperature),
                         typeof(object),
                         typeof(decimal),
-                        (o) => new { Value = (decimal)o, Scale = "CELSIUS" }
+                        (o) => new { value = (decimal)o, scale = "CELSIUS" }
                     ));
                     break;
                 default: break;

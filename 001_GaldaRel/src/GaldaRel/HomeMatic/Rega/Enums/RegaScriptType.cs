@@ -5,7 +5,13 @@ namespace GaldaRel.Homematic.Rega.Enums;
 /// </summary>
 public enum RegaScriptType
 {
-    // TODO(area D): members and values beyond those the callers use
+    /// <summary>
+    /// Tests the access to Rega: writes <c>{"Result":"OK"}</c>.
+    /// </summary>
     Test,
+
+    /// <summary>
+    /// Writes the devices and channels of the CCU as a device list (the layout of the XML-API's devicelist.cgi).
+    /// </summary>
     GetDevices
 }

@@ -1,3 +1,5 @@
+using GaldaRel.Homematic.Rega.Enums;
+
 namespace GaldaRel.Homematic.Rega.Interfaces;
 
 /// <summary>
@@ -5,5 +7,10 @@ namespace GaldaRel.Homematic.Rega.Interfaces;
 /// </summary>
 public interface IRegaScripts
 {
-    // TODO(area D): members (see the callers)
+    /// <summary>
+    /// Gets a Rega script as the body of a <c>POST /tclrega.exe</c> request.
+    /// </summary>
+    /// <param name="scriptType">The script.</param>
+    /// <returns>The script text (ISO-8859-1, as Rega reads it).</returns>
+    HttpContent GetRegaScriptContent(RegaScriptType scriptType);
 }

@@ -5,7 +5,6 @@ namespace DALDANEX.HConnect.Backend.ApiClient.Enumerations;
 /// </summary>
 public enum HomematicStatusEnum
 {
-    // TODO(area F): members and values beyond those the callers use
     Available,
     Connected,
     Connecting,

@@ -5,7 +5,6 @@ namespace DALDANEX.HConnect.Backend.ApiClient.Models;
 /// </summary>
 public enum ClientAction
 {
-    // TODO(area F): members and values beyond those the callers use
     Initialize,
     Remove
 }

@@ -5,7 +5,6 @@ namespace DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Enumerations;
 /// </summary>
 public enum OpenVpnClientStateChange
 {
-    // TODO(area F): members and values beyond those the callers use
     Connecting,
     Reconnecting,
     Connected,

@@ -3,7 +3,6 @@ namespace DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Models;
 /// <summary>
 /// The result of generating a client certificate of a VPN client.
 /// </summary>
-public class GenerateClientCertificateResult
+public class GenerateClientCertificateResult : OpenVpnAdminResult
 {
-    // TODO(area F): members and implementation (see the callers)
 }

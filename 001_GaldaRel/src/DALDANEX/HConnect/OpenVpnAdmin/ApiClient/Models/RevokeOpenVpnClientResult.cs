@@ -3,7 +3,6 @@ namespace DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Models;
 /// <summary>
 /// The result of revoking a VPN client.
 /// </summary>
-public class RevokeOpenVpnClientResult
+public class RevokeOpenVpnClientResult : OpenVpnAdminResult
 {
-    // TODO(area F): members and implementation (see the callers)
 }

@@ -377,16 +377,16 @@ public class ReportProperty
     /// using the channelId defined inside the device configuration. 
     /// </summary>
     public ReportProperty(HomematicDeviceActionRequestEnum onDeviceAction, AlexaSmartHomeInterface reportInterface, 
-        string reportPropertyName, int getPropertyValueIseId, Type valueType, Type iseValueSourceType, Func<object, object> valueTransformFunction)
+        string reportPropertyName, int iseId, Type srcType, Type dstType, Func<object, object> transformFun)
     {
         ReportPropertyOnAction = onDeviceAction;
         AlexaInterface = reportInterface;
         PropertyName = reportPropertyName;
-        _getPropertyValueIseId = getPropertyValueIseId;
+        _getPropertyValueIseId = iseId;
         ReportPropertyValueAsFixedValue = null;
-        ValueType = valueType;
-        IseValueSourceType = iseValueSourceType;
-        ValueTransformFunction = valueTransformFunction;
+        ValueType = srcType;
+        IseValueSourceType = dstType;
+        ValueTransformFunction = transformFun;
     }
 
     /// <summary>

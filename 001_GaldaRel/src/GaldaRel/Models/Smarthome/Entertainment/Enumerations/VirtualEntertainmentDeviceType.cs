@@ -5,7 +5,6 @@ namespace GaldaRel.Models.Smarthome.Entertainment.Enumerations;
 /// </summary>
 public enum VirtualEntertainmentDeviceType
 {
-    // TODO(area C): members and values beyond those the callers use
     Kodi,
     LGHubApi
 }

@@ -19,7 +19,7 @@ namespace GaldaRel.Middleware.Extensions
                 throw new InvalidOperationException("A gateway scope is not available without a current http context");
             }
 
-            if (!http.Items.TryGetValue("GatewayScope", out var scopeValue) || scopeValue == null)
+            if (!http.Items.TryGetValue("GatewayUserScope", out var scopeValue) || scopeValue == null)
             {
                 throw new InvalidOperationException("The current http context has no gateway scope");
             }
