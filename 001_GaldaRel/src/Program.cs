@@ -10,10 +10,12 @@ using DALDANEX.WebHost.Classes;
 using DalSoft.Hosting.BackgroundQueue.DependencyInjection;
 using GaldaRel;
 using GaldaRel.Enums;
+using GaldaRel.Homematic.Api;
 using GaldaRel.HostedService.Interfaces;
 using GaldaRel.HostedService.Services;
 using GaldaRel.NetConfig;
 using GaldaRel.NetConfig.Interfaces;
+using GaldaRel.XmlRpc;
 using GaldaRel.XmlRpc.RequestHandler;
 using Serilog;
 
@@ -29,10 +31,13 @@ builder.Services
     .UseApiClient<IOpenVpnAdminApiClient>()
     .AddAlexaEventGatewayApiClient()
     .AddHomematicApiClient()
+    .AddTrustedCcuHttpClient()
     .UseSecureShellManager()
     .AddBackgroundQueue(e => Log.Error(e, "Background work item failed"), maxConcurrentCount: 10)
     .AddHttpContextAccessor()
     .AddSingleton<HConnectBinRpcRequestHandler>()
+    .AddTransient<RpcClient>()
+    .AddTransient<XmlRpcMethodCall>()
     .AddSingleton(sp =>
     {
         var routerConfiguration = new RouterConfiguration(sp);
@@ -81,22 +86,30 @@ if (!started)
 }
 else if (router.Mode != RouterMode.RealRouter)
 {
-    services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => _ = ConnectSelfHostedClientAsync(client["Username"], client["Password"]));
+    services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => Task.Run(() => ConnectSelfHostedClientAsync(client["Username"], client["Password"])));
 }
 
+services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(router.Stop);
 await app.RunAsync();
 
 // Initializes the RPC event interfaces of the self-hosted CCU (the listeners run now) and queues its device discovery
 async Task ConnectSelfHostedClientAsync(string username, string accountSecret)
 {
-    var directory = services.GetRequiredService<IHConnectClientDirectory>();
-    if (directory.TryGetGateway(username, out var gateway))
+    try
     {
-        gateway.AccountSecret = accountSecret;
-        if (await directory.AddGateway(username, gateway))
+        var directory = services.GetRequiredService<IHConnectClientDirectory>();
+        if (directory.TryGetGateway(username, out var gateway))
         {
-            router.NotifyHomematicState(username, HomematicStatusEnum.Connecting);
-            services.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(username, gateway);
+            gateway.AccountSecret = accountSecret;
+            if (await directory.AddGateway(username, gateway))
+            {
+                router.NotifyHomematicState(username, HomematicStatusEnum.Connecting);
+                services.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(username, gateway);
+            }
         }
+    }
+    catch (Exception e)
+    {
+        Log.Error(e, "The self-hosted CCU could not be connected");
     }
 }

@@ -363,6 +363,7 @@ public partial class CcuGateway : ICcuGateway
 
             var discoveredBidCosInterfaces = new Dictionary<BidCosInterface, string>();
             var undiscoveredBidCosInterfaces = new Dictionary<BidCosInterface, string>();
+            RpcClients.Where(c => fromFileCache && c.Devices.Any()).ToList().ForEach(c => discoveredBidCosInterfaces[c.InterfaceType] = "FILECACHE");
 
             if (!fromFileCache || deviceList == null || deviceList.Devices.Any() == false)
             {

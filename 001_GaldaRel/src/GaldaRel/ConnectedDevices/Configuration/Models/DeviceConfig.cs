@@ -256,6 +256,7 @@ public class DeviceConfig<T> : IDeviceConfig where T : class, new()
         if (useEmptyStream)
         {
             _useEmptyConfiguration = true;
+            WriteFileCache(SerializeEmptyConfiguration());
             return;
         }
 
@@ -291,6 +292,18 @@ public class DeviceConfig<T> : IDeviceConfig where T : class, new()
         {
             Logger?.LogWarning("The file cache {File} could not be written: {Message}", CacheFilename, e.Message);
         }
+    }
+
+    private string SerializeEmptyConfiguration()
+    {
+        if (DeviceConfigStreamType == DeviceConfigStreamTypeEnum.Json)
+        {
+            return JsonConvert.SerializeObject(new T());
+        }
+
+        using var writer = new StringWriter();
+        new XmlSerializer(typeof(T)).Serialize(writer, new T());
+        return writer.ToString();
     }
 
     /// <inheritdoc />
