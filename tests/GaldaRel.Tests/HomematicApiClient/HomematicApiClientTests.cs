@@ -7,14 +7,14 @@ using Xunit;
 
 namespace GaldaRel.Tests.HomematicApiClient;
 
-[Collection(StandInsCollection.Name)]
+[Collection(SystemCollection.Name)]
 public class HomematicApiClientTests
 {
     private readonly StandInsFixture _standIns;
 
-    public HomematicApiClientTests(StandInsFixture standIns)
+    public HomematicApiClientTests(SystemFixture system)
     {
-        _standIns = standIns;
+        _standIns = system.StandIns;
     }
 
     private static DALDANEX.Homematic.ApiClient.Interfaces.IHomematicApiClient Client()

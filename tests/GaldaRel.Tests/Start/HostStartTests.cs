@@ -3,9 +3,11 @@ using Xunit;
 
 namespace GaldaRel.Tests.Start;
 
-[Collection(GaldaRelHostCollection.Name)]
-public class HostStartTests(GaldaRelHostFixture host)
+[Collection(SystemCollection.Name)]
+public class HostStartTests(SystemFixture system)
 {
+    private readonly GaldaRelHostFixture host = system.Gateway;
+
     [Fact]
     public async Task ProgramListensWithHttpsOnMainPortAndHttpOnRpcPort()
     {

@@ -17,7 +17,15 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
     private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
 
     private readonly StringBuilder _output = new();
+    private readonly Dictionary<string, string> _settings;
     private Process? _process;
+
+    public GaldaRelHostFixture() : this(new Dictionary<string, string>())
+    {
+    }
+
+    /// <param name="settings">settings of this instance on top of <see cref="Settings"/> (e.g. GatewayMode=Router)</param>
+    public GaldaRelHostFixture(Dictionary<string, string> settings) => _settings = settings;
 
     /// <summary>Main port: HTTPS (self-signed certificate)</summary>
     public int MainPort { get; } = FreeLoopbackPort();
@@ -68,7 +76,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
             UseShellExecute = false,
         };
         startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GaldaRel.dll"));
-        foreach (var (key, value) in Settings())
+        foreach (var (key, value) in Settings().Concat(_settings))
         {
             startInfo.ArgumentList.Add($"--{key}={value}");
         }
@@ -151,13 +159,4 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
         listener.Stop();
         return port;
     }
-}
-
-/// <summary>
-/// Test classes marked [Collection(GaldaRelHostCollection.Name)] share one running program
-/// </summary>
-[CollectionDefinition(Name)]
-public sealed class GaldaRelHostCollection : ICollectionFixture<GaldaRelHostFixture>
-{
-    public const string Name = "GaldaRel host";
 }

@@ -8,7 +8,7 @@ namespace GaldaRel.Tests.Support;
 
 /// <summary>
 /// Runs the stand-ins of the outside hosts (stubs/HostStandIns) in-process, once for all tests of the collection
-/// <see cref="StandInsCollection.Name"/>. The stand-ins own fixed loopback ports, so only this collection may start them.
+/// <see cref="SystemCollection.Name"/>. The stand-ins own fixed loopback ports, so only that collection may start them.
 /// </summary>
 public sealed class StandInsFixture : IAsyncLifetime
 {
@@ -35,10 +35,4 @@ public sealed class StandInsFixture : IAsyncLifetime
         await App.StopAsync();
         await App.DisposeAsync();
     }
-}
-
-[CollectionDefinition(Name)]
-public sealed class StandInsCollection : ICollectionFixture<StandInsFixture>
-{
-    public const string Name = "StandIns";
 }
