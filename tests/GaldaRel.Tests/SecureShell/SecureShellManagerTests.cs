@@ -1,69 +1,71 @@
+using DALDANEX.SecureShell.Classes;
+using DALDANEX.SecureShell.Enumerations;
 using DALDANEX.SecureShell.Extensions;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Logging;
 using Xunit;
 
 namespace GaldaRel.Tests.SecureShell;
 
-public class SecureShellManagerTests
+/// <summary>
+/// The four processes of the program's settings (stand-in scripts) run through SecureShellManager, Local and over SSH.
+/// </summary>
+public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<OpenSshServerFixture>
 {
-    private static ServiceProvider CreateProvider()
-    {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["SecureShell:KeyPath"] = "Keys",
-            ["SecureShell:DefaultHost"] = "vpn",
-            ["SecureShell:Hosts:0:Id"] = "vpn",
-            ["SecureShell:Hosts:0:Hostname"] = "127.0.0.1",
-            ["SecureShell:Hosts:0:Username"] = "hconnect",
-            ["SecureShell:Hosts:0:AuthMethod"] = "PublicKey",
-            ["SecureShell:Hosts:0:KeyName"] = "vpn",
-            ["SecureShell:ExecuteProcessOptions:0:Process"] = "Shell",
-            ["SecureShell:ExecuteProcessOptions:0:Command"] = "/bin/sh -c",
-            ["SecureShell:ExecuteProcessOptions:0:ExecuteProcess"] = "Local",
-        }).Build();
-
-        return new ServiceCollection()
-            .AddSingleton<IConfiguration>(configuration)
-            .AddLogging()
-            .UseSecureShellManager()
-            .BuildServiceProvider();
-    }
-
-    [Theory]
-    [InlineData("echo \"out-$0\"", 0, true, "out-a b $HOME")]
-    [InlineData("echo \"out-$0\"; echo failed >&2; exit 3", 3, false, "out-a b $HOME\nfailed")]
-    public async Task LocalProcessReturnsExitCodeAndOutput(string script, int exitCode, bool success, string output)
-    {
-        using var provider = CreateProvider();
-
-        var result = await provider.SecureShellManager()
-            .CreateProcess("shell")
-            .WithProcessDescription("Test shell")
-            .WithArguments(script, "a b $HOME")
+    private static Task<ExecuteProcessResult> Run(IServiceProvider provider, string process, params object[] arguments) =>
+        provider.SecureShellManager()
+            .CreateProcess(process)
+            .WithProcessDescription(process)
+            .WithArguments(arguments)
             .WithCorrelationInformation("test")
             .ExecuteAsync();
-        result.LogResult(provider.GetRequiredService<ILogger<SecureShellManagerTests>>());
 
-        Assert.Equal(success, result.Success);
-        Assert.Equal(exitCode, result.ExitCode);
-        Assert.Equal(output, result.ProcessOutputConsole.Replace(Environment.NewLine, "\n"));
-        Assert.Equal(success, string.IsNullOrEmpty(result.Error));
+    [Theory]
+    [InlineData(SecureShellExecuteProcessType.Local)]
+    [InlineData(SecureShellExecuteProcessType.SecureShell)]
+    public async Task ProcessesRunTheirScriptsAndReturnExitCodeAndOutput(SecureShellExecuteProcessType mode)
+    {
+        using var provider = sshd.CreateProvider(mode);
+        var user = $"{Guid.NewGuid():N}.{mode}@galdarel.local";
+        var id = user.Replace('.', '-');
+        var entry = Path.Combine(AppContext.BaseDirectory, "scripts", "state", "proxies", id);
+        const string password = "pa ss\"$HOME`x\\";
+
+        var created = await Run(provider, "CreateHomematicRemoteProxy", id, user, "127.0.0.2", password);
+        Assert.True(created.Success, created.Error);
+        Assert.Equal(0, created.ExitCode);
+        Assert.Equal($"Proxy entry hm_{user} -> 127.0.0.2 written", created.ProcessOutputConsole);
+        Assert.Equal($"{user}:{password}\n", File.ReadAllText(entry + ".htpasswd"));
+        Assert.Contains("proxy_pass http://127.0.0.2/;", File.ReadAllText(entry + ".conf"));
+
+        var reset = await Run(provider, "ResetProxy", id, user, "new");
+        Assert.Equal((0, $"Proxy entry hm_{user} reset"), (reset.ExitCode, reset.ProcessOutputConsole));
+        Assert.Equal($"{user}:new\n", File.ReadAllText(entry + ".htpasswd"));
+
+        var removed = await Run(provider, "RemoveProxy", user, id);
+        Assert.Equal((0, $"Proxy entry hm_{user} removed"), (removed.ExitCode, removed.ProcessOutputConsole));
+        Assert.False(File.Exists(entry + ".conf"));
+
+        var revoked = await Run(provider, "RevokeClient", user);
+        Assert.Equal((0, $"Client {user} revoked"), (revoked.ExitCode, revoked.ProcessOutputConsole));
+        Assert.Contains(user, File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "scripts", "state", "openvpn", "revoked.txt")));
+
+        var failed = await Run(provider, "RevokeClient", user);
+        Assert.False(failed.Success);
+        Assert.Equal(1, failed.ExitCode);
+        Assert.Contains($"Client {user} is revoked already", failed.ProcessOutputConsole + failed.ProcessErrorConsole);
     }
 
     [Fact]
-    public async Task UnknownProcessGivesFailedResult()
+    public async Task ProcessMissingFromTheSettingsFails()
     {
-        using var provider = CreateProvider();
+        using var provider = sshd.CreateProvider(SecureShellExecuteProcessType.SecureShell);
 
-        var result = await provider.SecureShellManager()
-            .CreateProcess("RevokeClient")
-            .WithArguments("user")
-            .ExecuteAsync();
+        var descriptor = provider.SecureShellManager().CreateProcess("CreateNginxProxy");
+        var result = await descriptor.WithArguments("user").ExecuteAsync();
 
+        Assert.Contains("'CreateNginxProxy'", descriptor.InitException?.Message);
         Assert.False(result.Success);
-        Assert.NotEqual(0, result.ExitCode);
+        Assert.Equal(-1, result.ExitCode);
         Assert.False(string.IsNullOrEmpty(result.Error));
     }
 }
