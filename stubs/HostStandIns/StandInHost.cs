@@ -49,6 +49,8 @@ public static class StandInHost
         builder.Services.AddSingleton(ccu);
 
         IStandIn[] standIns = [ccu, new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway"))];
+        standIns = [.. standIns, new Backend.BackendStandIn(builder.Configuration.GetSection("StandIns:Backend"))];
+        standIns = [.. standIns, new OpenVpnAdmin.OpenVpnAdminStandIn(builder.Configuration.GetSection("StandIns:OpenVpnAdmin"))];
 
         builder.WebHost.ConfigureKestrel(kestrel =>
         {

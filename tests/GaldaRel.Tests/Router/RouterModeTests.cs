@@ -1,0 +1,94 @@
+using System.Net;
+using System.Net.Sockets;
+using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
+using GaldaRel.Tests.Support;
+using Xunit;
+
+namespace GaldaRel.Tests.Router;
+
+/// <summary>
+/// The program in router mode; the OpenVPN server's requests are allowed from 127.0.0.4.
+/// </summary>
+public sealed class RouterGateway : IAsyncLifetime
+{
+    public const string SourceAddress = "127.0.0.4";
+
+    public GaldaRelHostFixture Host { get; } = new(new() { ["GatewayMode"] = "Router", ["Router:OpenVpnServerSourceAddress"] = SourceAddress });
+
+    public Task InitializeAsync() => Host.InitializeAsync();
+
+    public async Task DisposeAsync()
+    {
+        await Host.DisposeAsync();
+        var client = Path.Combine(AppContext.BaseDirectory, "ConnectedClients", RouterModeTests.Username);
+        if (Directory.Exists(client))
+        {
+            Directory.Delete(client, recursive: true);
+        }
+    }
+}
+
+[Collection(SystemCollection.Name)]
+public class RouterModeTests(SystemFixture system, RouterGateway router) : IClassFixture<RouterGateway>
+{
+    internal const string Username = "router-client@galdarel.local";
+
+    [Fact]
+    public async Task RouterAnswersPing()
+    {
+        using var response = await router.Host.Main.GetAsync("/State/Ping");
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+    }
+
+    [Fact]
+    public async Task ClientsOfTheOpenVpnInventoryAreInitializedWhenConnectedAndRemovedWhenDisconnected()
+    {
+        var standIns = system.StandIns;
+        Assert.NotEmpty(await BackendRecords.WaitForAsync(standIns, "InitialVpnClientInventory", _ => true));
+        using var openVpn = new HttpClient { BaseAddress = new Uri(BackendRecords.Url(standIns, "OpenVpnAdmin")) };
+        using var openVpnServer = SourceClient(RouterGateway.SourceAddress, router.Host.MainPort);
+
+        (await openVpn.PostAsync($"/standin/clients/connect?username={Username}&virtualIpAddress={standIns.CcuHost}", null)).EnsureSuccessStatusCode();
+        (await openVpnServer.GetAsync("/Homematic/UpdateOpenVpnClients")).EnsureSuccessStatusCode();
+        (await openVpnServer.GetAsync("/Homematic/UpdateClients")).EnsureSuccessStatusCode();
+
+        Assert.True(await BackendRecords.StateReportedAsync(standIns, Username, HomematicStatusEnum.Available), router.Host.Output);
+        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "UpdateVpnClientInventory", _ => true),
+                        body => BackendRecords.Names(body, Username, "State", (int)VpnClientState.Connected));
+        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "InitialOpenVpnClientInventory", _ => true),
+                        body => BackendRecords.Names(body, Username, "State", (int)VpnClientState.Connecting));
+        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "ClientConfiguration", _ => true), body => (string?)body == Username);
+        Assert.Contains(standIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
+
+        (await openVpn.PostAsync($"/standin/clients/disconnect?username={Username}", null)).EnsureSuccessStatusCode();
+        (await openVpnServer.GetAsync("/Homematic/UpdateClients")).EnsureSuccessStatusCode();
+
+        Assert.True(await BackendRecords.StateReportedAsync(standIns, Username, HomematicStatusEnum.Disconnected), router.Host.Output);
+        for (var i = 0; i < 40 && standIns.Ccu.Callbacks["BidCos-RF"].Values.Any(id => id.Contains(Username)); i++)
+        {
+            await Task.Delay(250);
+        }
+
+        Assert.DoesNotContain(standIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
+        Assert.False(File.Exists(Path.Combine(AppContext.BaseDirectory, "ConnectedClients", Username, "appsettings.json")));
+    }
+
+    /// <summary>
+    /// A client of the program's main port whose requests come from the given loopback address.
+    /// </summary>
+    private static HttpClient SourceClient(string sourceAddress, int port) => new(new SocketsHttpHandler
+    {
+        SslOptions = { RemoteCertificateValidationCallback = (_, _, _, _) => true },
+        ConnectCallback = async (context, cancellationToken) =>
+        {
+            var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            socket.Bind(new IPEndPoint(IPAddress.Parse(sourceAddress), 0));
+            await socket.ConnectAsync(context.DnsEndPoint, cancellationToken);
+            return new NetworkStream(socket, ownsSocket: true);
+        }
+    })
+    {
+        BaseAddress = new Uri($"https://127.0.0.1:{port}")
+    };
+}
