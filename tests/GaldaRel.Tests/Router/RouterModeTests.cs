@@ -20,10 +20,15 @@ public sealed class RouterGateway : IAsyncLifetime
     public async Task DisposeAsync()
     {
         await Host.DisposeAsync();
-        var client = Path.Combine(AppContext.BaseDirectory, "ConnectedClients", RouterModeTests.Username);
-        if (Directory.Exists(client))
+        var clients = Path.Combine(AppContext.BaseDirectory, "ConnectedClients");
+        if (Directory.Exists(Path.Combine(clients, RouterModeTests.Username)))
         {
-            Directory.Delete(client, recursive: true);
+            Directory.Delete(Path.Combine(clients, RouterModeTests.Username), recursive: true);
+        }
+
+        if (Directory.Exists(clients) && !Directory.EnumerateFileSystemEntries(clients).Any())
+        {
+            Directory.Delete(clients);
         }
     }
 }
