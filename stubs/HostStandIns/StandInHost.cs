@@ -48,7 +48,7 @@ public static class StandInHost
         var ccu = new CcuStandIn(builder.Configuration.GetSection("StandIns:Ccu"));
         builder.Services.AddSingleton(ccu);
 
-        IStandIn[] standIns = [ccu, new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway"))];
+        IStandIn[] standIns = [ccu, new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway")), new Pushover.PushoverStandIn(builder.Configuration.GetSection("StandIns:Pushover")), new Ifttt.IftttStandIn(builder.Configuration.GetSection("StandIns:Ifttt"))];
 
         builder.WebHost.ConfigureKestrel(kestrel =>
         {

@@ -8,7 +8,8 @@
 //   any other script gives no output. Like Rega, every answer ends with the <xml><exec>…</exec>…</xml> trailer;
 // - the XML-RPC interfaces on RpcPorts (BidCos-RF 2001, BidCos-Wired 2000, HmIP-RF 2010, VirtualDevices 9292, HVL 8301):
 //   init (records callback URL and interface id; an empty id removes the URL), listDevices, ping (answers, then posts
-//   the PONG event), system.listMethods;
+//   the PONG event), system.listMethods; an interface named in RpcCredentials answers 401 to requests without its
+//   basic credentials, as a CCU with authentication enabled;
 // - POST /standin/press?address=LEQ0000005:1&key=PRESS_SHORT on XmlApiPort: simulates a button press.
 // Every value stored through statechange.cgi, and every press, is posted as XML-RPC event(interfaceId, address, key,
 // value) to each callback registered by init on the interface of the device.
@@ -92,6 +93,11 @@ public sealed class CcuStandIn : IStandIn
     /// The callbacks registered by init: interface name -> (callback URL -> interface id).
     /// </summary>
     public ConcurrentDictionary<string, ConcurrentDictionary<string, string>> Callbacks { get; } = new();
+
+    /// <summary>
+    /// The XML-RPC interfaces that require authentication: interface name -> basic credentials ("user:password").
+    /// </summary>
+    public ConcurrentDictionary<string, string> RpcCredentials { get; } = new();
 
     /// <summary>
     /// The registered XML-API tokens: token -> description.
@@ -424,6 +430,12 @@ public sealed class CcuStandIn : IStandIn
 
     private async Task<IResult> XmlRpc(HttpContext context, string interfaceName)
     {
+        if (RpcCredentials.TryGetValue(interfaceName, out var credentials)
+            && context.Request.Headers.Authorization.ToString() != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(credentials)))
+        {
+            return Results.Unauthorized();
+        }
+
         var body = await new StreamReader(context.Request.Body, Encoding.UTF8).ReadToEndAsync();
         string methodName;
         List<string?> parameters;

@@ -36,6 +36,12 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
     /// <summary>BIN-RPC port (Network:RpcPorts[1])</summary>
     public int BinRpcPort { get; } = FreeLoopbackPort();
 
+    /// <summary>
+    /// Environment variables of the program's process on top of the test process's (for settings the program reads from
+    /// the environment only, e.g. DebugSettings__Addresses__0)
+    /// </summary>
+    public Dictionary<string, string> EnvironmentVariables { get; } = new();
+
     /// <summary>Client of the main port, certificate validation off</summary>
     public HttpClient Main { get; private set; } = default!;
 
@@ -81,6 +87,10 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
             startInfo.ArgumentList.Add($"--{key}={value}");
         }
         startInfo.Environment["ASPNETCORE_ENVIRONMENT"] = "Test";
+        foreach (var (key, value) in EnvironmentVariables)
+        {
+            startInfo.Environment[key] = value;
+        }
 
         _process = new Process { StartInfo = startInfo };
         _process.OutputDataReceived += (_, e) => AppendOutput(e.Data);

@@ -1,0 +1,261 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using GaldaRel.Tests.Support;
+using GaldaRel.XmlRpc;
+using HostStandIns.Ccu;
+using Xunit;
+
+namespace GaldaRel.Tests.Rpc;
+
+/// <summary>
+/// A self-hosted program whose CCU events are counted (XML-RPC handler stats), with the key LEQ0000005:1 configured as
+/// doorbell and as Homematic event "Klingel" that notifies Pushover and IFTTT.
+/// </summary>
+public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
+{
+    private const string Doorbell = "Configuration:ConfigurationDoorbellEventsOptions:0:";
+    private const string HomematicEvent = "Configuration:ConfigurationHomematicEventsOptions:0:";
+    private const string PushoverKeys = "Configuration:ConfigurationPushoverApiKeysOptions:0:";
+    private const string Pushover = "Configuration:ConfigurationPushoverEventsOptions:0:";
+    private const string IftttKeys = "Configuration:ConfigurationIftttApiKeysOptions:0:";
+    private const string Ifttt = "Configuration:ConfigurationIftttEventsOptions:0:";
+
+    public GaldaRelHostFixture Gateway { get; } = new(new()
+    {
+        ["XmlRpcMessageHandler:EnableStats"] = "true",
+        [Doorbell + "DoorbellId"] = "1", [Doorbell + "DoorbellName"] = "Haustür",
+        [Doorbell + "DatapointAddress"] = "LEQ0000005:1", [Doorbell + "DatapointType"] = "PRESS_SHORT",
+        [HomematicEvent + "Eventname"] = "Klingel", [HomematicEvent + "Address"] = "LEQ0000005:1", [HomematicEvent + "Datapoint"] = "PRESS_SHORT",
+        [HomematicEvent + "ParameterType"] = "boolean", [HomematicEvent + "ParameterValue"] = "#",
+        [PushoverKeys + "Description"] = "Familie", [PushoverKeys + "ApplicationApiToken"] = "rpc-app-token", [PushoverKeys + "UserKey"] = "rpc-user-key",
+        [Pushover + "HomematicEventname"] = "Klingel", [Pushover + "PushoverApiKey"] = "Familie", [Pushover + "Title"] = "Haustür",
+        [Pushover + "Message"] = "Es klingelt",
+        [IftttKeys + "Description"] = "Maker", [IftttKeys + "ApiKey"] = "rpc-ifttt-key",
+        [Ifttt + "HomematicEventname"] = "Klingel", [Ifttt + "IftttApiKey"] = "Maker", [Ifttt + "IftttEventname"] = "doorbell",
+        [Ifttt + "EventParameter1"] = "Haustür",
+    });
+
+    public async Task InitializeAsync()
+    {
+        await Gateway.InitializeAsync();
+        await RpcEventTests.WaitForOutputAsync(Gateway, 0, "Finished DeviceDiscovery successfully");
+    }
+
+    public async Task DisposeAsync()
+    {
+        await Gateway.DisposeAsync();
+        RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, Gateway);
+    }
+}
+
+/// <summary>
+/// Job 5: CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler. No Alexa token can enter the running
+/// program's token cache yet (AccessToken/Alexa/Eventgateway comes with issue 10), so a ChangeReport is followed up to
+/// the report stage: the event counts as handled (HandledDocuments) when it reached the reportable Alexa devices, and the
+/// DoorbellPress up to the send that stops at the missing token.
+/// </summary>
+[Collection(SystemCollection.Name)]
+public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IClassFixture<RpcGatewayFixture>
+{
+    private const string RfInterfaceId = "HConnect-BidCos-RF-selfhosted@galdarel.local@127.0.0.2";
+    private const string StatsLine = "XmlRpc message handler stats: ";
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+
+    private readonly GaldaRelHostFixture gateway = fixture.Gateway;
+
+    private CcuStandIn Ccu => system.StandIns.Ccu;
+
+    [Theory]
+    [InlineData(1011, "true")]
+    [InlineData(1031, "0.5")]
+    [InlineData(1052, "22.5")]
+    public async Task InitRegistersCallbackAndSwitchOnCcuIsHandledForChangeReport(int iseId, string value)
+    {
+        Assert.Equal(RfInterfaceId, Ccu.Callbacks["BidCos-RF"][$"http://127.0.0.1:{gateway.RpcPort}/Homematic/XmlRpc/BidCosRf"]);
+
+        var mark = gateway.Output.Length;
+        using var http = new HttpClient();
+        (await http.GetAsync($"http://{system.StandIns.CcuHost}:{Ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id={iseId}&new_value={value}")).EnsureSuccessStatusCode();
+
+        Assert.Equal((1, 1), await ProcessedAsync(gateway, mark, 1));
+    }
+
+    [Fact]
+    public async Task KeyPressGivesDoorbellPressAndConfiguredPushoverAndIftttNotifications()
+    {
+        var mark = gateway.Output.Length;
+        Assert.True(await Ccu.PressAsync("LEQ0000005:1", "PRESS_SHORT") > 0);
+        await ProcessedAsync(gateway, mark, 1);
+
+        var output = gateway.Output[mark..];
+        Assert.Contains("[Haustür] Sending doorbell event", output);
+        Assert.Contains("[DoorbellPressEvent] Unable to send event for 'HCDESD_1@selfhosted@galdarel.local.0'. Authentication failed: NotFound", output);
+
+        using var http = new HttpClient();
+        var message = JsonNode.Parse(await http.GetStringAsync("http://127.0.0.1:9103/standin/messages"))!.AsArray()
+                              .Single(m => (string?)m!["fields"]!["token"] == "rpc-app-token")!;
+        Assert.Equal((200, "rpc-user-key", "Es klingelt", "Haustür"),
+                     ((int)message["status"]!, (string?)message["fields"]!["user"], (string?)message["fields"]!["message"], (string?)message["fields"]!["title"]));
+        var trigger = JsonNode.Parse(await http.GetStringAsync("http://127.0.0.1:9104/standin/triggers"))!.AsArray()
+                              .Single(t => (string?)t!["key"] == "rpc-ifttt-key")!;
+        Assert.Equal(("doorbell", "Haustür"), ((string?)trigger["eventName"], (string?)trigger["value1"]));
+    }
+
+    [Fact]
+    public async Task MulticallGivesOneReportPerReportableChangedValue()
+    {
+        var mark = gateway.Output.Length;
+        var calls = EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.15</double>")
+                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.35</double>")
+                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.35</double>") // same value again: skipped
+                    + EventStruct(RfInterfaceId, "LEQ0000003:4", "SET_TEMPERATURE", "<double>18.5</double>")
+                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "WORKING", "<boolean>1</boolean>"); // no reported key
+
+        using var response = await PostXmlRpcAsync(gateway, "BidCosRf",
+            $"<methodCall><methodName>system.multicall</methodName><params><param><value><array><data>{calls}</data></array></value></param></params></methodCall>");
+
+        Assert.Contains("<methodResponse>", await response.Content.ReadAsStringAsync());
+        Assert.Equal((1, 3), await ProcessedAsync(gateway, mark, 1));
+    }
+
+    [Fact]
+    public async Task BinRpcMulticallRoundTripsThroughReaderAndWriterAndIsHandled()
+    {
+        var mark = gateway.Output.Length;
+        var request = new BinRpcRequest(string.Empty)
+        {
+            Method = "system.multicall",
+            Parameters = [new List<object> { BinRpcEvent("LEQ0000004:1", "LEVEL", 0.75), BinRpcEvent("LEQ0000003:4", "SET_TEMPERATURE", 20.5) }]
+        };
+
+        using var client = new TcpClient();
+        await client.ConnectAsync(IPAddress.Loopback, gateway.BinRpcPort);
+        var stream = client.GetStream();
+        var converter = new BinRpcMessageConverter();
+        using (var writer = new BinRpcMessageWriter(stream, true))
+        {
+            converter.Convert(new BinRpcMessageReader(request), writer);
+        }
+
+        var builder = new BinRpcMessageBuilder(string.Empty);
+        converter.Convert(new BinRpcBinaryMessageReader(stream), builder);
+
+        var response = Assert.IsType<BinRpcResponse>(builder.Result);
+        Assert.False(response.IsFault);
+        Assert.Equal(2, Assert.IsAssignableFrom<IEnumerable<object>>(response.Result).Count());
+        Assert.Equal((1, 2), await ProcessedAsync(gateway, mark, 1));
+    }
+
+    [Fact]
+    public async Task EventOfUnknownInterfaceOrUninitialisedClientIsDropped()
+    {
+        const string hvlInterfaceId = "HConnect-HVL-selfhosted@galdarel.local@127.0.0.2";
+        var other = new GaldaRelHostFixture(new() { ["XmlRpcMessageHandler:EnableStats"] = "true" })
+        {
+            EnvironmentVariables = { ["DebugSettings__Addresses__0"] = "LEQ0000004" }
+        };
+
+        try
+        {
+            // The CCU requires authentication on HVL: the program's init is refused and that client stays uninitialised.
+            Ccu.RpcCredentials["HVL"] = "Admin:ccu-secret";
+            try
+            {
+                await other.InitializeAsync();
+                await WaitForOutputAsync(other, 0, "Interface: Hvl ==> Initialized: False/Unauthorized: True");
+            }
+            finally
+            {
+                Ccu.RpcCredentials.TryRemove("HVL", out _);
+            }
+
+            var mark = other.Output.Length;
+            (await PostXmlRpcAsync(other, "Foo", EventCall(RfInterfaceId))).Dispose();
+            (await PostXmlRpcAsync(other, "BidCosRf", EventCall("HConnect-Unknown"))).Dispose();
+            (await PostXmlRpcAsync(other, "Hvl", EventCall(hvlInterfaceId))).Dispose();
+
+            Assert.Equal((2, 0), await ProcessedAsync(other, mark, 2));
+            var output = other.Output[mark..];
+            Assert.Contains("Received invalid rpc event for interface of type 'Unknown'", output);
+            Assert.Contains("there is no initialized xmlrpc client available", output);
+            Assert.Contains("HConnect-Unknown ==> [LEQ0000004:1] LEVEL", output);
+            Assert.Contains($"{hvlInterfaceId} ==> [LEQ0000004:1] LEVEL", output);
+        }
+        finally
+        {
+            await other.DisposeAsync();
+            ForgetCallbacks(Ccu, other);
+        }
+
+        static string EventCall(string interfaceId)
+            => "<methodCall><methodName>event</methodName><params>"
+               + $"<param><value>{interfaceId}</value></param><param><value>LEQ0000004:1</value></param>"
+               + "<param><value>LEVEL</value></param><param><value><double>0.2</double></value></param></params></methodCall>";
+    }
+
+    /// <summary>
+    /// Waits until the program wrote the text after the output position.
+    /// </summary>
+    internal static async Task WaitForOutputAsync(GaldaRelHostFixture host, int mark, string text)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        while (!host.Output[mark..].Contains(text, StringComparison.Ordinal))
+        {
+            Assert.True(stopwatch.Elapsed < Timeout, $"'{text}' not written:\n{host.Output}");
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>
+    /// Removes the callbacks a program registered on the CCU stand-in.
+    /// </summary>
+    internal static void ForgetCallbacks(CcuStandIn ccu, GaldaRelHostFixture host)
+    {
+        foreach (var callbacks in ccu.Callbacks.Values)
+        {
+            foreach (var url in callbacks.Keys.Where(u => u.Contains($":{host.RpcPort}/")))
+            {
+                callbacks.TryRemove(url, out _);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Sums the queued documents and the handled events of the XML-RPC handler stats written after the output position,
+    /// once at least the given number of documents was processed.
+    /// </summary>
+    private static async Task<(int Documents, int Handled)> ProcessedAsync(GaldaRelHostFixture host, int mark, int documents)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        while (true)
+        {
+            var stats = host.Output[mark..].Split('\n')
+                            .Where(line => line.Contains(StatsLine, StringComparison.Ordinal))
+                            .Select(line => JsonNode.Parse(line[line.IndexOf('{')..(line.LastIndexOf('}') + 1)])!)
+                            .ToList();
+            var processed = (Documents: stats.Sum(s => (int)s["TotalNumberOfEvents"]!),
+                             Handled: stats.Sum(s => s["ParallelProcessStats"]!.AsArray().Sum(p => (int)p!["HandledDocuments"]!)));
+            if (processed.Documents >= documents)
+            {
+                return processed;
+            }
+
+            Assert.True(stopwatch.Elapsed < Timeout, $"{documents} documents not processed:\n{host.Output}");
+            await Task.Delay(100);
+        }
+    }
+
+    private static Task<HttpResponseMessage> PostXmlRpcAsync(GaldaRelHostFixture host, string interfaceType, string methodCall)
+        => host.Rpc.PostAsync($"/Homematic/XmlRpc/{interfaceType}", new StringContent($"<?xml version=\"1.0\"?>{methodCall}", Encoding.UTF8, "text/xml"));
+
+    private static string EventStruct(string interfaceId, string address, string key, string typedValue)
+        => "<value><struct><member><name>methodName</name><value>event</value></member><member><name>params</name><value><array><data>"
+           + $"<value>{interfaceId}</value><value>{address}</value><value>{key}</value><value>{typedValue}</value>"
+           + "</data></array></value></member></struct></value>";
+
+    private static Dictionary<string, object> BinRpcEvent(string address, string key, object value)
+        => new() { ["methodName"] = "event", ["params"] = new List<object> { RfInterfaceId, address, key, value } };
+}
