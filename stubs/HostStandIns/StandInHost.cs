@@ -48,9 +48,15 @@ public static class StandInHost
         var ccu = new CcuStandIn(builder.Configuration.GetSection("StandIns:Ccu"));
         builder.Services.AddSingleton(ccu);
 
-        IStandIn[] standIns = [ccu, new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway"))];
-        standIns = [.. standIns, new Backend.BackendStandIn(builder.Configuration.GetSection("StandIns:Backend"))];
-        standIns = [.. standIns, new OpenVpnAdmin.OpenVpnAdminStandIn(builder.Configuration.GetSection("StandIns:OpenVpnAdmin"))];
+        IStandIn[] standIns =
+        [
+            ccu,
+            new AlexaEventGateway.AlexaEventGatewayStandIn(builder.Configuration.GetSection("StandIns:AlexaEventGateway")),
+            new Backend.BackendStandIn(builder.Configuration.GetSection("StandIns:Backend")),
+            new OpenVpnAdmin.OpenVpnAdminStandIn(builder.Configuration.GetSection("StandIns:OpenVpnAdmin")),
+            new Pushover.PushoverStandIn(builder.Configuration.GetSection("StandIns:Pushover")),
+            new Ifttt.IftttStandIn(builder.Configuration.GetSection("StandIns:Ifttt")),
+        ];
 
         builder.WebHost.ConfigureKestrel(kestrel =>
         {
