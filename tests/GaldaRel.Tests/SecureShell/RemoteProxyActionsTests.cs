@@ -1,9 +1,6 @@
-using System.Text;
-using DALDANEX.Encryption;
 using GaldaRel.Models.Controller;
 using GaldaRel.Tests.Support;
 using Microsoft.Extensions.Configuration;
-using Newtonsoft.Json;
 using Xunit;
 
 namespace GaldaRel.Tests.SecureShell;
@@ -14,20 +11,9 @@ namespace GaldaRel.Tests.SecureShell;
 [Collection(SystemCollection.Name)]
 public class RemoteProxyActionsTests(SystemFixture system)
 {
-    private static readonly IConfiguration Settings =
-        new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
+    private static IConfiguration Settings => EncryptedRequests.Settings;
 
-    private static readonly string Key = Settings["Encryption:TransferObjectKey"]!;
-
-    private async Task<TResult> PostAsync<TResult>(string action, object model)
-    {
-        var request = EncryptedTransferObject.Encrypt(model, Key, Settings["Configuration:Username"]);
-        using var response = await system.Gateway.Main.PostAsync("/Homematic/" + action,
-            new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"));
-        var body = await response.Content.ReadAsStringAsync();
-        Assert.True(response.IsSuccessStatusCode, $"{action}: {response.StatusCode} {body}");
-        return JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt<TResult>(Key);
-    }
+    private Task<TResult> PostAsync<TResult>(string action, object model) => system.Gateway.PostEncryptedAsync<TResult>(action, model);
 
     [Fact]
     public async Task ProxyAndVpnUserActionsRunTheirProcesses()
