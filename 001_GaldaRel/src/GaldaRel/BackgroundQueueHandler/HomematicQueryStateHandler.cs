@@ -12,6 +12,7 @@ using GaldaRel.Models.ClientLog;
 using GaldaRel.Models.Controller;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GaldaRel.BackgroundQueueHandler;
@@ -67,7 +68,8 @@ public class HomematicQueryStateHandler : IHomematicQueryStateHandler
             return;
         }
 
-        var properties = JObject.Parse(stateReport)["context"]?["properties"]?.ToObject<List<AlexaResponseReportProperties>>();
+        // the response text keeps its ISO timeOfSample (JObject.Parse would turn it into a DateTime and back into a culture text)
+        var properties = JsonConvert.DeserializeObject<JObject>(stateReport, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })?["context"]?["properties"]?.ToObject<List<AlexaResponseReportProperties>>();
         if (properties == null)
         {
             Logger.LogWarning("QueryState of '{ApplianceId}@{Account}' failed: {Result}", Model.ApplianceId, Model.AccountName, stateReport);

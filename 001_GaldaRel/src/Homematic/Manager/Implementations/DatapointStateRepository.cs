@@ -121,7 +121,7 @@ namespace GaldaRel.Homematic.Manager.Implementations
                     break;
                 case StateValueType.Double:
                     stringValue = value.Replace('.', ',');
-                    parseSuccess = double.TryParse(stringValue, out double doubleValue);
+                    parseSuccess = double.TryParse(stringValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.GetCultureInfo("de-DE"), out double doubleValue);
                     datapointObject.Value = parseSuccess ? doubleValue.ToString(CultureInfo.InvariantCulture) : value;
                     Logger.Log(logLevel, "Updated Datapoint (double) {DatapointName} = {DatapointObjectValue}", datapointNameToLog, datapointObject.Value);
                     break;
