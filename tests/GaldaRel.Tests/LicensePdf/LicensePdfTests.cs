@@ -1,7 +1,7 @@
 using GaldaRel.Tests.Support;
 using Xunit;
 
-namespace GaldaRel.Tests.State;
+namespace GaldaRel.Tests.LicensePdf;
 
 /// <summary>
 /// GET /State/GenerateLicensePdf runs the licence PDF command (fixed path /bin/createLicensePdf.sh, here the stand-in
