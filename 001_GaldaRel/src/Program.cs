@@ -23,7 +23,8 @@ var builder = DaldanexWebHostBuilder.CreateBuilder(args)
     .AddSerilog()
     .UseCertificate(out _)
     .WithApplicationAliveService<ApplicationAliveParts>()
-    .AddControllers();
+    .AddControllers()
+    .AddJwtBearerAuthentication("TokenSecurity", useCookies: false);
 
 // API clients and the libraries first: UseAutoRegistration scans the loaded assemblies only
 builder.Services

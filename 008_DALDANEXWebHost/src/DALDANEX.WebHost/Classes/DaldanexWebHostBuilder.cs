@@ -215,6 +215,7 @@ public class DaldanexWebHostBuilder
         SecurityToken securitytoken,
         TokenValidationParameters validationparameters)
     {
+        if (securitytoken is Microsoft.IdentityModel.JsonWebTokens.JsonWebToken jsonwebtoken) securitytoken = new JwtSecurityToken(jsonwebtoken.EncodedToken);
         if (securitytoken is not JwtSecurityToken jwtsecuritytoken)
         {
             var logger = WebHostActivatedFeatures.ApplicationLogger;

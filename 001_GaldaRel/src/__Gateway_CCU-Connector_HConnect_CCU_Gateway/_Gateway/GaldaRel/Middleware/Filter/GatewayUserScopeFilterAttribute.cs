@@ -42,7 +42,7 @@ namespace GaldaRel.Middleware.Filter
 
             scope.InitializeGatewayValue();
 
-            if (scope.Gateway == null)
+            if (scope.GatewayCheckOnly == null)
             {
                 context.Result = new NotFoundObjectResult($"Die Homematic CCU Zentrale des Benutzers '{username}' ist zur Zeit nicht verbunden");
             }            
