@@ -1,73 +1,20 @@
-using System.Diagnostics;
 using System.Net;
 using System.Net.Http.Headers;
-using System.Reflection;
 using System.Text;
-using System.Text.Json.Nodes;
-using DALDANEX.ApiClient.Extensions;
 using DALDANEX.GaldaRel.ApiClient.Enumerations;
-using DALDANEX.GaldaRel.ApiClient.Extensions;
 using DALDANEX.GaldaRel.ApiClient.Interfaces;
 using DALDANEX.GaldaRel.ApiClient.Models;
 using DALDANEX.Homematic.ApiClient.Enumerations;
-using DALDANEX.WebHost.Classes;
 using GaldaRel.Tests.Rpc;
 using GaldaRel.Tests.Support;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace GaldaRel.Tests.GatewayApi;
 
-/// <summary>
-/// The project's own GatewayApiClient (006) against the started program, with a token of the program's token code (008
-/// TokenService, the configured TokenSecurity secret). The test's default HttpClient trusts the program's self-signed
-/// certificate (Reconnect uses the client's own trusted HttpClient).
-/// </summary>
-public sealed class GatewayApiClientFixture : IDisposable
-{
-    private readonly ServiceProvider _provider;
-
-    public GatewayApiClientFixture()
-    {
-        var configuration = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory)
-                                                      .AddJsonFile("appsettings.json").AddJsonFile("appsettings.Test.json").Build();
-        TokenSecurity.Initialize(configuration, "TokenSecurity");
-        Token = new TokenService<PortalRole>().CreateToken(Guid.NewGuid(), 30, []);
-
-        // UseApiClient registers its shared services once per process (static flags): start from a fresh state
-        foreach (var flag in typeof(ServiceCollectionExtensions).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
-                                                                 .Where(f => f.FieldType == typeof(bool)))
-        {
-            flag.SetValue(null, false);
-        }
-
-        var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(new ConfigurationBuilder().Build());
-        services.AddHttpClient(Options.DefaultName).ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
-        {
-            ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
-        });
-        _provider = services.UseGatewayApiClient().BuildServiceProvider();
-        Client = _provider.GatewayApiClient();
-    }
-
-    public enum PortalRole
-    {
-    }
-
-    public IGatewayApiClient Client { get; }
-
-    public string Token { get; }
-
-    public void Dispose() => _provider.Dispose();
-}
-
 [Collection(SystemCollection.Name)]
 public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixture) : IClassFixture<GatewayApiClientFixture>
 {
-    private const string Username = "selfhosted@galdarel.local";
-    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
+    private const string Username = GatewayApiClientFixture.Username;
 
     private readonly IGatewayApiClient _client = fixture.Client;
 
@@ -86,13 +33,13 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
     public async Task StoredEventGatewayTokenCarriesTheChangeReportOfASwitchedCcuValue()
     {
         await DiscoveredAsync();
-        var token = await StoreTokenAsync();
+        var token = await fixture.StoreTokenAsync(Gateway);
 
         var value = system.StandIns.Ccu.GetValue(1011) == "true" ? "false" : "true";
         using var http = new HttpClient();
         (await http.GetAsync($"http://{system.StandIns.CcuHost}:{system.StandIns.Ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id=1011&new_value={value}")).EnsureSuccessStatusCode();
 
-        var changeReport = (await EventsAsync(token, "ChangeReport")).Single();
+        var changeReport = (await GatewayApiClientFixture.EventsAsync(token, "ChangeReport")).Single();
         Assert.Equal(202, (int)changeReport["status"]!);
         Assert.StartsWith("LEQ0000001", (string?)changeReport["endpointId"]);
     }
@@ -101,16 +48,16 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
     public async Task ExposedDevicesAndADeletedDeviceReachTheEventGateway()
     {
         await DiscoveredAsync();
-        var token = await StoreTokenAsync();
+        var token = await fixture.StoreTokenAsync(Gateway);
 
         var exposed = await _client.ExposeDevicesAsync(Request(), "Portal");
         Assert.Equal(ExposeDevicesStatus.Success, exposed.Status);
         Assert.True(exposed.NumberOfExposedDevices > 0);
-        Assert.All(await EventsAsync(token, "AddOrUpdateReport"), e => Assert.Equal(202, (int)e["status"]!));
+        Assert.All(await GatewayApiClientFixture.EventsAsync(token, "AddOrUpdateReport"), e => Assert.Equal(202, (int)e["status"]!));
 
         var deleted = await _client.DeleteDeviceAsync(Request(), "", false, "LEQ0000001");
         Assert.Equal((DeleteDeviceRequestStatus.AllDeleted, 1), (deleted.Status, deleted.NumberOfDeletedDevices));
-        var deleteReport = (await EventsAsync(token, "DeleteReport")).Single();
+        var deleteReport = (await GatewayApiClientFixture.EventsAsync(token, "DeleteReport")).Single();
         Assert.StartsWith("LEQ0000001", (string?)deleteReport["body"]!["event"]!["payload"]!["endpoints"]![0]!["endpointId"]);
     }
 
@@ -175,38 +122,7 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
 
     private string BaseUrl => $"https://127.0.0.1:{Gateway.MainPort}";
 
-    private GatewayApiRequest Request() => GatewayApiRequest.Create().ForGatewayUrl(BaseUrl).WithAccessToken(fixture.Token).WithUserContext(Username);
+    private GatewayApiRequest Request() => fixture.Request(Gateway);
 
     private Task DiscoveredAsync() => RpcEventTests.WaitForOutputAsync(Gateway, 0, "Finished DeviceDiscovery successfully");
-
-    /// <summary>
-    /// Stores a new event gateway token of the user (valid for an hour) through the API and returns it.
-    /// </summary>
-    private async Task<string> StoreTokenAsync()
-    {
-        var token = $"gwapi-{Guid.NewGuid():N}";
-        Assert.True(await _client.UpdateAlexaEventgatewayAccessTokenAsync(Request(), Username, token, "refresh", "client", "secret", DateTime.UtcNow.AddHours(1), null));
-        return token;
-    }
-
-    /// <summary>
-    /// The events of a name the Event Gateway stand-in received with the token, once there is one.
-    /// </summary>
-    private static async Task<List<JsonNode>> EventsAsync(string token, string name)
-    {
-        using var http = new HttpClient();
-        var stopwatch = Stopwatch.StartNew();
-        while (true)
-        {
-            var events = JsonNode.Parse(await http.GetStringAsync("http://127.0.0.1:8210/standin/events"))!.AsArray()
-                                 .Where(e => (string?)e!["token"] == token && (string?)e["name"] == name).Select(e => e!).ToList();
-            if (events.Count > 0)
-            {
-                return events;
-            }
-
-            Assert.True(stopwatch.Elapsed < Timeout, $"no {name} with the token received");
-            await Task.Delay(100);
-        }
-    }
 }

@@ -1,7 +1,9 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using GaldaRel.Tests.Support;
 using GaldaRel.XmlRpc;
@@ -11,8 +13,8 @@ using Xunit;
 namespace GaldaRel.Tests.Rpc;
 
 /// <summary>
-/// A self-hosted program whose CCU events are counted (XML-RPC handler stats), with the key LEQ0000005:1 configured as
-/// doorbell and as Homematic event "Klingel" that notifies Pushover and IFTTT.
+/// A self-hosted program with the key LEQ0000005:1 configured as doorbell and as Homematic event "Klingel" that notifies
+/// Pushover and IFTTT, and the portal's GatewayApiClient that stores event gateway tokens in it.
 /// </summary>
 public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
 {
@@ -25,7 +27,6 @@ public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
 
     public GaldaRelHostFixture Gateway { get; } = new(new()
     {
-        ["XmlRpcMessageHandler:EnableStats"] = "true",
         [Doorbell + "DoorbellId"] = "1", [Doorbell + "DoorbellName"] = "Haustür",
         [Doorbell + "DatapointAddress"] = "LEQ0000005:1", [Doorbell + "DatapointType"] = "PRESS_SHORT",
         [HomematicEvent + "Eventname"] = "Klingel", [HomematicEvent + "Address"] = "LEQ0000005:1", [HomematicEvent + "Datapoint"] = "PRESS_SHORT",
@@ -38,6 +39,8 @@ public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
         [Ifttt + "EventParameter1"] = "Haustür",
     });
 
+    public GatewayApiClientFixture Api { get; } = new();
+
     public async Task InitializeAsync()
     {
         await Gateway.InitializeAsync();
@@ -48,14 +51,13 @@ public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
     {
         await Gateway.DisposeAsync();
         RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, Gateway);
+        Api.Dispose();
     }
 }
 
 /// <summary>
-/// Job 5: CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler. No Alexa token can enter the running
-/// program's token cache yet (AccessToken/Alexa/Eventgateway comes with issue 10), so a ChangeReport is followed up to
-/// the report stage: the event counts as handled (HandledDocuments) when it reached the reportable Alexa devices, and the
-/// DoorbellPress up to the send that stops at the missing token.
+/// Job 5: CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler to the Alexa Event Gateway stand-in. Each
+/// test stores its own event gateway token in the program (AccessToken/Alexa/Eventgateway) and looks only at events with it.
 /// </summary>
 [Collection(SystemCollection.Name)]
 public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IClassFixture<RpcGatewayFixture>
@@ -69,66 +71,62 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
     private CcuStandIn Ccu => system.StandIns.Ccu;
 
     [Theory]
-    [InlineData(1011, "true")]
-    [InlineData(1031, "0.5")]
-    [InlineData(1052, "22.5")]
-    public async Task InitRegistersCallbackAndSwitchOnCcuIsHandledForChangeReport(int iseId, string value)
+    [InlineData(1011, "true", "powerState", "ON")]
+    [InlineData(1031, "0.5", "brightness", "50")]
+    [InlineData(1052, "22.5", "targetSetpoint", "22.5")]
+    public async Task InitRegistersCallbackAndSwitchOnCcuGivesChangeReport(int iseId, string value, string property, string reported)
     {
         Assert.Equal(RfInterfaceId, Ccu.Callbacks["BidCos-RF"][$"http://127.0.0.1:{gateway.RpcPort}/Homematic/XmlRpc/BidCosRf"]);
+        var token = await fixture.Api.StoreTokenAsync(gateway);
 
-        var mark = gateway.Output.Length;
         using var http = new HttpClient();
         (await http.GetAsync($"http://{system.StandIns.CcuHost}:{Ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id={iseId}&new_value={value}")).EnsureSuccessStatusCode();
 
-        Assert.Equal((1, 1), await ProcessedAsync(gateway, mark, 1));
+        Assert.Contains($"{property}={reported}", Assert.Single(await ReportedAsync(token, 1)));
     }
 
     [Fact]
     public async Task KeyPressGivesDoorbellPressAndConfiguredPushoverAndIftttNotifications()
     {
-        var mark = gateway.Output.Length;
+        var token = await fixture.Api.StoreTokenAsync(gateway);
         Assert.True(await Ccu.PressAsync("LEQ0000005:1", "PRESS_SHORT") > 0);
-        await ProcessedAsync(gateway, mark, 1);
 
-        var output = gateway.Output[mark..];
-        Assert.Contains("[Haustür] Sending doorbell event", output);
-        Assert.Contains("[DoorbellPressEvent] Unable to send event for 'HCDESD_1@selfhosted@galdarel.local.0'. Authentication failed: NotFound", output);
+        var doorbell = (await GatewayApiClientFixture.EventsAsync(token, "DoorbellPress")).Single();
+        Assert.Equal((202, "HCDESD_1"), ((int)doorbell["status"]!, (string?)doorbell["endpointId"]));
 
-        using var http = new HttpClient();
-        var message = JsonNode.Parse(await http.GetStringAsync("http://127.0.0.1:9103/standin/messages"))!.AsArray()
-                              .Single(m => (string?)m!["fields"]!["token"] == "rpc-app-token")!;
+        var message = await ReceivedAsync("http://127.0.0.1:9103/standin/messages", m => (string?)m["fields"]!["token"] == "rpc-app-token");
         Assert.Equal((200, "rpc-user-key", "Es klingelt", "Haustür"),
                      ((int)message["status"]!, (string?)message["fields"]!["user"], (string?)message["fields"]!["message"], (string?)message["fields"]!["title"]));
-        var trigger = JsonNode.Parse(await http.GetStringAsync("http://127.0.0.1:9104/standin/triggers"))!.AsArray()
-                              .Single(t => (string?)t!["key"] == "rpc-ifttt-key")!;
+        var trigger = await ReceivedAsync("http://127.0.0.1:9104/standin/triggers", t => (string?)t["key"] == "rpc-ifttt-key");
         Assert.Equal(("doorbell", "Haustür"), ((string?)trigger["eventName"], (string?)trigger["value1"]));
     }
 
     [Fact]
     public async Task MulticallGivesOneReportPerReportableChangedValue()
     {
-        var mark = gateway.Output.Length;
-        var calls = EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.15</double>")
-                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.35</double>")
-                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "LEVEL", "<double>0.35</double>") // same value again: skipped
-                    + EventStruct(RfInterfaceId, "LEQ0000003:4", "SET_TEMPERATURE", "<double>18.5</double>")
-                    + EventStruct(RfInterfaceId, "LEQ0000004:1", "WORKING", "<boolean>1</boolean>"); // no reported key
+        var token = await fixture.Api.StoreTokenAsync(gateway);
+        var calls = EventStruct(RfInterfaceId, "LEQ0000002:1", "LEVEL", "<double>0.15</double>")
+                    + EventStruct(RfInterfaceId, "LEQ0000002:1", "LEVEL", "<double>0.35</double>")
+                    + EventStruct(RfInterfaceId, "LEQ0000002:1", "LEVEL", "<double>0.35</double>") // same value again: skipped
+                    + EventStruct(RfInterfaceId, "LEQ0000002:1", "WORKING", "<boolean>1</boolean>") // no reported key
+                    + EventStruct(RfInterfaceId, "LEQ0000003:4", "SET_TEMPERATURE", "<double>18.5</double>");
 
         using var response = await PostXmlRpcAsync(gateway, "BidCosRf",
             $"<methodCall><methodName>system.multicall</methodName><params><param><value><array><data>{calls}</data></array></value></param></params></methodCall>");
 
         Assert.Contains("<methodResponse>", await response.Content.ReadAsStringAsync());
-        Assert.Equal((1, 3), await ProcessedAsync(gateway, mark, 1));
+        Assert.Collection(await ReportedAsync(token, 3), r => Assert.Contains("brightness=15", r), r => Assert.Contains("brightness=35", r),
+                          r => Assert.Contains("targetSetpoint=18.5", r));
     }
 
     [Fact]
-    public async Task BinRpcMulticallRoundTripsThroughReaderAndWriterAndIsHandled()
+    public async Task BinRpcMulticallRoundTripsThroughReaderAndWriterAndGivesChangeReports()
     {
-        var mark = gateway.Output.Length;
+        var token = await fixture.Api.StoreTokenAsync(gateway);
         var request = new BinRpcRequest(string.Empty)
         {
             Method = "system.multicall",
-            Parameters = [new List<object> { BinRpcEvent("LEQ0000004:1", "LEVEL", 0.75), BinRpcEvent("LEQ0000003:4", "SET_TEMPERATURE", 20.5) }]
+            Parameters = [new List<object> { BinRpcEvent("LEQ0000002:1", "LEVEL", 0.75), BinRpcEvent("LEQ0000003:4", "SET_TEMPERATURE", 20.5) }]
         };
 
         using var client = new TcpClient();
@@ -146,7 +144,7 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
         var response = Assert.IsType<BinRpcResponse>(builder.Result);
         Assert.False(response.IsFault);
         Assert.Equal(2, Assert.IsAssignableFrom<IEnumerable<object>>(response.Result).Count());
-        Assert.Equal((1, 2), await ProcessedAsync(gateway, mark, 1));
+        Assert.Collection(await ReportedAsync(token, 2), r => Assert.Contains("brightness=75", r), r => Assert.Contains("targetSetpoint=20.5", r));
     }
 
     [Fact]
@@ -172,6 +170,7 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
                 Ccu.RpcCredentials.TryRemove("HVL", out _);
             }
 
+            var token = await fixture.Api.StoreTokenAsync(other);
             var mark = other.Output.Length;
             (await PostXmlRpcAsync(other, "Foo", EventCall(RfInterfaceId))).Dispose();
             (await PostXmlRpcAsync(other, "BidCosRf", EventCall("HConnect-Unknown"))).Dispose();
@@ -183,6 +182,7 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
             Assert.Contains("there is no initialized xmlrpc client available", output);
             Assert.Contains("HConnect-Unknown ==> [LEQ0000004:1] LEVEL", output);
             Assert.Contains($"{hvlInterfaceId} ==> [LEQ0000004:1] LEVEL", output);
+            Assert.Empty(await GatewayApiClientFixture.EventsAsync(token, count: 0));
         }
         finally
         {
@@ -244,6 +244,40 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
             }
 
             Assert.True(stopwatch.Elapsed < Timeout, $"{documents} documents not processed:\n{host.Output}");
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>
+    /// The changed properties (name=value) of each ChangeReport the Event Gateway stand-in accepted with the token, once
+    /// there are <paramref name="count"/>.
+    /// </summary>
+    private static async Task<List<string[]>> ReportedAsync(string token, int count)
+    {
+        var reports = await GatewayApiClientFixture.EventsAsync(token, "ChangeReport", count);
+        Assert.All(reports, r => Assert.Equal(202, (int)r["status"]!));
+        return reports.Select(r => r["body"]!["event"]!["payload"]!["change"]!["properties"]!.AsArray().Select(p => $"{p!["name"]}={Text(p["value"]!)}").ToArray())
+                      .ToList();
+
+        static string Text(JsonNode value) => value is JsonObject o ? Text(o["value"]!)
+            : value.GetValueKind() == JsonValueKind.Number ? ((double)value).ToString(CultureInfo.InvariantCulture) : (string)value!;
+    }
+
+    /// <summary>
+    /// The first record of a stand-in's list that matches, once there is one.
+    /// </summary>
+    private static async Task<JsonNode> ReceivedAsync(string url, Func<JsonNode, bool> match)
+    {
+        using var http = new HttpClient();
+        var stopwatch = Stopwatch.StartNew();
+        while (true)
+        {
+            if (JsonNode.Parse(await http.GetStringAsync(url))!.AsArray().FirstOrDefault(n => match(n!)) is { } received)
+            {
+                return received;
+            }
+
+            Assert.True(stopwatch.Elapsed < Timeout, $"nothing matching received at {url}");
             await Task.Delay(100);
         }
     }
