@@ -1612,7 +1612,7 @@ public class AlexaSmartHomeDevice
         string queryRequest = QueryHelpers.AddQueryString(bUri.ToString(), query.ToSimpleDictionary());
         List<ReportProperty> result = parameter.ReportPropertiesOnAction.Where(rp => rp.ReportPropertyValueAsFixedValue != null).ToList();
 
-        if (string.IsNullOrEmpty(iseIds) && !knownIseValues.Any())
+        if (string.IsNullOrEmpty(iseIds) && !knownIseValues.Any() && !newDeviceValues.Any())
         {
             return result;
         }
