@@ -5,7 +5,6 @@ namespace GaldaRel.XmlRpc.Enums;
 /// </summary>
 public enum XmlRpcClientCommand
 {
-    // TODO(area E): members and values beyond those the callers use
     Init,
     ReportValueUsage,
     ListDevices,
