@@ -1,9 +1,9 @@
 using System.Net;
-using System.Reflection;
 using DALDANEX.ApiClient.Classes;
 using DALDANEX.ApiClient.Exceptions;
 using DALDANEX.ApiClient.Extensions;
 using DALDANEX.ApiClient.Interfaces;
+using GaldaRel.Tests.Support;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -68,15 +68,8 @@ public sealed class ApiClientFixture : IAsyncLifetime
             ["ApiClients:TestApiClient:Endpoints:Status"] = "status/{status}"
         }).Build();
 
-        // UseApiClient registers its shared services once per process (static flags): start from a fresh state
-        foreach (var flag in typeof(ServiceCollectionExtensions).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
-                                                                 .Where(f => f.FieldType == typeof(bool)))
-        {
-            flag.SetValue(null, false);
-        }
         var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration);
-        services.UseApiClient<ITestApiClient>();
-        _provider = services.BuildServiceProvider();
+        _provider = ApiClients.Register(services.UseApiClient<ITestApiClient>).BuildServiceProvider();
         Client = _provider.ApiClient<ITestApiClient>();
     }
 

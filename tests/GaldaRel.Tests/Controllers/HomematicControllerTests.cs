@@ -1,14 +1,9 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using DALDANEX.Amazon.Alexa.Models.Events;
-using DALDANEX.Encryption;
-using DALDANEX.GaldaRel.ApiClient.Models;
 using GaldaRel.Models.Controller;
-using GaldaRel.Tests.GatewayApi;
-using GaldaRel.Tests.Router;
-using GaldaRel.Tests.Rpc;
 using GaldaRel.Tests.Support;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -17,32 +12,30 @@ using Xunit;
 namespace GaldaRel.Tests.Controllers;
 
 /// <summary>
-/// Stores an Alexa Event Gateway token of the program's user through AccessToken/Alexa/Eventgateway (006 GatewayApiClient)
-/// and then asks the discovered program for the Alexa discovery. The gateway exposes the endpoints 60 seconds after a
-/// DiscoverDevices (HC.DGW), so the request is made here, before the other tests of the class run.
+/// J2 through a running program: DiscoverDevices answers the endpoints, and the AddOrUpdateReport follows 60 s later
+/// (HomematicController), so this test runs in the collection Discovery beside the collection System.
 /// </summary>
-public sealed class ControllerFixture(SystemFixture system) : IAsyncLifetime
+[Collection(DiscoveryCollection.Name)]
+public class AlexaDiscoveryTests(SystemFixture system, GatewayApiClientFixture api) : IClassFixture<GatewayApiClientFixture>
 {
-    public string Token { get; } = $"ctrl-{Guid.NewGuid():N}";
-
-    public JObject Discovery { get; private set; } = null!;
-
-    public async Task InitializeAsync()
+    [Fact]
+    public async Task DiscoverDevicesAnswersTheV3EndpointsAndTheAddOrUpdateReportFollows()
     {
-        await RpcEventTests.WaitForOutputAsync(system.Gateway, 0, "Finished DeviceDiscovery successfully");
-        using var api = new GatewayApiClientFixture();
-        var request = GatewayApiRequest.Create().ForGatewayUrl($"https://127.0.0.1:{system.Gateway.MainPort}").WithAccessToken(api.Token)
-                                       .WithUserContext(EncryptedRequests.Account);
-        Assert.True(await api.Client.UpdateAlexaEventgatewayAccessTokenAsync(request, EncryptedRequests.Account, Token, "refresh", "client", "secret",
-                                                                             DateTime.UtcNow.AddHours(1), null));
+        var token = await api.StoreTokenAsync(system.Gateway);
 
-        Discovery = await system.Gateway.PostEncryptedAsync<JObject>("DiscoverDevices", new DeviceDiscoveryRequestModel
+        var discovery = await system.Gateway.PostEncryptedAsync<JObject>("DiscoverDevices", new DeviceDiscoveryRequestModel
         {
             ApiVersion = "3", DirectiveHeader = new AlexaDirectiveHeader(), EventSourceDescription = "ControllerTests"
         });
-    }
 
-    public Task DisposeAsync() => Task.CompletedTask;
+        Assert.Equal(("Alexa.Discovery", "Discover.Response"), ((string?)discovery["event"]!["header"]!["namespace"], (string?)discovery["event"]!["header"]!["name"]));
+        var endpoints = discovery["event"]!["payload"]!["endpoints"]!;
+        Assert.Equal(["LEQ0000001:1_1", "LEQ0000002:1_1", "LEQ0000003:4_1"], endpoints.Select(e => (string?)e["endpointId"]));
+        Assert.Contains("Alexa.BrightnessController", endpoints[1]!["capabilities"]!.Select(c => (string?)c["interface"]));
+
+        var report = Assert.Single(await system.StandIns.EventsAsync(token, "AddOrUpdateReport"));
+        Assert.Equal(endpoints.Select(e => (string?)e["endpointId"]), report["body"]!["event"]!["payload"]!["endpoints"]!.AsArray().Select(e => (string?)e!["endpointId"]));
+    }
 }
 
 /// <summary>
@@ -50,10 +43,8 @@ public sealed class ControllerFixture(SystemFixture system) : IAsyncLifetime
 /// (self-hosted user, requests encrypted with the program's EncryptedTransferObject) against the stand-ins.
 /// </summary>
 [Collection(SystemCollection.Name)]
-public class HomematicControllerTests(SystemFixture system, ControllerFixture fixture) : IClassFixture<ControllerFixture>
+public class HomematicControllerTests(SystemFixture system, GatewayApiClientFixture api) : IClassFixture<GatewayApiClientFixture>
 {
-    private static readonly HttpClient StandIn = new();
-
     private GaldaRelHostFixture Gateway => system.Gateway;
 
     private Task<JObject> PostAsync(string action, object model, GaldaRelHostFixture? gateway = null, string? account = null)
@@ -66,70 +57,31 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     };
 
     /// <summary>
-    /// The events the Event Gateway stand-in received with the fixture's token.
+    /// The body of the first event with the token that matches (texts as sent).
     /// </summary>
-    private async Task<List<JToken>> EventsAsync()
-    {
-        var received = JArray.Parse(await StandIn.GetStringAsync(EncryptedRequests.Settings["ApiClients:AlexaEventGatewayApiClient:BaseUrl"] + "/standin/events"));
-        return received.Where(e => (string?)e["token"] == fixture.Token).ToList();
-    }
+    private async Task<JToken> EventAsync(string token, string name, Func<JsonNode, bool> match)
+        => JsonConvert.DeserializeObject<JToken>((await system.StandIns.EventsAsync(token, name, match: match))[0]["body"]!.ToJsonString(),
+                                                 new JsonSerializerSettings { DateParseHandling = DateParseHandling.None })!;
 
     /// <summary>
-    /// The body of the first event with the fixture's token that matches, waiting up to <paramref name="seconds"/>.
+    /// Sets a value on the CCU stand-in. The program reports the change with the token: waits for that ChangeReport of the
+    /// endpoint with the power state, so that it cannot reach the token of a later test.
     /// </summary>
-    private async Task<JToken> EventAsync(string name, Func<JToken, bool> match, int seconds = 15)
-    {
-        var stopwatch = Stopwatch.StartNew();
-        while (true)
-        {
-            var received = (await EventsAsync()).FirstOrDefault(e => (string?)e["name"] == name && match(e));
-            if (received != null)
-            {
-                Assert.Equal(202, (int)received["status"]!);
-                return received["body"]!;
-            }
-
-            Assert.True(stopwatch.Elapsed.TotalSeconds < seconds, $"no {name} received");
-            await Task.Delay(200);
-        }
-    }
-
-    /// <summary>
-    /// Sets a value on the CCU stand-in. The program reports the change with the fixture's token: waits (up to 10 s) for that
-    /// ChangeReport of the endpoint with the power state, so that it cannot reach the token of a later test.
-    /// </summary>
-    private async Task SetCcuValueAsync(int iseId, string value, string endpointId, string powerState)
+    private async Task SetCcuValueAsync(string token, int iseId, string value, string endpointId, string powerState)
     {
         var since = DateTime.UtcNow;
-        var ccu = system.StandIns.Ccu;
-        (await StandIn.GetAsync($"http://{system.StandIns.CcuHost}:{ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id={iseId}&new_value={value}")).EnsureSuccessStatusCode();
-        for (var i = 0; i < 50 && !(await EventsAsync()).Any(Reported); i++)
-        {
-            await Task.Delay(200);
-        }
-
-        bool Reported(JToken e) => (string?)e["name"] == "ChangeReport" && (string?)e["endpointId"] == endpointId && ((DateTime)e["receivedAt"]!).ToUniversalTime() > since
-                                   && Properties(e["body"]!["event"]!["payload"]!["change"]!["properties"]!).Contains($"Alexa.PowerController.powerState={powerState}");
+        await system.StandIns.StateChangeAsync(iseId, value);
+        await EventAsync(token, "ChangeReport", e => (string?)e["endpointId"] == endpointId && ((DateTime)e["receivedAt"]!).ToUniversalTime() > since
+                                                     && e["body"]!["event"]!["payload"]!["change"]!["properties"]!.AsArray()
+                                                                                                               .Any(p => (string?)p!["name"] == "powerState" && (string?)p["value"] == powerState));
     }
 
     private static string[] Properties(JToken properties) => properties.Select(p => $"{p["namespace"]}.{p["name"]}={p["value"]}").ToArray();
 
     [Fact]
-    public async Task DiscoverDevicesAnswersTheV3EndpointsAndTheAddOrUpdateReportFollows()
-    {
-        var discovery = fixture.Discovery;
-        Assert.Equal(("Alexa.Discovery", "Discover.Response"), ((string?)discovery["event"]!["header"]!["namespace"], (string?)discovery["event"]!["header"]!["name"]));
-        var endpoints = discovery["event"]!["payload"]!["endpoints"]!;
-        Assert.Equal(["LEQ0000001:1_1", "LEQ0000002:1_1", "LEQ0000003:4_1"], endpoints.Select(e => (string?)e["endpointId"]));
-        Assert.Contains("Alexa.BrightnessController", endpoints[1]!["capabilities"]!.Select(c => (string?)c["interface"]));
-
-        var report = await EventAsync("AddOrUpdateReport", _ => true, 80);
-        Assert.Equal(endpoints.Select(e => (string?)e["endpointId"]), report["event"]!["payload"]!["endpoints"]!.Select(e => (string?)e["endpointId"]));
-    }
-
-    [Fact]
     public async Task DeviceControlSwitchesAndDimsOnTheCcuAndAChangeReportFollows()
     {
+        var token = await api.StoreTokenAsync(Gateway);
         try
         {
             var turnOn = await PostAsync("DeviceControl", Directive("LEQ0000001:1_1", "TurnOnRequest"));
@@ -141,29 +93,33 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
             Assert.Equal(["Alexa.PowerController.powerState=ON"], Properties(turnOn["context"]!["properties"]!));
             Assert.Equal(["Alexa.PowerController.powerState=ON", "Alexa.BrightnessController.brightness=50"], Properties(dim["context"]!["properties"]!));
 
-            var changeReport = await EventAsync("ChangeReport", e => (string?)e["endpointId"] == "LEQ0000002:1_1"
-                                                                     && (string?)e["body"]!["event"]!["payload"]!["change"]!["cause"]!["type"] == "VOICE_INTERACTION");
+            var changeReport = await EventAsync(token, "ChangeReport", e => (string?)e["endpointId"] == "LEQ0000002:1_1"
+                                                                            && (string?)e["body"]!["event"]!["payload"]!["change"]!["cause"]!["type"] == "VOICE_INTERACTION");
+            Assert.Equal(("Alexa", "3", "BearerToken", token), ((string?)changeReport["event"]!["header"]!["namespace"], (string?)changeReport["event"]!["header"]!["payloadVersion"],
+                                                               (string?)changeReport["event"]!["endpoint"]!["scope"]!["type"], (string?)changeReport["event"]!["endpoint"]!["scope"]!["token"]));
             Assert.Equal(["Alexa.PowerController.powerState=ON", "Alexa.BrightnessController.brightness=50"],
                          Properties(changeReport["event"]!["payload"]!["change"]!["properties"]!));
         }
         finally
         {
-            await SetCcuValueAsync(1011, "false", "LEQ0000001:1_1", "OFF");
-            await SetCcuValueAsync(1031, "0.000000", "LEQ0000002:1_1", "OFF");
+            await SetCcuValueAsync(token, 1011, "false", "LEQ0000001:1_1", "OFF");
+            await SetCcuValueAsync(token, 1031, "0.000000", "LEQ0000002:1_1", "OFF");
         }
     }
 
     [Fact]
     public async Task QueryStateRequestLeadsToAStateReportWithTheCorrelationToken()
     {
-        var model = new { AccountName = EncryptedRequests.Account, ApplianceId = "LEQ0000003:4_1", CorrellationToken = "query-state-correlation" };
+        var token = await api.StoreTokenAsync(Gateway);
+        var model = new { AccountName = GaldaRelHostFixture.Account, ApplianceId = "LEQ0000003:4_1", CorrellationToken = "query-state-correlation" };
         using var response = await Gateway.Main.PostAsync("/Homematic/QueryStateRequest",
                                                           new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json"));
         response.EnsureSuccessStatusCode();
 
-        var stateReport = await EventAsync("StateReport", e => (string?)e["endpointId"] == "LEQ0000003:4_1");
+        var stateReport = await EventAsync(token, "StateReport", e => (string?)e["endpointId"] == "LEQ0000003:4_1");
         Assert.Equal("query-state-correlation", (string?)stateReport["event"]!["header"]!["correlationToken"]);
         Assert.Contains("Alexa.ThermostatController.targetSetpoint", stateReport["context"]!["properties"]!.Select(p => $"{p["namespace"]}.{p["name"]}"));
+        Assert.All(stateReport["context"]!["properties"]!, p => Assert.Matches(@"^\d{4}-\d\d-\d\dT\d\d:\d\d:\d\dZ$", (string?)p["timeOfSample"]));
     }
 
     [Fact]
@@ -180,23 +136,15 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     [Fact]
     public async Task GetInformationAnswersTheValidScopesOfTheUsersGatewayAndV2HasNoGateway()
     {
-        var scoped = new GaldaRelHostFixture(new() { ["Configuration:Username"] = "scoped@galdarel.local", ["Configuration:MasterUserScope"] = "Eltern" });
-        try
-        {
-            await scoped.InitializeAsync();
-            await RpcEventTests.WaitForOutputAsync(scoped, 0, "Finished DeviceDiscovery successfully");
+        await using var scoped = new GaldaRelHostFixture(new() { ["Configuration:Username"] = "scoped@galdarel.local", ["Configuration:MasterUserScope"] = "Eltern" });
+        await scoped.InitializeAsync();
+        await scoped.DiscoveredAsync();
 
-            var scopes = await PostAsync("GetInformation", new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }, scoped, "scoped@galdarel.local");
-            using var v2 = await scoped.Main.PostAsync("/v2/GetInformation", new StringContent("{\"InformationRequest\":\"ValidScopes\"}", Encoding.UTF8, "application/json"));
+        var scopes = await PostAsync("GetInformation", new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }, scoped, "scoped@galdarel.local");
+        using var v2 = await scoped.Main.PostAsync("/v2/GetInformation", new StringContent("{\"InformationRequest\":\"ValidScopes\"}", Encoding.UTF8, "application/json"));
 
-            Assert.Equal(["Eltern"], scopes["PreferredDeviceIdentifiers"]!.Values<string>());
-            Assert.Equal("{\"PreferredDeviceIdentifiers\":[]}", await v2.Content.ReadAsStringAsync());
-        }
-        finally
-        {
-            await scoped.DisposeAsync();
-            RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, scoped);
-        }
+        Assert.Equal(["Eltern"], scopes["PreferredDeviceIdentifiers"]!.Values<string>());
+        Assert.Equal("{\"PreferredDeviceIdentifiers\":[]}", await v2.Content.ReadAsStringAsync());
     }
 
     [Theory]
@@ -221,17 +169,17 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     [Fact]
     public async Task HomematicAddWatchChannelSendsTheEventsOfTheChannelToTheBackend()
     {
+        var token = await api.StoreTokenAsync(Gateway);
         try
         {
             Assert.Equal("{}", (await PostAsync("HomematicAddWatchChannel", new HomematicAddWatchChannelRequestModel { ChannelAddress = "LEQ0000001:1" })).ToString(Formatting.None));
-            await SetCcuValueAsync(1011, "true", "LEQ0000001:1_1", "ON");
+            await SetCcuValueAsync(token, 1011, "true", "LEQ0000001:1_1", "ON");
 
-            var watched = await BackendRecords.WaitForAsync(system.StandIns, "WatchedChannelEvent", b => b.ToJsonString().Contains("LEQ0000001:1"), 15);
-            Assert.Contains(watched, b => b.ToJsonString().Contains("LEQ0000001:1"));
+            await system.StandIns.BackendRecordsAsync("WatchedChannelEvent", b => b.ToJsonString().Contains("LEQ0000001:1"));
         }
         finally
         {
-            await SetCcuValueAsync(1011, "false", "LEQ0000001:1_1", "OFF");
+            await SetCcuValueAsync(token, 1011, "false", "LEQ0000001:1_1", "OFF");
         }
     }
 
@@ -261,46 +209,25 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     [Fact]
     public async Task ConfigurationControlTerminateApplicationStopsTheProgram()
     {
-        var program = new GaldaRelHostFixture(new() { ["Configuration:Username"] = "terminated@galdarel.local", ["Configuration:HomematicHostname"] = "127.0.0.3" });
-        try
-        {
-            await program.InitializeAsync();
+        await using var program = new GaldaRelHostFixture(new() { ["Configuration:Username"] = "terminated@galdarel.local", ["Configuration:HomematicHostname"] = "127.0.0.3" });
+        await program.InitializeAsync();
 
-            var answer = await PostAsync("ConfigurationControl", new ConfigurationActionRequestModel { ConfigurationAction = "TerminateApplication", Parameter = "test" },
-                                         program, "terminated@galdarel.local");
+        var answer = await PostAsync("ConfigurationControl", new ConfigurationActionRequestModel { ConfigurationAction = "TerminateApplication", Parameter = "test" },
+                                     program, "terminated@galdarel.local");
 
-            Assert.Equal("OK", (string?)answer["Value"]);
-            var stopwatch = Stopwatch.StartNew();
-            while (Listens(program.MainPort))
-            {
-                Assert.True(stopwatch.Elapsed.TotalSeconds < 15, "the program still runs");
-                await Task.Delay(200);
-            }
-        }
-        finally
+        Assert.Equal("OK", (string?)answer["Value"]);
+        var stopwatch = Stopwatch.StartNew();
+        while (await GaldaRelHostFixture.AcceptsConnections(program.MainPort))
         {
-            await program.DisposeAsync();
-        }
-
-        static bool Listens(int port)
-        {
-            using var client = new TcpClient();
-            try
-            {
-                client.Connect(IPAddress.Loopback, port);
-                return true;
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            Assert.True(stopwatch.Elapsed.TotalSeconds < 15, "the program still runs");
+            await Task.Delay(100);
         }
     }
 
     [Fact]
     public async Task ClientLogCollectsTheEntriesOfADiscoveryWhileEnabled()
     {
-        var account = EncryptedRequests.Account;
+        const string account = GaldaRelHostFixture.Account;
 
         var enabled = await PostAsync("ClientLog", new GaldaRelClientLogRequestModel { EnableClient = true, Account = account });
         await PostAsync("DiscoverDevices", new DeviceDiscoveryRequestModel { ApiVersion = "3", DiscoveryMode = "ForceRealDiscovery" });
@@ -332,10 +259,7 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     [Fact]
     public async Task BodyThatDoesNotDecryptIsRefused()
     {
-        var request = EncryptedTransferObject.Encrypt(new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }, "another key", EncryptedRequests.Account);
-
-        using var response = await Gateway.Main.PostAsync("/Homematic/GetInformation",
-                                                          new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"));
+        using var response = await Gateway.SendEncryptedAsync("GetInformation", new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }, key: "another key");
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
     }

@@ -5,7 +5,6 @@ using DALDANEX.GaldaRel.ApiClient.Enumerations;
 using DALDANEX.GaldaRel.ApiClient.Interfaces;
 using DALDANEX.GaldaRel.ApiClient.Models;
 using DALDANEX.Homematic.ApiClient.Enumerations;
-using GaldaRel.Tests.Rpc;
 using GaldaRel.Tests.Support;
 using Xunit;
 
@@ -14,7 +13,7 @@ namespace GaldaRel.Tests.GatewayApi;
 [Collection(SystemCollection.Name)]
 public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixture) : IClassFixture<GatewayApiClientFixture>
 {
-    private const string Username = GatewayApiClientFixture.Username;
+    private const string Username = GaldaRelHostFixture.Account;
 
     private readonly IGatewayApiClient _client = fixture.Client;
 
@@ -23,49 +22,29 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
     [Fact]
     public async Task ValidScopesAndProgramsOfTheCcu()
     {
-        await DiscoveredAsync();
-
         Assert.Equal(["Eltern"], (await _client.GetValidScopesAsync(Request()))!.ValidScopes);
         Assert.Equal([(960, "Alles aus"), (961, "Guten Morgen")], (await _client.GetHomematicProgramsAsync(Request()))!.Select(p => (p.Id, p.Name)));
     }
 
     [Fact]
-    public async Task StoredEventGatewayTokenCarriesTheChangeReportOfASwitchedCcuValue()
-    {
-        await DiscoveredAsync();
-        var token = await fixture.StoreTokenAsync(Gateway);
-
-        var value = system.StandIns.Ccu.GetValue(1011) == "true" ? "false" : "true";
-        using var http = new HttpClient();
-        (await http.GetAsync($"http://{system.StandIns.CcuHost}:{system.StandIns.Ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id=1011&new_value={value}")).EnsureSuccessStatusCode();
-
-        var changeReport = (await GatewayApiClientFixture.EventsAsync(token, "ChangeReport")).Single();
-        Assert.Equal(202, (int)changeReport["status"]!);
-        Assert.StartsWith("LEQ0000001", (string?)changeReport["endpointId"]);
-    }
-
-    [Fact]
     public async Task ExposedDevicesAndADeletedDeviceReachTheEventGateway()
     {
-        await DiscoveredAsync();
         var token = await fixture.StoreTokenAsync(Gateway);
 
         var exposed = await _client.ExposeDevicesAsync(Request(), "Portal");
         Assert.Equal(ExposeDevicesStatus.Success, exposed.Status);
         Assert.True(exposed.NumberOfExposedDevices > 0);
-        Assert.All(await GatewayApiClientFixture.EventsAsync(token, "AddOrUpdateReport"), e => Assert.Equal(202, (int)e["status"]!));
+        await system.StandIns.EventsAsync(token, "AddOrUpdateReport");
 
         var deleted = await _client.DeleteDeviceAsync(Request(), "", false, "LEQ0000001");
         Assert.Equal((DeleteDeviceRequestStatus.AllDeleted, 1), (deleted.Status, deleted.NumberOfDeletedDevices));
-        var deleteReport = (await GatewayApiClientFixture.EventsAsync(token, "DeleteReport")).Single();
+        var deleteReport = Assert.Single(await system.StandIns.EventsAsync(token, "DeleteReport"));
         Assert.StartsWith("LEQ0000001", (string?)deleteReport["body"]!["event"]!["payload"]!["endpoints"]![0]!["endpointId"]);
     }
 
     [Fact]
     public async Task DeletableDevicesAndDoorbellDatapointsOfTheCcu()
     {
-        await DiscoveredAsync();
-
         Assert.Contains((await _client.DeletableDevicesAsync(Request()))!, d => (d.ApplianceId, d.Devicenames) == ("LEQ0000001:1_1", "Stehlampe Wohnzimmer"));
         Assert.Equal([("Klingel Haustür", "LEQ0000005:1", "PRESS_SHORT"), ("Klingel Haustür", "LEQ0000005:1", "PRESS_LONG")],
                      (await _client.GetDoorbellEventSourceDatapoints(Request())).Select(d => (d.DeviceName, d.ChannelAddress, d.DatapointType)));
@@ -74,13 +53,12 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
     [Fact]
     public async Task InitializeAndReconnectRegisterTheEventInterfacesOnTheCcuAgain()
     {
-        await DiscoveredAsync();
-        RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, Gateway);
+        StandInsFixture.ForgetCallbacks(Gateway.RpcPort);
 
         Assert.Equal(InitializeGatewayStatus.Success, (await _client.InitializeGatewayAsync(Request(), Username)).Status);
         Assert.True(Registered());
 
-        RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, Gateway);
+        StandInsFixture.ForgetCallbacks(Gateway.RpcPort);
         Assert.True(await _client.ReconnectAsync(GatewayApiRequest.Create().ForGatewayUrl(BaseUrl)));
         Assert.True(Registered());
 
@@ -123,6 +101,4 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
     private string BaseUrl => $"https://127.0.0.1:{Gateway.MainPort}";
 
     private GatewayApiRequest Request() => fixture.Request(Gateway);
-
-    private Task DiscoveredAsync() => RpcEventTests.WaitForOutputAsync(Gateway, 0, "Finished DeviceDiscovery successfully");
 }

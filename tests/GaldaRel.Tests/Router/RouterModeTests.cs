@@ -50,26 +50,24 @@ public class RouterModeTests(SystemFixture system, RouterGateway router) : IClas
     public async Task ClientsOfTheOpenVpnInventoryAreInitializedWhenConnectedAndRemovedWhenDisconnected()
     {
         var standIns = system.StandIns;
-        Assert.NotEmpty(await BackendRecords.WaitForAsync(standIns, "InitialVpnClientInventory", _ => true));
-        using var openVpn = new HttpClient { BaseAddress = new Uri(BackendRecords.Url(standIns, "OpenVpnAdmin")) };
+        await standIns.BackendRecordsAsync("InitialVpnClientInventory", _ => true);
+        using var openVpn = new HttpClient { BaseAddress = new Uri(standIns.Url("OpenVpnAdmin")) };
         using var openVpnServer = SourceClient(RouterGateway.SourceAddress, router.Host.MainPort);
 
         (await openVpn.PostAsync($"/standin/clients/connect?username={Username}&virtualIpAddress={standIns.CcuHost}", null)).EnsureSuccessStatusCode();
         (await openVpnServer.GetAsync("/Homematic/UpdateOpenVpnClients")).EnsureSuccessStatusCode();
         (await openVpnServer.GetAsync("/Homematic/UpdateClients")).EnsureSuccessStatusCode();
 
-        Assert.True(await BackendRecords.StateReportedAsync(standIns, Username, HomematicStatusEnum.Available), router.Host.Output);
-        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "UpdateVpnClientInventory", _ => true),
-                        body => BackendRecords.Names(body, Username, "State", (int)VpnClientState.Connected));
-        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "InitialOpenVpnClientInventory", _ => true),
-                        body => BackendRecords.Names(body, Username, "State", (int)VpnClientState.Connecting));
-        Assert.Contains(await BackendRecords.WaitForAsync(standIns, "ClientConfiguration", _ => true), body => (string?)body == Username);
+        await standIns.StateReportedAsync(Username, HomematicStatusEnum.Available);
+        await standIns.BackendRecordsAsync("UpdateVpnClientInventory", body => StandInsFixture.Names(body, Username, "State", (int)VpnClientState.Connected));
+        await standIns.BackendRecordsAsync("InitialOpenVpnClientInventory", body => StandInsFixture.Names(body, Username, "State", (int)VpnClientState.Connecting));
+        await standIns.BackendRecordsAsync("ClientConfiguration", body => (string?)body == Username);
         Assert.Contains(standIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
 
         (await openVpn.PostAsync($"/standin/clients/disconnect?username={Username}", null)).EnsureSuccessStatusCode();
         (await openVpnServer.GetAsync("/Homematic/UpdateClients")).EnsureSuccessStatusCode();
 
-        Assert.True(await BackendRecords.StateReportedAsync(standIns, Username, HomematicStatusEnum.Disconnected), router.Host.Output);
+        await standIns.StateReportedAsync(Username, HomematicStatusEnum.Disconnected);
         for (var i = 0; i < 40 && standIns.Ccu.Callbacks["BidCos-RF"].Values.Any(id => id.Contains(Username)); i++)
         {
             await Task.Delay(250);

@@ -7,36 +7,22 @@ namespace GaldaRel.Tests.Router;
 [Collection(SystemCollection.Name)]
 public class SelfHostedGatewayTests(SystemFixture system)
 {
-    private const string Username = "selfhosted@galdarel.local";
-
     [Fact]
     public async Task ConfiguredCcuIsInitializedAndDiscoveredAndItsStateReachesTheBackend()
     {
         // Available: the device discovery succeeded
-        Assert.True(await BackendRecords.StateReportedAsync(system.StandIns, Username, HomematicStatusEnum.Available), system.Gateway.Output);
+        await system.StandIns.StateReportedAsync(GaldaRelHostFixture.Account, HomematicStatusEnum.Available);
 
-        Assert.Contains(system.StandIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
+        Assert.Contains(system.StandIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(GaldaRelHostFixture.Account));
     }
 
     [Fact]
     public async Task GatewayWatcherReportsConnectedForAReachableCcuAndDisconnectedForAnUnreachableOne()
     {
-        Assert.True(await BackendRecords.StateReportedAsync(system.StandIns, Username, HomematicStatusEnum.Connected), system.Gateway.Output);
+        await system.StandIns.StateReportedAsync(GaldaRelHostFixture.Account, HomematicStatusEnum.Connected);
 
-        // a self-hosted gateway is pinged when the program starts; nothing listens on 127.0.0.3
-        var unreachable = new GaldaRelHostFixture(new()
-        {
-            ["Configuration:Username"] = "unreachable@galdarel.local",
-            ["Configuration:HomematicHostname"] = "127.0.0.3",
-        });
-        try
-        {
-            await unreachable.InitializeAsync();
-            Assert.True(await BackendRecords.StateReportedAsync(system.StandIns, "unreachable@galdarel.local", HomematicStatusEnum.Disconnected), unreachable.Output);
-        }
-        finally
-        {
-            await unreachable.DisposeAsync();
-        }
+        // a self-hosted gateway is pinged when the program starts
+        await system.UnreachableAsync();
+        await system.StandIns.StateReportedAsync(SystemFixture.Unreachable, HomematicStatusEnum.Disconnected);
     }
 }

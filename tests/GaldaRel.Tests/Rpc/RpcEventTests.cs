@@ -16,7 +16,7 @@ namespace GaldaRel.Tests.Rpc;
 /// A self-hosted program with the key LEQ0000005:1 configured as doorbell and as Homematic event "Klingel" that notifies
 /// Pushover and IFTTT, and the portal's GatewayApiClient that stores event gateway tokens in it.
 /// </summary>
-public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
+public sealed class RpcGatewayFixture : IAsyncLifetime
 {
     private const string Doorbell = "Configuration:ConfigurationDoorbellEventsOptions:0:";
     private const string HomematicEvent = "Configuration:ConfigurationHomematicEventsOptions:0:";
@@ -44,25 +44,25 @@ public sealed class RpcGatewayFixture(SystemFixture system) : IAsyncLifetime
     public async Task InitializeAsync()
     {
         await Gateway.InitializeAsync();
-        await RpcEventTests.WaitForOutputAsync(Gateway, 0, "Finished DeviceDiscovery successfully");
+        await Gateway.DiscoveredAsync();
     }
 
     public async Task DisposeAsync()
     {
         await Gateway.DisposeAsync();
-        RpcEventTests.ForgetCallbacks(system.StandIns.Ccu, Gateway);
         Api.Dispose();
     }
 }
 
 /// <summary>
 /// Job 5: CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler to the Alexa Event Gateway stand-in. Each
-/// test stores its own event gateway token in the program (AccessToken/Alexa/Eventgateway) and looks only at events with it.
+/// test stores its own event gateway token in the program through the GatewayApiClient (AccessToken/Alexa/Eventgateway, J16)
+/// and looks only at events with it.
 /// </summary>
 [Collection(SystemCollection.Name)]
 public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IClassFixture<RpcGatewayFixture>
 {
-    private const string RfInterfaceId = "HConnect-BidCos-RF-selfhosted@galdarel.local@127.0.0.2";
+    private const string RfInterfaceId = $"HConnect-BidCos-RF-{GaldaRelHostFixture.Account}@127.0.0.2";
     private const string StatsLine = "XmlRpc message handler stats: ";
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
@@ -79,8 +79,7 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
         Assert.Equal(RfInterfaceId, Ccu.Callbacks["BidCos-RF"][$"http://127.0.0.1:{gateway.RpcPort}/Homematic/XmlRpc/BidCosRf"]);
         var token = await fixture.Api.StoreTokenAsync(gateway);
 
-        using var http = new HttpClient();
-        (await http.GetAsync($"http://{system.StandIns.CcuHost}:{Ccu.XmlApiPort}/addons/xmlapi/statechange.cgi?ise_id={iseId}&new_value={value}")).EnsureSuccessStatusCode();
+        await system.StandIns.StateChangeAsync(iseId, value);
 
         Assert.Contains($"{property}={reported}", Assert.Single(await ReportedAsync(token, 1)));
     }
@@ -91,13 +90,13 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
         var token = await fixture.Api.StoreTokenAsync(gateway);
         Assert.True(await Ccu.PressAsync("LEQ0000005:1", "PRESS_SHORT") > 0);
 
-        var doorbell = (await GatewayApiClientFixture.EventsAsync(token, "DoorbellPress")).Single();
-        Assert.Equal((202, "HCDESD_1"), ((int)doorbell["status"]!, (string?)doorbell["endpointId"]));
+        var doorbell = Assert.Single(await system.StandIns.EventsAsync(token, "DoorbellPress"));
+        Assert.Equal(("HCDESD_1", "PHYSICAL_INTERACTION"), ((string?)doorbell["endpointId"], (string?)doorbell["body"]!["event"]!["payload"]!["cause"]!["type"]));
 
-        var message = await ReceivedAsync("http://127.0.0.1:9103/standin/messages", m => (string?)m["fields"]!["token"] == "rpc-app-token");
+        var message = (await system.StandIns.RecordsAsync("Pushover", "/standin/messages", m => (string?)m["fields"]!["token"] == "rpc-app-token"))[0];
         Assert.Equal((200, "rpc-user-key", "Es klingelt", "Haustür"),
                      ((int)message["status"]!, (string?)message["fields"]!["user"], (string?)message["fields"]!["message"], (string?)message["fields"]!["title"]));
-        var trigger = await ReceivedAsync("http://127.0.0.1:9104/standin/triggers", t => (string?)t["key"] == "rpc-ifttt-key");
+        var trigger = (await system.StandIns.RecordsAsync("Ifttt", "/standin/triggers", t => (string?)t["key"] == "rpc-ifttt-key"))[0];
         Assert.Equal(("doorbell", "Haustür"), ((string?)trigger["eventName"], (string?)trigger["value1"]));
     }
 
@@ -151,76 +150,41 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
     public async Task EventOfUnknownInterfaceOrUninitialisedClientIsDropped()
     {
         const string hvlInterfaceId = "HConnect-HVL-selfhosted@galdarel.local@127.0.0.2";
-        var other = new GaldaRelHostFixture(new() { ["XmlRpcMessageHandler:EnableStats"] = "true" })
+        await using var other = new GaldaRelHostFixture(new() { ["XmlRpcMessageHandler:EnableStats"] = "true" })
         {
             EnvironmentVariables = { ["DebugSettings__Addresses__0"] = "LEQ0000004" }
         };
 
+        // The CCU requires authentication on HVL: the program's init is refused and that client stays uninitialised.
+        Ccu.RpcCredentials["HVL"] = "Admin:ccu-secret";
         try
         {
-            // The CCU requires authentication on HVL: the program's init is refused and that client stays uninitialised.
-            Ccu.RpcCredentials["HVL"] = "Admin:ccu-secret";
-            try
-            {
-                await other.InitializeAsync();
-                await WaitForOutputAsync(other, 0, "Interface: Hvl ==> Initialized: False/Unauthorized: True");
-            }
-            finally
-            {
-                Ccu.RpcCredentials.TryRemove("HVL", out _);
-            }
-
-            var token = await fixture.Api.StoreTokenAsync(other);
-            var mark = other.Output.Length;
-            (await PostXmlRpcAsync(other, "Foo", EventCall(RfInterfaceId))).Dispose();
-            (await PostXmlRpcAsync(other, "BidCosRf", EventCall("HConnect-Unknown"))).Dispose();
-            (await PostXmlRpcAsync(other, "Hvl", EventCall(hvlInterfaceId))).Dispose();
-
-            Assert.Equal((2, 0), await ProcessedAsync(other, mark, 2));
-            var output = other.Output[mark..];
-            Assert.Contains("Received invalid rpc event for interface of type 'Unknown'", output);
-            Assert.Contains("there is no initialized xmlrpc client available", output);
-            Assert.Contains("HConnect-Unknown ==> [LEQ0000004:1] LEVEL", output);
-            Assert.Contains($"{hvlInterfaceId} ==> [LEQ0000004:1] LEVEL", output);
-            Assert.Empty(await GatewayApiClientFixture.EventsAsync(token, count: 0));
+            await other.InitializeAsync();
+            await other.WaitForOutputAsync("Interface: Hvl ==> Initialized: False/Unauthorized: True");
         }
         finally
         {
-            await other.DisposeAsync();
-            ForgetCallbacks(Ccu, other);
+            Ccu.RpcCredentials.TryRemove("HVL", out _);
         }
+
+        var token = await fixture.Api.StoreTokenAsync(other);
+        var mark = other.Output.Length;
+        (await PostXmlRpcAsync(other, "Foo", EventCall(RfInterfaceId))).Dispose();
+        (await PostXmlRpcAsync(other, "BidCosRf", EventCall("HConnect-Unknown"))).Dispose();
+        (await PostXmlRpcAsync(other, "Hvl", EventCall(hvlInterfaceId))).Dispose();
+
+        Assert.Equal((2, 0), await ProcessedAsync(other, mark, 2));
+        var output = other.Output[mark..];
+        Assert.Contains("Received invalid rpc event for interface of type 'Unknown'", output);
+        Assert.Contains("there is no initialized xmlrpc client available", output);
+        Assert.Contains("HConnect-Unknown ==> [LEQ0000004:1] LEVEL", output);
+        Assert.Contains($"{hvlInterfaceId} ==> [LEQ0000004:1] LEVEL", output);
+        Assert.Empty(await system.StandIns.EventsAsync(token, count: 0));
 
         static string EventCall(string interfaceId)
             => "<methodCall><methodName>event</methodName><params>"
                + $"<param><value>{interfaceId}</value></param><param><value>LEQ0000004:1</value></param>"
                + "<param><value>LEVEL</value></param><param><value><double>0.2</double></value></param></params></methodCall>";
-    }
-
-    /// <summary>
-    /// Waits until the program wrote the text after the output position.
-    /// </summary>
-    internal static async Task WaitForOutputAsync(GaldaRelHostFixture host, int mark, string text)
-    {
-        var stopwatch = Stopwatch.StartNew();
-        while (!host.Output[mark..].Contains(text, StringComparison.Ordinal))
-        {
-            Assert.True(stopwatch.Elapsed < Timeout, $"'{text}' not written:\n{host.Output}");
-            await Task.Delay(100);
-        }
-    }
-
-    /// <summary>
-    /// Removes the callbacks a program registered on the CCU stand-in.
-    /// </summary>
-    internal static void ForgetCallbacks(CcuStandIn ccu, GaldaRelHostFixture host)
-    {
-        foreach (var callbacks in ccu.Callbacks.Values)
-        {
-            foreach (var url in callbacks.Keys.Where(u => u.Contains($":{host.RpcPort}/")))
-            {
-                callbacks.TryRemove(url, out _);
-            }
-        }
     }
 
     /// <summary>
@@ -252,34 +216,13 @@ public class RpcEventTests(SystemFixture system, RpcGatewayFixture fixture) : IC
     /// The changed properties (name=value) of each ChangeReport the Event Gateway stand-in accepted with the token, once
     /// there are <paramref name="count"/>.
     /// </summary>
-    private static async Task<List<string[]>> ReportedAsync(string token, int count)
+    private async Task<List<string[]>> ReportedAsync(string token, int count)
     {
-        var reports = await GatewayApiClientFixture.EventsAsync(token, "ChangeReport", count);
-        Assert.All(reports, r => Assert.Equal(202, (int)r["status"]!));
-        return reports.Select(r => r["body"]!["event"]!["payload"]!["change"]!["properties"]!.AsArray().Select(p => $"{p!["name"]}={Text(p["value"]!)}").ToArray())
+        return (await system.StandIns.EventsAsync(token, "ChangeReport", count)).Select(r => r["body"]!["event"]!["payload"]!["change"]!["properties"]!.AsArray().Select(p => $"{p!["name"]}={Text(p["value"]!)}").ToArray())
                       .ToList();
 
         static string Text(JsonNode value) => value is JsonObject o ? Text(o["value"]!)
             : value.GetValueKind() == JsonValueKind.Number ? ((double)value).ToString(CultureInfo.InvariantCulture) : (string)value!;
-    }
-
-    /// <summary>
-    /// The first record of a stand-in's list that matches, once there is one.
-    /// </summary>
-    private static async Task<JsonNode> ReceivedAsync(string url, Func<JsonNode, bool> match)
-    {
-        using var http = new HttpClient();
-        var stopwatch = Stopwatch.StartNew();
-        while (true)
-        {
-            if (JsonNode.Parse(await http.GetStringAsync(url))!.AsArray().FirstOrDefault(n => match(n!)) is { } received)
-            {
-                return received;
-            }
-
-            Assert.True(stopwatch.Elapsed < Timeout, $"nothing matching received at {url}");
-            await Task.Delay(100);
-        }
     }
 
     private static Task<HttpResponseMessage> PostXmlRpcAsync(GaldaRelHostFixture host, string interfaceType, string methodCall)

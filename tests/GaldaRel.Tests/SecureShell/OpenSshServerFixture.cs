@@ -1,9 +1,8 @@
 using System.Diagnostics;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using DALDANEX.SecureShell.Enumerations;
 using DALDANEX.SecureShell.Extensions;
+using GaldaRel.Tests.Support;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -23,17 +22,17 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
     private readonly StringBuilder _log = new();
     private Process? _sshd;
 
-    public int Port { get; } = FreeLoopbackPort();
+    public int Port { get; } = GaldaRelHostFixture.FreeLoopbackPort();
 
     private string KeyPath => Path.Combine(_directory, "keys");
 
     /// <summary>
-    /// The secure shell manager with the program's settings (appsettings.json), its processes run <paramref name="mode"/>
-    /// with the stand-in scripts of the program's folder, the host of the settings being this server.
+    /// The secure shell manager with the program's settings, its processes run over SSH with the stand-in scripts of the
+    /// program's folder, the host of the settings being this server.
     /// </summary>
-    public ServiceProvider CreateProvider(SecureShellExecuteProcessType mode)
+    public ServiceProvider CreateProvider()
     {
-        var settings = new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
+        var settings = GaldaRelHostFixture.Settings;
         var overrides = new Dictionary<string, string?>
         {
             ["SecureShell:KeyPath"] = KeyPath,
@@ -43,7 +42,7 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
         foreach (var option in settings.GetSection("SecureShell:ExecuteProcessOptions").GetChildren())
         {
             overrides[$"{option.Path}:Command"] = Path.Combine(AppContext.BaseDirectory, option["Command"]!);
-            overrides[$"{option.Path}:ExecuteProcess"] = mode.ToString();
+            overrides[$"{option.Path}:ExecuteProcess"] = nameof(SecureShellExecuteProcessType.SecureShell);
         }
 
         return new ServiceCollection()
@@ -63,7 +62,7 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
 
         Directory.CreateDirectory("/run/sshd"); // privilege separation directory
         Directory.CreateDirectory(KeyPath);
-        using (var provider = CreateProvider(SecureShellExecuteProcessType.SecureShell))
+        using (var provider = CreateProvider())
         {
             provider.SecureShellManager().CreateKeyPair(KeyName);
             provider.SecureShellManager().CreateKeyPair("host");
@@ -86,7 +85,7 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
         _sshd.Start();
         _sshd.BeginErrorReadLine();
 
-        for (var attempt = 0; !await AcceptsConnections(); attempt++)
+        for (var attempt = 0; !await GaldaRelHostFixture.AcceptsConnections(Port); attempt++)
         {
             if (_sshd.HasExited || attempt > 100)
             {
@@ -113,20 +112,6 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
         Directory.Delete(_directory, recursive: true);
     }
 
-    private async Task<bool> AcceptsConnections()
-    {
-        using var client = new TcpClient();
-        try
-        {
-            await client.ConnectAsync(IPAddress.Loopback, Port);
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
-    }
-
     private static async Task<string> RunAsync(string command, params string[] arguments)
     {
         var startInfo = new ProcessStartInfo(command, arguments) { RedirectStandardOutput = true, RedirectStandardError = true };
@@ -137,14 +122,5 @@ public sealed class OpenSshServerFixture : IAsyncLifetime
         var error = await process.StandardError.ReadToEndAsync();
         await process.WaitForExitAsync();
         return process.ExitCode == 0 ? await output : throw new InvalidOperationException($"{command} failed: {error}");
-    }
-
-    private static int FreeLoopbackPort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

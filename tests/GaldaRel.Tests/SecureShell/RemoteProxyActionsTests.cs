@@ -1,6 +1,5 @@
 using GaldaRel.Models.Controller;
 using GaldaRel.Tests.Support;
-using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace GaldaRel.Tests.SecureShell;
@@ -11,8 +10,6 @@ namespace GaldaRel.Tests.SecureShell;
 [Collection(SystemCollection.Name)]
 public class RemoteProxyActionsTests(SystemFixture system)
 {
-    private static IConfiguration Settings => EncryptedRequests.Settings;
-
     private Task<TResult> PostAsync<TResult>(string action, object model) => system.Gateway.PostEncryptedAsync<TResult>(action, model);
 
     [Fact]
@@ -20,7 +17,7 @@ public class RemoteProxyActionsTests(SystemFixture system)
     {
         var user = $"{Guid.NewGuid():N}.proxy@galdarel.local";
         var entry = Path.Combine(AppContext.BaseDirectory, "scripts", "state", "proxies", user.Replace('.', '-'));
-        var url = $"{Settings["Router:HomematicRemoteBaseUrl"]}/hm_{user}/";
+        var url = $"{GaldaRelHostFixture.Settings["Router:HomematicRemoteBaseUrl"]}/hm_{user}/";
         var model = new HomematicRemoteCreateProxyRequestModel { Username = user, HomematicRemotePassword = "secret", HomematicRemotePort = 2001 };
 
         var created = await PostAsync<HomematicRemoteCreateProxyResultModel>("HomematicRemoteCreateProxy", model);

@@ -1,5 +1,4 @@
 using DALDANEX.SecureShell.Classes;
-using DALDANEX.SecureShell.Enumerations;
 using DALDANEX.SecureShell.Extensions;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -7,7 +6,8 @@ using Xunit;
 namespace GaldaRel.Tests.SecureShell;
 
 /// <summary>
-/// The four processes of the program's settings (stand-in scripts) run through SecureShellManager, Local and over SSH.
+/// The four processes of the program's settings (stand-in scripts) run through SecureShellManager over SSH (the program runs
+/// them Local: RemoteProxyActionsTests).
 /// </summary>
 public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<OpenSshServerFixture>
 {
@@ -19,13 +19,11 @@ public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<
             .WithCorrelationInformation("test")
             .ExecuteAsync();
 
-    [Theory]
-    [InlineData(SecureShellExecuteProcessType.Local)]
-    [InlineData(SecureShellExecuteProcessType.SecureShell)]
-    public async Task ProcessesRunTheirScriptsAndReturnExitCodeAndOutput(SecureShellExecuteProcessType mode)
+    [Fact]
+    public async Task ProcessesRunTheirScriptsOverSshAndReturnExitCodeAndOutput()
     {
-        using var provider = sshd.CreateProvider(mode);
-        var user = $"{Guid.NewGuid():N}.{mode}@galdarel.local";
+        using var provider = sshd.CreateProvider();
+        var user = $"{Guid.NewGuid():N}.ssh@galdarel.local";
         var id = user.Replace('.', '-');
         var entry = Path.Combine(AppContext.BaseDirectory, "scripts", "state", "proxies", id);
         const string password = "pa ss\"$HOME`x\\";
@@ -58,7 +56,7 @@ public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<
     [Fact]
     public async Task ProcessMissingFromTheSettingsFails()
     {
-        using var provider = sshd.CreateProvider(SecureShellExecuteProcessType.SecureShell);
+        using var provider = sshd.CreateProvider();
 
         var descriptor = provider.SecureShellManager().CreateProcess("CreateNginxProxy");
         var result = await descriptor.WithArguments("user").ExecuteAsync();

@@ -1,3 +1,4 @@
+using System.Net;
 using GaldaRel.Tests.Support;
 using Xunit;
 
@@ -9,13 +10,13 @@ public class HostStartTests(SystemFixture system)
     private readonly GaldaRelHostFixture host = system.Gateway;
 
     [Fact]
-    public async Task ProgramListensWithHttpsOnMainPortAndHttpOnRpcPort()
+    public async Task ProgramAnswersPingWithHttpsOnMainPortAndListensWithHttpOnRpcPort()
     {
-        using var main = await host.Main.GetAsync("/");
+        using var main = await host.Main.GetAsync("/State/Ping");
         using var rpc = await host.Rpc.GetAsync("/");
 
         Assert.Equal(Uri.UriSchemeHttps, host.Main.BaseAddress!.Scheme);
-        Assert.True((int)main.StatusCode is >= 200 and < 600, host.Output);
+        Assert.Equal(HttpStatusCode.OK, main.StatusCode);
         Assert.True((int)rpc.StatusCode is >= 200 and < 600, host.Output);
     }
 }

@@ -1,6 +1,5 @@
 using System.Text;
 using DALDANEX.Encryption;
-using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -12,27 +11,21 @@ namespace GaldaRel.Tests.Support;
 /// </summary>
 public static class EncryptedRequests
 {
+    private static string Key => GaldaRelHostFixture.Settings["Encryption:TransferObjectKey"]!;
+
     /// <summary>
-    /// The program's settings (appsettings.json of the build output).
+    /// Posts the model encrypted for the account (default <see cref="GaldaRelHostFixture.Account"/>) under the key (default the program's).
     /// </summary>
-    public static IConfiguration Settings { get; } =
-        new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json")).Build();
+    public static Task<HttpResponseMessage> SendEncryptedAsync(this GaldaRelHostFixture gateway, string action, object model, string? account = null, string? key = null)
+        => gateway.Main.PostAsync("/Homematic/" + action, new StringContent(
+               JsonConvert.SerializeObject(EncryptedTransferObject.Encrypt(model, key ?? Key, account ?? GaldaRelHostFixture.Account)), Encoding.UTF8, "application/json"));
 
     /// <summary>
-    /// The account of the self-hosted program (Configuration:Username).
-    /// </summary>
-    public static string Account => Settings["Configuration:Username"]!;
-
-    private static string Key => Settings["Encryption:TransferObjectKey"]!;
-
-    /// <summary>
-    /// Posts the encrypted model for the account (default <see cref="Account"/>), asserts a success status and returns the decrypted answer.
+    /// Posts the encrypted model for the account (default <see cref="GaldaRelHostFixture.Account"/>), asserts a success status and returns the decrypted answer.
     /// </summary>
     public static async Task<TResult> PostEncryptedAsync<TResult>(this GaldaRelHostFixture gateway, string action, object model, string? account = null)
     {
-        var request = EncryptedTransferObject.Encrypt(model, Key, account ?? Account);
-        using var response = await gateway.Main.PostAsync("/Homematic/" + action,
-            new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"));
+        using var response = await gateway.SendEncryptedAsync(action, model, account);
         var body = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{action}: {response.StatusCode} {body}");
         return JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt<TResult>(Key);

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Microsoft.Extensions.Configuration;
 using Xunit;
 
 namespace GaldaRel.Tests.Support;
@@ -9,11 +10,14 @@ namespace GaldaRel.Tests.Support;
 /// <summary>
 /// Starts the program from its start (Program.cs in GaldaRel.dll) as a child process with real Kestrel on free
 /// loopback ports, waits until it listens and stops it at the end. The program reads its appsettings.json,
-/// then appsettings.Test.json (environment 'Test'), then the command-line settings of <see cref="Settings"/>.
-/// One instance is shared by all test classes in the collection <see cref="GaldaRelHostCollection"/>.
+/// then appsettings.Test.json (environment 'Test'), then the command-line settings of <see cref="CommandLine"/>.
+/// At the end the callbacks it registered on the CCU stand-in are removed.
 /// </summary>
 public sealed class GaldaRelHostFixture : IAsyncLifetime
 {
+    /// <summary>The self-hosted user of the program's settings (Configuration:Username)</summary>
+    public const string Account = "selfhosted@galdarel.local";
+
     private static readonly TimeSpan StartTimeout = TimeSpan.FromSeconds(60);
 
     private readonly StringBuilder _output = new();
@@ -24,8 +28,14 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
     {
     }
 
-    /// <param name="settings">settings of this instance on top of <see cref="Settings"/> (e.g. GatewayMode=Router)</param>
+    /// <param name="settings">settings of this instance on top of <see cref="CommandLine"/> (e.g. GatewayMode=Router)</param>
     public GaldaRelHostFixture(Dictionary<string, string> settings) => _settings = settings;
+
+    /// <summary>
+    /// The program's settings as it reads them (appsettings.json, appsettings.Test.json of the build output)
+    /// </summary>
+    public static IConfiguration Settings { get; } = new ConfigurationBuilder().SetBasePath(AppContext.BaseDirectory)
+                                                                                .AddJsonFile("appsettings.json").AddJsonFile("appsettings.Test.json").Build();
 
     /// <summary>Main port: HTTPS (self-signed certificate)</summary>
     public int MainPort { get; } = FreeLoopbackPort();
@@ -64,7 +74,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
     /// Settings passed as command-line arguments; they override appsettings.json and appsettings.Test.json.
     /// Add settings that depend on this run (e.g. URLs of stand-ins started before the program) here.
     /// </summary>
-    private Dictionary<string, string> Settings() => new()
+    private Dictionary<string, string> CommandLine() => new()
     {
         ["Network:ExternalAddress"] = $"127.0.0.1:{MainPort}",
         ["Network:LocalAddress"] = $"127.0.0.1:{MainPort}",
@@ -82,7 +92,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
             UseShellExecute = false,
         };
         startInfo.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "GaldaRel.dll"));
-        foreach (var (key, value) in Settings().Concat(_settings))
+        foreach (var (key, value) in CommandLine().Concat(_settings))
         {
             startInfo.ArgumentList.Add($"--{key}={value}");
         }
@@ -115,6 +125,24 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
         }
     }
 
+    /// <summary>
+    /// Waits until the program wrote the text after the output position.
+    /// </summary>
+    public async Task WaitForOutputAsync(string text, int mark = 0)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        while (!Output[mark..].Contains(text, StringComparison.Ordinal))
+        {
+            Assert.True(stopwatch.Elapsed < StartTimeout, $"'{text}' not written:\n{Output}");
+            await Task.Delay(100);
+        }
+    }
+
+    /// <summary>
+    /// Waits until the program discovered the devices of its CCU.
+    /// </summary>
+    public Task DiscoveredAsync() => WaitForOutputAsync("Finished DeviceDiscovery successfully");
+
     public async Task DisposeAsync()
     {
         Main?.Dispose();
@@ -132,6 +160,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
 
         await _process.WaitForExitAsync();
         _process.Dispose();
+        StandInsFixture.ForgetCallbacks(RpcPort);
     }
 
     private void AppendOutput(string? line)
@@ -147,7 +176,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
         }
     }
 
-    private static async Task<bool> AcceptsConnections(int port)
+    internal static async Task<bool> AcceptsConnections(int port)
     {
         using var client = new TcpClient();
         try
@@ -161,7 +190,7 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
         }
     }
 
-    private static int FreeLoopbackPort()
+    internal static int FreeLoopbackPort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -1,4 +1,3 @@
-using System.Reflection;
 using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Extensions;
 using DALDANEX.ApiClient.Extensions;
 using DALDANEX.DependencyInjection.Extensions;
@@ -42,7 +41,7 @@ public sealed class GatewayServicesFixture : IAsyncLifetime
     /// </summary>
     public static IConfigurationRoot Configuration(Dictionary<string, string?>? settings = null)
         => new ConfigurationBuilder()
-           .AddJsonFile(Path.Combine(AppContext.BaseDirectory, "appsettings.json"))
+           .AddConfiguration(GaldaRelHostFixture.Settings)
            .AddInMemoryCollection(new Dictionary<string, string?>
            {
                ["Network:RpcPorts:0"] = "1",
@@ -57,18 +56,10 @@ public sealed class GatewayServicesFixture : IAsyncLifetime
     /// </summary>
     public static ServiceProvider BuildServices(IConfigurationRoot configuration)
     {
-        // 004 registers its shared services once per process (static flags): start from a fresh state
-        var flags = typeof(DALDANEX.ApiClient.Extensions.ServiceCollectionExtensions).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
-        foreach (var flag in flags.Where(f => f.FieldType == typeof(bool)))
-        {
-            flag.SetValue(null, false);
-        }
-
         var services = new ServiceCollection()
                        .AddLogging()
                        .AddSingleton<IConfiguration>(configuration);
-        services.UseApiClient<IBackendApiClient>()
-                .AddAlexaEventGatewayApiClient()
+        ApiClients.Register(() => services.UseApiClient<IBackendApiClient>().AddAlexaEventGatewayApiClient())
                 .AddHomematicApiClient()
                 .AddTrustedCcuHttpClient()
                 .AddHttpContextAccessor()

@@ -1,7 +1,8 @@
+using System.Formats.Tar;
+using System.IO.Compression;
 using System.Security.Cryptography.X509Certificates;
 using GaldaRel.Controllers;
 using GaldaRel.Models.Controller;
-using GaldaRel.Tests.Router;
 using GaldaRel.Tests.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -14,7 +15,9 @@ namespace GaldaRel.Tests.VpnAddOn;
 [Collection(SystemCollection.Name)]
 public class VpnClientActionsTests(SystemFixture system)
 {
-    private static readonly string Version = File.ReadLines(Path.Combine(AppContext.BaseDirectory, "_openVpnClientPackage", "VERSION")).First().Trim();
+    private static readonly string VersionFile = Path.Combine(AppContext.BaseDirectory, "_openVpnClientPackage", "VERSION");
+
+    private static readonly string Version = File.ReadLines(VersionFile).First().Trim();
 
     private Task<JObject> PostAsync(string action, object model) => system.Gateway.PostEncryptedAsync<JObject>(action, model);
 
@@ -25,6 +28,21 @@ public class VpnClientActionsTests(SystemFixture system)
     /// </summary>
     private static string CertificateSubject(string profile)
         => X509Certificate2.CreateFromPem(profile.AsSpan()[(profile.IndexOf("<cert>") + 6)..profile.IndexOf("</cert>")]).Subject;
+
+    /// <summary>
+    /// The files (name -> text) of a base64 tar.gz.
+    /// </summary>
+    private static Dictionary<string, string> Files(JToken base64TarGz)
+    {
+        var files = new Dictionary<string, string>();
+        using var reader = new TarReader(new GZipStream(new MemoryStream(Convert.FromBase64String((string)base64TarGz!)), CompressionMode.Decompress));
+        while (reader.GetNextEntry() is { } entry)
+        {
+            files[entry.Name] = entry.DataStream == null ? "" : new StreamReader(entry.DataStream).ReadToEnd();
+        }
+
+        return files;
+    }
 
     [Fact]
     public async Task VpnGetVersionInfoAnswersTheAddOnVersionAndPackageName()
@@ -50,7 +68,10 @@ public class VpnClientActionsTests(SystemFixture system)
         var created = await PostAsync("VpnCreateClientPackage", model);
         Assert.Equal((0, $"hconnectvpn_addon_{model.Username}-{Version}.tar.gz", Version),
                      ((int)created["ExitCode"]!, (string?)created["ClientPackageName"], (string?)created["ClientPackageVersion"]));
-        var files = VpnAddOnPackageTests.Files((string)created["ClientPackageEncodedBinary"]!);
+        var files = Files(created["ClientPackageEncodedBinary"]!);
+        Assert.Equal(await File.ReadAllTextAsync(VersionFile), files["VERSION"]);
+        Assert.All(new[] { "CCU1/openvpn.sh", "CCUARM/", "www/index.html", "hconnectvpnfiles/startvpn.sh", "hconnectvpnfiles/ccu2_hconnectvpn-addon.cfg", "hconnectvpn", "update_script" },
+                   name => Assert.Contains(name, files.Keys));
         Assert.Contains($"USERGUID=\"{model.UserGuid}\"", files["hconnectvpnfiles/userguid.sh"]);
         Assert.Contains("CLOUDSERVER=\"vpn.galdarel.local\"", files["hconnectvpnfiles/userguid.sh"]);
         Assert.Contains("remote 127.0.0.1 1194", files["client.conf"]);
@@ -59,7 +80,7 @@ public class VpnClientActionsTests(SystemFixture system)
 
         var updated = await PostAsync("VpnUpdateClientPackage", model);
         Assert.Equal(0, (int)updated["ExitCode"]!);
-        Assert.Equal(files, VpnAddOnPackageTests.Files((string)updated["ClientPackageEncodedBinary"]!));
+        Assert.Equal(files, Files(updated["ClientPackageEncodedBinary"]!));
 
         // the user has a certificate already: the OpenVPN admin service refuses a second one
         var again = await PostAsync("VpnCreateClientPackage", model);
@@ -70,12 +91,10 @@ public class VpnClientActionsTests(SystemFixture system)
     [Fact]
     public async Task ClientConnectivityTestReportsTheConnectedClientAndTheReachabilityOfItsCcu()
     {
-        var unreachable = new GaldaRelHostFixture(new() { ["Configuration:Username"] = "unreachable-vpn@galdarel.local", ["Configuration:HomematicHostname"] = "127.0.0.3" });
-        using var openVpn = new HttpClient { BaseAddress = new Uri(BackendRecords.Url(system.StandIns, "OpenVpnAdmin")) };
-        var users = new[] { EncryptedRequests.Account, "unreachable-vpn@galdarel.local" };
+        using var openVpn = new HttpClient { BaseAddress = new Uri(system.StandIns.Url("OpenVpnAdmin")) };
+        var users = new[] { GaldaRelHostFixture.Account, SystemFixture.Unreachable };
         try
         {
-            await unreachable.InitializeAsync();
             foreach (var user in users)
             {
                 (await openVpn.PostAsync($"/standin/clients/connect?username={user}&virtualIpAddress={system.StandIns.CcuHost}", null)).EnsureSuccessStatusCode();
@@ -85,7 +104,7 @@ public class VpnClientActionsTests(SystemFixture system)
             Assert.Equal((true, system.StandIns.CcuHost, null), ((bool)state["Connected"]!, (string?)state["VirtualIpAddress"], (string?)state["Failure"]));
 
             // a program whose CCU does not answer (nothing listens on 127.0.0.3)
-            var failed = await unreachable.PostEncryptedAsync<JObject>("ClientConnectivityTest", new VpnClientConnectivityRequestModel { Username = users[1] }, users[1]);
+            var failed = await (await system.UnreachableAsync()).PostEncryptedAsync<JObject>("ClientConnectivityTest", new VpnClientConnectivityRequestModel { Username = users[1] }, users[1]);
             Assert.True((bool)failed["Connected"]!);
             Assert.Contains("network failure", (string?)failed["Failure"]);
         }
@@ -95,8 +114,6 @@ public class VpnClientActionsTests(SystemFixture system)
             {
                 await openVpn.PostAsync($"/standin/clients/disconnect?username={user}", null);
             }
-
-            await unreachable.DisposeAsync();
         }
     }
 
