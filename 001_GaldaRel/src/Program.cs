@@ -1,7 +1,6 @@
 using DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Extensions;
 using DALDANEX.ApiClient.Extensions;
 using DALDANEX.DependencyInjection.Extensions;
-using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
 using DALDANEX.HConnect.Backend.ApiClient.Interfaces;
 using DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Interfaces;
 using DALDANEX.Homematic.ApiClient.Extensions;
@@ -9,9 +8,9 @@ using DALDANEX.SecureShell.Extensions;
 using DALDANEX.WebHost.Classes;
 using DalSoft.Hosting.BackgroundQueue.DependencyInjection;
 using GaldaRel;
+using GaldaRel.Controllers;
 using GaldaRel.Enums;
 using GaldaRel.Homematic.Api;
-using GaldaRel.HostedService.Interfaces;
 using GaldaRel.HostedService.Services;
 using GaldaRel.NetConfig;
 using GaldaRel.NetConfig.Interfaces;
@@ -61,6 +60,8 @@ var app = builder.BuildApp(bindings: network.Bindings).MapControllers();
 var services = builder.GetApplicationServiceProvider();
 var configuration = (IConfigurationRoot)services.GetRequiredService<IConfiguration>();
 var router = services.GetRequiredService<IHConnectRouter>();
+var directory = services.GetRequiredService<IHConnectClientDirectory>();
+var lifetime = services.GetRequiredService<IHostApplicationLifetime>();
 var backendUrl = configuration["ApiClients:BackendApiClient:BaseUrl"];
 var version = typeof(HConnectRouter).Assembly.GetName().Version!.ToString();
 var client = configuration.GetSection("Configuration");
@@ -77,8 +78,7 @@ else
     started = router.SetupWebserviceAsSelfHostedRouter(client["Username"], client["Password"], backendUrl, client["MasterUserScope"],
                   configuration["GatewayMode"] ?? "SelfHosted", client["HomematicHostname"], version, client["DockerHost"])
               && router.Start()
-              && await services.GetRequiredService<IHConnectClientDirectory>()
-                               .SingleConfigurationSetup(configuration, client["Username"], Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
+              && await directory.SingleConfigurationSetup(configuration, client["Username"], Path.Combine(AppContext.BaseDirectory, "appsettings.json"));
 }
 
 if (!started)
@@ -87,30 +87,12 @@ if (!started)
 }
 else if (router.Mode != RouterMode.RealRouter)
 {
-    services.GetRequiredService<IHostApplicationLifetime>().ApplicationStarted.Register(() => Task.Run(() => ConnectSelfHostedClientAsync(client["Username"], client["Password"])));
+    // the RPC event interfaces of the self-hosted CCU are initialized once the program's listeners run
+    directory.TryGetGateway(client["Username"], out var gateway);
+    gateway.AccountSecret = client["Password"];
+    lifetime.ApplicationStarted.Register(() => Task.Run(() => GatewayController.ConnectAsync(services, client["Username"], gateway))
+        .ContinueWith(t => Log.Error(t.Exception, "The self-hosted CCU could not be connected"), TaskContinuationOptions.OnlyOnFaulted));
 }
 
-services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.Register(router.Stop);
+lifetime.ApplicationStopping.Register(router.Stop);
 await app.RunAsync();
-
-// Initializes the RPC event interfaces of the self-hosted CCU (the listeners run now) and queues its device discovery
-async Task ConnectSelfHostedClientAsync(string username, string accountSecret)
-{
-    try
-    {
-        var directory = services.GetRequiredService<IHConnectClientDirectory>();
-        if (directory.TryGetGateway(username, out var gateway))
-        {
-            gateway.AccountSecret = accountSecret;
-            if (await directory.AddGateway(username, gateway))
-            {
-                router.NotifyHomematicState(username, HomematicStatusEnum.Connecting);
-                services.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(username, gateway);
-            }
-        }
-    }
-    catch (Exception e)
-    {
-        Log.Error(e, "The self-hosted CCU could not be connected");
-    }
-}

@@ -8,6 +8,7 @@ using DALDANEX.GaldaRel.ApiClient.Enumerations;
 using DALDANEX.GaldaRel.ApiClient.Models.Gateway;
 using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
 using GaldaRel.Controllers.Base;
+using GaldaRel.Homematic.Api;
 using GaldaRel.Homematic.Enums;
 using GaldaRel.HostedService.Interfaces;
 using GaldaRel.HttpFilter;
@@ -30,8 +31,6 @@ public class GatewayController : BaseController
     public GatewayController(IServiceProvider serviceProvider) : base(serviceProvider)
     {
     }
-
-    private IHConnectClientDirectory ClientDirectory => ServiceProvider.GetRequiredService<IHConnectClientDirectory>();
 
     /// <summary>
     /// Sends the user's devices to the Alexa Event Gateway (AddOrUpdateReport)
@@ -100,7 +99,7 @@ public class GatewayController : BaseController
     [GatewayUserScopeFilter(GatewayMode = RequestGatewayMode.OnDemand)]
     public async Task<IActionResult> Initialize()
     {
-        if (!await ClientDirectory.AddGateway(Scope.Username, Scope.Gateway))
+        if (!await ConnectAsync(ServiceProvider, Scope.Username, Scope.Gateway))
         {
             return Ok(new InitializeGatewayRequestResult
             {
@@ -109,9 +108,23 @@ public class GatewayController : BaseController
             });
         }
 
-        Router.NotifyHomematicState(Scope.Username, HomematicStatusEnum.Connecting);
-        ServiceProvider.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(Scope.Username, Scope.Gateway);
         return Ok(new InitializeGatewayRequestResult { Status = InitializeGatewayStatus.Success });
+    }
+
+    /// <summary>
+    /// Initializes the RPC event interfaces of a user's CCU and queues its device discovery (also the self-hosted CCU at the program's start)
+    /// </summary>
+    /// <returns>False if the RPC event interfaces could not be initialized</returns>
+    internal static async Task<bool> ConnectAsync(IServiceProvider services, string username, ICcuGateway gateway)
+    {
+        if (!await services.GetRequiredService<IHConnectClientDirectory>().AddGateway(username, gateway))
+        {
+            return false;
+        }
+
+        services.GetRequiredService<IHConnectRouter>().NotifyHomematicState(username, HomematicStatusEnum.Connecting);
+        services.GetRequiredService<IDeviceDiscoveryQueue>().Enqueue(username, gateway);
+        return true;
     }
 
     /// <summary>
@@ -121,8 +134,9 @@ public class GatewayController : BaseController
     [HttpGet("Configure/Reconnect")]
     public async Task<IActionResult> Reconnect()
     {
-        var gateways = ClientDirectory.ClientGateways.ToList();
-        var reconnected = await Task.WhenAll(gateways.Select(g => ClientDirectory.AddGateway(g.Key, g.Value)));
+        var directory = ServiceProvider.GetRequiredService<IHConnectClientDirectory>();
+        var gateways = directory.ClientGateways.ToList();
+        var reconnected = await Task.WhenAll(gateways.Select(g => directory.AddGateway(g.Key, g.Value)));
 
         return gateways.Any() && reconnected.All(r => r) ? Ok() : BadRequest("Die Homematic CCU Zentrale konnte nicht erneut verbunden werden");
     }
