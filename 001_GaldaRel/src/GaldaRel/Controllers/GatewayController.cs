@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.Serialization;
 using System.Text;
 using System.Threading.Tasks;
 using DALDANEX.GaldaRel.ApiClient.Enumerations;
@@ -14,6 +12,7 @@ using GaldaRel.HostedService.Interfaces;
 using GaldaRel.HttpFilter;
 using GaldaRel.Middleware.Filter;
 using GaldaRel.NetConfig.Interfaces;
+using GaldaRel.XmlRpc.Enums;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -172,7 +171,7 @@ public class GatewayController : BaseController
             DeviceName = d.Channel.Devicename,
             ChannelName = d.Channel.Name,
             ChannelAddress = d.Channel.Address,
-            DatapointType = typeof(DeviceChannelDatapointType).GetField(d.Type.ToString())?.GetCustomAttribute<EnumMemberAttribute>()?.Value
+            DatapointType = HomematicEventToReportExtensions.ToEnumString(d.Type)
         }));
     }
 

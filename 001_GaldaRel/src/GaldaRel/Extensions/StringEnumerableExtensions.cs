@@ -34,8 +34,5 @@ public static class StringEnumerableExtensions
     /// </summary>
     /// <param name="list">The list.</param>
     /// <returns>The entries, seperated by comma</returns>
-    public static string ToText(this IEnumerable<string> list)
-    {
-        return list == null ? string.Empty : string.Join(", ", list);
-    }
+    public static string ToText(this IEnumerable<string> list) => list.AggregateWithSeperator(", ");
 }

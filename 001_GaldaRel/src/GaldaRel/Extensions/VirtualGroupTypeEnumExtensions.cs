@@ -13,16 +13,7 @@ public static class VirtualGroupTypeEnumExtensions
     /// </summary>
     /// <param name="virtualGroupType">The virtual group type.</param>
     /// <returns>The name of the group type</returns>
-    public static string ToFriendlyString(this VirtualGroupTypeEnum virtualGroupType)
-    {
-        return virtualGroupType switch
-        {
-            VirtualGroupTypeEnum.Lights => "Lights",
-            VirtualGroupTypeEnum.Heater => "Heater",
-            VirtualGroupTypeEnum.Louvres => "Louvres",
-            _ => "None"
-        };
-    }
+    public static string ToFriendlyString(this VirtualGroupTypeEnum virtualGroupType) => virtualGroupType.ToString();
 
     /// <summary>
     /// Gets the Alexa display categories of a virtual room group device.
@@ -31,12 +22,15 @@ public static class VirtualGroupTypeEnumExtensions
     /// <returns>The display categories</returns>
     public static List<AlexaSmartHomeDeviceDisplayCategory> ToDisplayCategory(this VirtualGroupTypeEnum virtualGroupType)
     {
-        return virtualGroupType switch
+        return new List<AlexaSmartHomeDeviceDisplayCategory>
         {
-            VirtualGroupTypeEnum.Lights => new List<AlexaSmartHomeDeviceDisplayCategory> { AlexaSmartHomeDeviceDisplayCategory.Light },
-            VirtualGroupTypeEnum.Heater => new List<AlexaSmartHomeDeviceDisplayCategory> { AlexaSmartHomeDeviceDisplayCategory.Thermostat },
-            VirtualGroupTypeEnum.Louvres => new List<AlexaSmartHomeDeviceDisplayCategory> { AlexaSmartHomeDeviceDisplayCategory.ExteriorBlind },
-            _ => new List<AlexaSmartHomeDeviceDisplayCategory> { AlexaSmartHomeDeviceDisplayCategory.Other }
+            virtualGroupType switch
+            {
+                VirtualGroupTypeEnum.Lights => AlexaSmartHomeDeviceDisplayCategory.Light,
+                VirtualGroupTypeEnum.Heater => AlexaSmartHomeDeviceDisplayCategory.Thermostat,
+                VirtualGroupTypeEnum.Louvres => AlexaSmartHomeDeviceDisplayCategory.ExteriorBlind,
+                _ => AlexaSmartHomeDeviceDisplayCategory.Other
+            }
         };
     }
 
@@ -47,12 +41,15 @@ public static class VirtualGroupTypeEnumExtensions
     /// <returns>The appliance categories</returns>
     public static List<AlexaSmartHomeApplianceCategory> ToApplianceCategory(this VirtualGroupTypeEnum virtualGroupType)
     {
-        return virtualGroupType switch
+        return new List<AlexaSmartHomeApplianceCategory>
         {
-            VirtualGroupTypeEnum.Lights => new List<AlexaSmartHomeApplianceCategory> { AlexaSmartHomeApplianceCategory.Light },
-            VirtualGroupTypeEnum.Heater => new List<AlexaSmartHomeApplianceCategory> { AlexaSmartHomeApplianceCategory.Thermostat },
-            VirtualGroupTypeEnum.Louvres => new List<AlexaSmartHomeApplianceCategory> { AlexaSmartHomeApplianceCategory.InteriorBlind },
-            _ => new List<AlexaSmartHomeApplianceCategory> { AlexaSmartHomeApplianceCategory.None }
+            virtualGroupType switch
+            {
+                VirtualGroupTypeEnum.Lights => AlexaSmartHomeApplianceCategory.Light,
+                VirtualGroupTypeEnum.Heater => AlexaSmartHomeApplianceCategory.Thermostat,
+                VirtualGroupTypeEnum.Louvres => AlexaSmartHomeApplianceCategory.InteriorBlind,
+                _ => AlexaSmartHomeApplianceCategory.None
+            }
         };
     }
 }

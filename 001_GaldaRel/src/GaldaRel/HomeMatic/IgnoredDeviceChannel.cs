@@ -1,8 +1,6 @@
-using System.Reflection;
-using System.Runtime.Serialization;
-
 using GaldaRel.Homematic.Api;
 using GaldaRel.Homematic.Entities;
+using GaldaRel.XmlRpc.Enums;
 
 using Newtonsoft.Json;
 
@@ -32,7 +30,7 @@ public class IgnoredDeviceChannel
     /// <summary>
     /// Gets the readable reason why the channel is ignored.
     /// </summary>
-    public string IgnoreReason => typeof(IgnoredDeviceChannelReason).GetField(IgnoreReasonValue.ToString())?.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? IgnoreReasonValue.ToString();
+    public string IgnoreReason => HomematicEventToReportExtensions.ToEnumString(IgnoreReasonValue);
 
     /// <summary>
     /// Gets the ignored device channels of the last device discovery of a gateway.

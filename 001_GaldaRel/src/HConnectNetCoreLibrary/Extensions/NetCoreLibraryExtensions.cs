@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using AlexaNetLibrary.Entities.Base;
 
 using GaldaRel.Homematic.Enums;
+using GaldaRel.XmlRpc.Enums;
 
 namespace HConnectNetCoreLibrary.Extensions;
 
@@ -68,10 +69,6 @@ public static class NetCoreLibraryExtensions
     /// Gets the representation of a device type, i.e. the Homematic type name of its <see cref="EnumMemberAttribute"/> (e.g. "HM-LC-Sw1-Pl").
     /// </summary>
     /// <param name="deviceType">The device type.</param>
-    /// <returns>The Homematic type name, or the member name when it has no <see cref="EnumMemberAttribute"/>.</returns>
-    public static string ToRepresentation(this DeviceTypeEnum deviceType)
-    {
-        var member = typeof(DeviceTypeEnum).GetField(deviceType.ToString());
-        return member?.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? deviceType.ToString();
-    }
+    /// <returns>The Homematic type name.</returns>
+    public static string ToRepresentation(this DeviceTypeEnum deviceType) => HomematicEventToReportExtensions.ToEnumString(deviceType);
 }
