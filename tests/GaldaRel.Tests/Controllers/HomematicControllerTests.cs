@@ -332,7 +332,7 @@ public class HomematicControllerTests(SystemFixture system, ControllerFixture fi
     [Fact]
     public async Task BodyThatDoesNotDecryptIsRefused()
     {
-        var request = EncryptedTransferObject.Encrypt(new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }, "another key", EncryptedRequests.Account);
+        var request = EncryptedTransferObject.Encrypt(JsonConvert.SerializeObject(new GetInformationRequestModeModel { InformationRequest = "ValidScopes" }), "another key", EncryptedRequests.Account);
 
         using var response = await Gateway.Main.PostAsync("/Homematic/GetInformation",
                                                           new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"));

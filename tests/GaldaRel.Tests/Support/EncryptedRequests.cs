@@ -30,11 +30,11 @@ public static class EncryptedRequests
     /// </summary>
     public static async Task<TResult> PostEncryptedAsync<TResult>(this GaldaRelHostFixture gateway, string action, object model, string? account = null)
     {
-        var request = EncryptedTransferObject.Encrypt(model, Key, account ?? Account);
+        var request = EncryptedTransferObject.Encrypt(JsonConvert.SerializeObject(model), Key, account ?? Account);
         using var response = await gateway.Main.PostAsync("/Homematic/" + action,
             new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"));
         var body = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{action}: {response.StatusCode} {body}");
-        return JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt<TResult>(Key);
+        return (TResult)JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt(Key, typeof(TResult))!;
     }
 }

@@ -24,14 +24,6 @@ public class EncryptedTransferObject
     public string Content { get; set; }
 
     /// <summary>
-    /// Encrypts the JSON of a model.
-    /// </summary>
-    public static EncryptedTransferObject Encrypt(object model, string key, string username = null)
-    {
-        return Encrypt(JsonConvert.SerializeObject(model, Formatting.None), key, username);
-    }
-
-    /// <summary>
     /// Encrypts a text.
     /// </summary>
     public static EncryptedTransferObject Encrypt(string plainText, string key, string username = null)
@@ -48,9 +40,9 @@ public class EncryptedTransferObject
     }
 
     /// <summary>
-    /// Decrypts the text. Throws a <see cref="CryptographicException"/> (or <see cref="FormatException"/>) when the content does not decrypt with the key.
+    /// Decrypts the JSON of a model of the given type. Throws a <see cref="CryptographicException"/> (or <see cref="FormatException"/>) when the content does not decrypt with the key.
     /// </summary>
-    public string Decrypt(string key)
+    public object Decrypt(string key, Type modelType)
     {
         byte[] data = Convert.FromBase64String(Content ?? throw new CryptographicException("The transfer object has no content"));
         if (data.Length <= IvLength)
@@ -59,23 +51,7 @@ public class EncryptedTransferObject
         }
 
         using Aes aes = CreateAes(key);
-        return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(IvLength), data.AsSpan(0, IvLength)));
-    }
-
-    /// <summary>
-    /// Decrypts the JSON of a model.
-    /// </summary>
-    public T Decrypt<T>(string key)
-    {
-        return (T)Decrypt(key, typeof(T));
-    }
-
-    /// <summary>
-    /// Decrypts the JSON of a model of the given type.
-    /// </summary>
-    public object Decrypt(string key, Type modelType)
-    {
-        return JsonConvert.DeserializeObject(Decrypt(key), modelType);
+        return JsonConvert.DeserializeObject(Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(IvLength), data.AsSpan(0, IvLength))), modelType);
     }
 
     private static Aes CreateAes(string key)

@@ -19,11 +19,6 @@ namespace GaldaRel.HttpFilter;
 [AutoRegisterTransient]
 public class EncryptedTransferObjectActionFilter : IEncryptedTransferObjectActionFilter, IActionFilter
 {
-    /// <summary>
-    /// The setting that holds the shared secret of the transfer object encryption.
-    /// </summary>
-    public const string KeySetting = "Encryption:TransferObjectKey";
-
     private IConfiguration Configuration { get; }
 
     private ILogger Logger { get; }
@@ -36,7 +31,7 @@ public class EncryptedTransferObjectActionFilter : IEncryptedTransferObjectActio
     /// <inheritdoc />
     public RequestGatewayMode GatewayMode { get; set; }
 
-    private string Key => Configuration[KeySetting];
+    private string Key => Configuration["Encryption:TransferObjectKey"];
 
     public EncryptedTransferObjectActionFilter(IServiceProvider serviceProvider)
     {

@@ -31,11 +31,6 @@ public interface IHConnectScope
     ICcuGateway? GatewayCheckOnly { get; }
 
     /// <summary>
-    /// Whether the gateway of the user is available.
-    /// </summary>
-    bool IsGatewayInitialized(out ICcuGateway? gateway);
-
-    /// <summary>
     /// Sets how the gateway of the request is resolved.
     /// </summary>
     IHConnectScope WithGatewayMode(RequestGatewayMode mode);

@@ -23,11 +23,6 @@ public interface IRpcClientInstanceManager
     IEnumerable<RpcClient> ObservableClients();
 
     /// <summary>
-    /// Gets all RPC clients (initialized or not).
-    /// </summary>
-    IEnumerable<RpcClient> AllRpcClients();
-
-    /// <summary>
     /// De-initializes the RPC clients of the user at the CCU and removes them.
     /// </summary>
     Task<List<RpcClient>> RemoveRpcClientInstance(string username);

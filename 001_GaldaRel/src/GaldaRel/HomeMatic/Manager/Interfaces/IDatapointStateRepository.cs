@@ -23,12 +23,6 @@ public interface IDatapointStateRepository
     void Initialize(StateList currentStatelist);
 
     /// <summary>
-    /// Determines whether the values are outdated.
-    /// </summary>
-    /// <returns><c>true</c> if the repository should be initialized again</returns>
-    bool IsOutdated();
-
-    /// <summary>
     /// Gets the value of a datapoint.
     /// </summary>
     /// <param name="iseId">The ise id of the datapoint.</param>
