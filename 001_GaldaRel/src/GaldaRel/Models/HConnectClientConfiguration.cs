@@ -64,7 +64,6 @@ public class HConnectClientConfiguration
         : this(clientLog, loggerFactory, router, deviceDiscoveryQueue, username, debugSettings)
     {
         ConfigurationRoot = configurationRoot ?? throw new ArgumentNullException(nameof(configurationRoot));
-        NullGateway = nullGateway;
     }
 
     /// <summary>
@@ -133,11 +132,6 @@ public class HConnectClientConfiguration
     /// True, if the router manages the client's settings file (router mode).
     /// </summary>
     public bool RouterManaged { get; private set; }
-
-    /// <summary>
-    /// True, if the configuration is used without a gateway.
-    /// </summary>
-    public bool NullGateway { get; private set; }
 
     /// <summary>
     /// The docker host of a self-hosted gateway.

@@ -19,12 +19,6 @@ public enum BidCosInterface
     [RpcInterfaceConfig("HConnect-HmIP-RF-", "{user}@{host}")]
     HmIp,
 
-    [RpcInterfaceConfig("HConnect-HmIP-RF-", "{user}@{host}")]
-    HmIpRf = HmIp,
-
-    [RpcInterfaceConfig("HConnect-HmIP-RF-", "{user}@{host}")]
-    IpBidCosRf = HmIp,
-
     [RpcInterfaceConfig("HConnect-HVL-", "{user}@{host}")]
     Hvl,
 

@@ -9,19 +9,14 @@ namespace GaldaRel.Homematic.Api;
 public static class TrustedCcuServiceCollectionExtensions
 {
     /// <summary>
-    /// The name of the HTTP client for the requests to a CCU (XML-API, Rega).
-    /// </summary>
-    public const string TrustedCcuHttpClientName = "TrustedCCU";
-
-    /// <summary>
-    /// Registers the named HTTP client <see cref="TrustedCcuHttpClientName"/>: like the API clients' <c>Trusted_*</c> clients
+    /// Registers the HTTP client "TrustedCCU" for the requests to a CCU (XML-API, Rega): like the API clients' <c>Trusted_*</c> clients
     /// it accepts the CCU's own (self-signed) certificate and decompresses the answers.
     /// </summary>
     /// <param name="services">The services.</param>
     /// <returns>The services.</returns>
     public static IServiceCollection AddTrustedCcuHttpClient(this IServiceCollection services)
     {
-        services.AddHttpClient(TrustedCcuHttpClientName).ConfigurePrimaryHttpMessageHandler(() =>
+        services.AddHttpClient("TrustedCCU").ConfigurePrimaryHttpMessageHandler(() =>
             new HttpClientHandler
             {
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,

@@ -9,11 +9,6 @@ namespace GaldaRel.ConnectedDevices.Configuration.Models;
 public interface IDeviceConfig
 {
     /// <summary>
-    /// The kind of configuration.
-    /// </summary>
-    DeviceConfigTypeEnum ConfigType { get; }
-
-    /// <summary>
     /// The format of the configuration stream.
     /// </summary>
     DeviceConfigStreamTypeEnum DeviceConfigStreamType { get; }
