@@ -87,14 +87,8 @@ internal class BackendApiClient : ApiClient<BackendApiEndpoint>, IBackendApiClie
         => SendEventAsync(BackendApiEndpoint.SmsEvent, new { Username = username, SmsEvent = smsEvent, Event = EventData(homematicEvent) });
 
     /// <inheritdoc />
-    public async Task<bool> SendRouterInformationAsync(RouterInformation information)
-    {
-        var response = await Request<NoContentResponse>()
-                             .WithObjectData(information)
-                             .PostAsync(BackendApiEndpoint.RouterInformation);
-
-        return response.Success;
-    }
+    public Task<bool> SendRouterInformationAsync(RouterInformation information)
+        => PostAsync(BackendApiEndpoint.RouterInformation, information);
 
     /// <inheritdoc />
     public Task<(bool success, string response)> InitialVpnClientInventoryAsync(string routerId, List<VpnClient> vpnClients)
@@ -120,24 +114,12 @@ internal class BackendApiClient : ApiClient<BackendApiEndpoint>, IBackendApiClie
     }
 
     /// <inheritdoc />
-    public async Task<bool> SubmitHomematicStatesAsync(HomematicStatusItem[] homematicStates)
-    {
-        var response = await Request<NoContentResponse>()
-                             .WithObjectData(homematicStates)
-                             .PostAsync(BackendApiEndpoint.HomematicStates);
-
-        return response.Success;
-    }
+    public Task<bool> SubmitHomematicStatesAsync(HomematicStatusItem[] homematicStates)
+        => PostAsync(BackendApiEndpoint.HomematicStates, homematicStates);
 
     /// <inheritdoc />
-    public async Task<bool> AlexaEventGatewayEventLogAsync(AlexaEventGatewayEventLogModel eventLog)
-    {
-        var response = await Request<NoContentResponse>()
-                             .WithObjectData(eventLog)
-                             .PostAsync(BackendApiEndpoint.AlexaEventGatewayEventLog);
-
-        return response.Success;
-    }
+    public Task<bool> AlexaEventGatewayEventLogAsync(AlexaEventGatewayEventLogModel eventLog)
+        => PostAsync(BackendApiEndpoint.AlexaEventGatewayEventLog, eventLog);
 
     /// <summary>
     /// Prepares a request with the stored authorization and backend URL.
@@ -158,6 +140,9 @@ internal class BackendApiClient : ApiClient<BackendApiEndpoint>, IBackendApiClie
 
         return authorization.BackendUrl == null ? request : request.UseBaseUrl(authorization.BackendUrl);
     }
+
+    private async Task<bool> PostAsync(BackendApiEndpoint endpoint, object data)
+        => (await Request<NoContentResponse>().WithObjectData(data).PostAsync(endpoint)).Success;
 
     private async Task<RouterCommandResponse> SendEventAsync(BackendApiEndpoint endpoint, object eventData)
     {
