@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using GaldaRel.Enums;
+using GaldaRel.Homematic.Entities.Attributes;
 using GaldaRel.Homematic.Entities.Attributes.Base;
 using GaldaRel.Models;
 using Microsoft.Extensions.Logging;
@@ -29,7 +30,7 @@ public class DeviceActionValues
     /// </summary>
     public void SaveNewValue(int iseId, decimal value)
     {
-        _newValues[iseId] = ToHomematicString(value);
+        _newValues[iseId] = value.HmStringValue();
     }
 
     /// <summary>
@@ -39,7 +40,7 @@ public class DeviceActionValues
     {
         foreach (int iseId in _newValues.Keys.ToList())
         {
-            _newValues[iseId] = ToHomematicString(value);
+            _newValues[iseId] = value.HmStringValue();
         }
 
         _newValuesSet = true;
@@ -114,7 +115,7 @@ public class DeviceActionValues
                              : decimal.Zero;
 
             decimal newValue = calculationOperation == NewValueCalculationOperationEnum.Subtract ? oldValue - value : oldValue + value;
-            _newValues[iseId] = ToHomematicString(newValue);
+            _newValues[iseId] = newValue.HmStringValue();
         }
 
         _newValuesSet = true;
@@ -155,11 +156,9 @@ public class DeviceActionValues
             };
 
             parameter.Logger?.LogTrace("Value {Value} of ise id {IseId} corrected to {Corrected}", value, iseId, correctedValue);
-            _newValues[iseId] = ToHomematicString(correctedValue);
+            _newValues[iseId] = correctedValue.HmStringValue();
         }
     }
-
-    private static string ToHomematicString(decimal value) => value.ToString(CultureInfo.InvariantCulture);
 
     private static bool TryParse(string value, out decimal result)
         => decimal.TryParse(value?.Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out result);
