@@ -18,7 +18,7 @@ public static class EncryptedRequests
     /// </summary>
     public static Task<HttpResponseMessage> SendEncryptedAsync(this GaldaRelHostFixture gateway, string action, object model, string? account = null, string? key = null)
         => gateway.Main.PostAsync("/Homematic/" + action, new StringContent(
-               JsonConvert.SerializeObject(EncryptedTransferObject.Encrypt(model, key ?? Key, account ?? GaldaRelHostFixture.Account)), Encoding.UTF8, "application/json"));
+               JsonConvert.SerializeObject(EncryptedTransferObject.Encrypt(JsonConvert.SerializeObject(model), key ?? Key, account ?? GaldaRelHostFixture.Account)), Encoding.UTF8, "application/json"));
 
     /// <summary>
     /// Posts the encrypted model for the account (default <see cref="GaldaRelHostFixture.Account"/>), asserts a success status and returns the decrypted answer.
@@ -28,6 +28,6 @@ public static class EncryptedRequests
         using var response = await gateway.SendEncryptedAsync(action, model, account);
         var body = await response.Content.ReadAsStringAsync();
         Assert.True(response.IsSuccessStatusCode, $"{action}: {response.StatusCode} {body}");
-        return JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt<TResult>(Key);
+        return (TResult)JsonConvert.DeserializeObject<EncryptedTransferObject>(body)!.Decrypt(Key, typeof(TResult))!;
     }
 }
