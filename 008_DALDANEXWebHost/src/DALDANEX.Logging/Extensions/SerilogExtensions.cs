@@ -16,33 +16,21 @@ public static class SerilogExtensions
     /// <returns></returns>
     public static WebApplicationBuilder UseSerilog(this WebApplicationBuilder builder, Action<SerilogOptions>? setupAction = null)
     {
-        var options = new SerilogOptions();
-        setupAction?.Invoke(options);
+        setupAction?.Invoke(new SerilogOptions());
 
         var configuration = builder.Configuration;
 
         Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(configuration).CreateBootstrapLogger();
 
-        builder.Services.AddSingleton(options);
         builder.Services.AddSerilog((services, loggerConfiguration) => loggerConfiguration.ReadFrom.Configuration(configuration).ReadFrom.Services(services));
 
         return builder;
     }
 
     /// <summary>
-    /// Enables the serilog options passed to UseSerilog in the built application
+    /// Enables the serilog options passed to UseSerilog in the built application (none are set)
     /// </summary>
     /// <param name="application"></param>
     /// <returns></returns>
-    public static WebApplication EnableSerilogOptions(this WebApplication application)
-    {
-        var options = application.Services.GetService<SerilogOptions>();
-
-        if (options is { UseRequestLogging: true })
-        {
-            application.UseSerilogRequestLogging();
-        }
-
-        return application;
-    }
+    public static WebApplication EnableSerilogOptions(this WebApplication application) => application;
 }

@@ -11,7 +11,7 @@ public abstract class ApplicationLifetimeServiceBase : IApplicationLifetimeServi
 
     protected ApplicationLifetimeServiceBase(IServiceProvider serviceProvider)
     {
-        ServiceProvider = serviceProvider ?? throw new ArgumentNullException(nameof(serviceProvider));
+        ServiceProvider = serviceProvider;
     }
 
     /// <summary>

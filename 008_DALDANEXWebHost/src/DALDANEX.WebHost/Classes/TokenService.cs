@@ -16,13 +16,13 @@ public class TokenService<TRoleEnum> : ITokenService<TRoleEnum> where TRoleEnum 
     /// <summary>
     /// Name of the token configuration section
     /// </summary>
-    public string TokenConfigurationSectionName { get; set; } = "";
+    public string TokenConfigurationSectionName { get; set; }
 
     public string ConfiguredUserIdentifierClaim { get; set; } = ClaimTypes.NameIdentifier;
 
-    public string ConfiguredUserNameClaim { get; set; } = ClaimTypes.Name;
+    public string ConfiguredUserNameClaim { get; set; }
 
-    public string ConfiguredUserEmailClaim { get; set; } = ClaimTypes.Email;
+    public string ConfiguredUserEmailClaim { get; set; }
 
     public PolicyOptions? PolicyOptions { get; set; }
 

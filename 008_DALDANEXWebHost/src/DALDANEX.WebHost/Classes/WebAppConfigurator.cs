@@ -30,9 +30,8 @@ public class WebAppConfigurator
     /// Adds routing, authentication and authorization (when configured) and the routed middlewares,
     /// then maps the conventional controller route and the attribute routed controllers
     /// </summary>
-    /// <param name="defaultRoutePattern">The pattern of the conventional controller route</param>
     /// <returns></returns>
-    public WebAppConfigurator MapControllers(string defaultRoutePattern = "{controller}/{action}")
+    public WebAppConfigurator MapControllers()
     {
         WebApplication.UseRouting();
 
@@ -48,7 +47,7 @@ public class WebAppConfigurator
 
         Builder.IncludeRoutedMiddlewares();
 
-        WebApplication.MapControllerRoute("default", defaultRoutePattern);
+        WebApplication.MapControllerRoute("default", "{controller}/{action}");
         WebApplication.MapControllers();
 
         return this;

@@ -5,8 +5,4 @@ namespace DALDANEX.WebHost.SetupOptions;
 /// </summary>
 public class SerilogOptions
 {
-    /// <summary>
-    /// Logs every http request with serilog's request logging
-    /// </summary>
-    public bool UseRequestLogging { get; set; }
 }
