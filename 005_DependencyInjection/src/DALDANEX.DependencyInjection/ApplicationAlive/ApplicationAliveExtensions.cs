@@ -12,7 +12,7 @@ namespace DALDANEX.DependencyInjection.ApplicationAlive
         public static IServiceCollection WithApplicationAliveStatus<TApplicationPartsEnum>(this IServiceCollection services)
             where TApplicationPartsEnum : Enum
         {
-            services.TryAddSingleton<IApplicationAliveStatus<TApplicationPartsEnum>>(provider => new ApplicationAliveStatus<TApplicationPartsEnum>(provider));
+            services.TryAddSingleton<IApplicationAliveStatus<TApplicationPartsEnum>, ApplicationAliveStatus<TApplicationPartsEnum>>();
 
             return services;
         }

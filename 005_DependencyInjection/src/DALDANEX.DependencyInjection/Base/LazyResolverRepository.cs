@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Linq;
-using System.Reflection;
 using DALDANEX.DependencyInjection.Attributes;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -13,8 +11,6 @@ namespace DALDANEX.DependencyInjection.Base
     [AutoRegisterScoped]
     public class LazyResolverRepository : BaseDiService
     {
-        private static readonly MethodInfo CreateResolverMethod = typeof(LazyResolverRepository).GetMethod(nameof(CreateResolver), BindingFlags.Instance | BindingFlags.NonPublic)!;
-
         private readonly ConcurrentDictionary<Type, object?> _resolvers = new();
 
         public LazyResolverRepository(IServiceProvider serviceProvider) : base(serviceProvider)
@@ -22,18 +18,11 @@ namespace DALDANEX.DependencyInjection.Base
         }
 
         /// <summary>
-        /// Registers lazy resolvers for all properties of the type marked with the ResolveLazy attribute
+        /// Nothing to register ahead: the resolvers of the properties marked with the ResolveLazy attribute are created on first request
         /// </summary>
         /// <param name="serviceType">The type of the service using the repository</param>
         public void RegisterServices(Type serviceType)
         {
-            var properties = serviceType.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Where(p => p.IsDefined(typeof(ResolveLazyAttribute), true) && (p.PropertyType.IsClass || p.PropertyType.IsInterface));
-
-            foreach (var property in properties)
-            {
-                _resolvers.GetOrAdd(property.PropertyType, type => CreateResolverMethod.MakeGenericMethod(type).Invoke(this, null));
-            }
         }
 
         /// <summary>
