@@ -52,11 +52,6 @@ namespace DALDANEX.ApiClient.Classes
         public Exception? RequestException { get; private set; }
 
         /// <summary>
-        /// The message describing the failure
-        /// </summary>
-        public string? FailureMessage { get; private set; }
-
-        /// <summary>
         /// True if a <see cref="ResponseContentModel"/> result receives the response content (IncludeResponseContent)
         /// </summary>
         public bool ShouldIncludeResponseContent => RequestAccessor?.ResponseModelShouldIncludeContent ?? false;
@@ -68,17 +63,19 @@ namespace DALDANEX.ApiClient.Classes
 
         private RequestAccessor? RequestAccessor { get; set; }
 
-        private ResponseContentModel ResponseContentModel { get; } = new();
+        private HttpStatusCode ResponseStatusCode { get; set; }
 
-        public HttpStatusCode GetResponseStatusCode() => ResponseContentModel.ResponseStatusCode;
+        private string? FailedLogMessage { get; set; }
+
+        public HttpStatusCode GetResponseStatusCode() => ResponseStatusCode;
 
         public RequestAccessor? GetRequestAccessor() => RequestAccessor;
 
-        public string? GetResponseContent() => ResponseContentModel.ResponseContent;
+        public string? GetResponseContent() => RequestResponseContent;
 
-        public string? GetResponseFailedLogMessage() => ResponseContentModel.FailedLogMessage;
+        public string? GetResponseFailedLogMessage() => FailedLogMessage;
 
-        public bool GetResponseSuccess() => ResponseContentModel.Success;
+        public bool GetResponseSuccess() => Success;
 
         /// <summary>
         /// Gets the result configured for the status code of the response (OnStatus, OnNotAuthorized, OnFailedStatus)
@@ -104,7 +101,6 @@ namespace DALDANEX.ApiClient.Classes
         public RequestResponse<TResponse> Failed(string message, Exception? exception, HttpStatusCode? statusCode)
         {
             Success = false;
-            FailureMessage = message;
             RequestException = exception;
             RequestStatusCode = statusCode ?? default;
             return this;
@@ -124,13 +120,14 @@ namespace DALDANEX.ApiClient.Classes
             return this;
         }
 
+        /// <summary>
+        /// Keeps the response content, the status code read from the response and the log message (success is set by Failed or Successfull)
+        /// </summary>
         public RequestResponse<TResponse> WithResponseContent(string? content, HttpStatusCode statusCode, bool success, string logMessage)
         {
             RequestResponseContent = content;
-            ResponseContentModel.ResponseContent = content;
-            ResponseContentModel.ResponseStatusCode = statusCode;
-            ResponseContentModel.Success = success;
-            ResponseContentModel.FailedLogMessage = logMessage;
+            ResponseStatusCode = statusCode;
+            FailedLogMessage = logMessage;
             return this;
         }
     }

@@ -1,4 +1,3 @@
-using System.Net;
 using DALDANEX.ApiClient.Classes;
 
 namespace DALDANEX.ApiClient.Interfaces
@@ -11,32 +10,20 @@ namespace DALDANEX.ApiClient.Interfaces
     public interface IRequestAccessor<TResponse, TEndpointEnum> where TEndpointEnum : Enum
     {
         IRequestAccessor<TResponse, TEndpointEnum> OfApiClient(Classes.ApiClient apiClient);
-        IRequestAccessor<TResponse, TEndpointEnum> WithCorrelation(string correlationId);
         IRequestAccessor<TResponse, TEndpointEnum> ForClient(string clientName);
-        IRequestAccessor<TResponse, TEndpointEnum> OfInstance(string instanceName);
         IRequestAccessor<TResponse, TEndpointEnum> WithQueryParameter(string name, string? value);
-        IRequestAccessor<TResponse, TEndpointEnum> WithHeader(string headerName, string headerValue);
-        IRequestAccessor<TResponse, TEndpointEnum> OnFailedStatus(Func<TResponse?> resultFunction);
         IRequestAccessor<TResponse, TEndpointEnum> OnNotAuthorized(Func<TResponse?> resultFunction);
-        IRequestAccessor<TResponse, TEndpointEnum> OnStatus(HttpStatusCode status, Func<TResponse?> resultFunction);
         IRequestAccessor<TResponse, TEndpointEnum> WithHeaders(IDictionary<string, string?> headers);
         IRequestAccessor<TResponse, TEndpointEnum> WithUrlParameter(string name, string? value);
         IRequestAccessor<TResponse, TEndpointEnum> IncludeResponseContent();
         IRequestAccessor<TResponse, TEndpointEnum> IncludeModelWhenFailed();
         IRequestAccessor<TResponse, TEndpointEnum> WithRequestTimeout(int? milliseconds);
         IRequestAccessor<TResponse, TEndpointEnum> UseBaseUrl(string? url);
-        IRequestAccessor<TResponse, TEndpointEnum> WithTrace(string traceIdentifier);
         IRequestAccessor<TResponse, TEndpointEnum> UseBasicAuthorization(string username, string password);
         IRequestAccessor<TResponse, TEndpointEnum> UseBearerAuthorization(string accessToken);
-        IRequestAccessor<TResponse, TEndpointEnum> WithSuccessResponseOn(int httpStatusCode, TResponse response);
-        IRequestAccessor<TResponse, TEndpointEnum> WithSuccessResponseOn(HttpStatusCode httpStatusCode, TResponse response);
-        IRequestAccessor<TResponse, TEndpointEnum> WithSuccessResponseOn<TException>(TResponse response) where TException : Exception;
         IRequestAccessor<TResponse, TEndpointEnum> AsTrustedClient();
-        IFormDataRequestAccessor<TResponse, TEndpointEnum> WithFormData(string fieldName, string fieldValue);
-        IXmlDataRequestAccessor<TResponse, TEndpointEnum> WithXmlData(string xmlData, string encoding);
         IObjectDataRequestAccessor<TResponse, TEndpointEnum> WithObjectData(object data);
         IObjectDataRequestAccessor<TResponse, TEndpointEnum> WithJsonData(string data);
-        Task<RequestResponse<TResponse>> DeleteAsync(TEndpointEnum endpoint);
         Task<RequestResponse<TResponse>> GetAsync(TEndpointEnum endpoint);
     }
 }
