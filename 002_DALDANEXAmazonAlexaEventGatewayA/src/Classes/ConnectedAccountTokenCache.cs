@@ -44,25 +44,19 @@ public class ConnectedAccountTokenCache : IConnectedAccountTokenCache
             ? accountTokens.Values.OrderBy(t => t.ConnectedAccountId).ToList()
             : Enumerable.Empty<HConnectAlexaEventgatewayAccessToken>();
 
+    /// <summary>
+    /// Finds the stored token (the token manager validates it)
+    /// </summary>
     public bool GetToken(string username, int? connectedAccountId, out AlexaEventgatewayAccessToken accessToken, out TokenFailure tokenFailure)
     {
         accessToken = null;
+        tokenFailure = TokenFailure.NotFound;
 
         if (string.IsNullOrEmpty(username) || !_tokens.TryGetValue(username, out var accountTokens) || !accountTokens.TryGetValue(connectedAccountId ?? 0, out var token))
-        {
-            tokenFailure = TokenFailure.NotFound;
             return false;
-        }
 
         accessToken = token;
-
-        if (string.IsNullOrEmpty(token.AccessToken))
-            tokenFailure = TokenFailure.Invalid;
-        else if (token.AccessTokenExpires < DateTime.UtcNow)
-            tokenFailure = TokenFailure.Expired;
-        else
-            tokenFailure = TokenFailure.None;
-
-        return tokenFailure == TokenFailure.None;
+        tokenFailure = TokenFailure.None;
+        return true;
     }
 }

@@ -10,6 +10,4 @@ namespace DALDANEX.Amazon.Alexa.EventGateway.ApiClient.Interfaces;
 public interface IAlexaEventGatewayApiClient : IApiClient
 {
     Task<(AlexaEventGatewayStatus InternalStatus, int RequestStatus, string RequestResponse)> SendEventAsync(AlexaEventGatewayEvent gatewayEvent, string accessToken);
-
-    Task<bool> SendEventAsync(string gatewayEvent, string accessToken);
 }

@@ -11,8 +11,6 @@ public interface IAlexaEventgatewayAccessTokenManager
 {
     void UpdateToken(HConnectAlexaEventgatewayAccessToken accessToken);
 
-    void UpdateTokens(ICollection<HConnectAlexaEventgatewayAccessToken> accessTokens);
-
     bool IsAccountKnownToHaveNoToken(string username, int? connectedAccountId);
 
     IEnumerable<int> ConnectedAccountIds(string username);

@@ -13,9 +13,8 @@ public interface ISendAlexaGatewayEvent
     string Receiver { get; }
     int? ConnectedAccountId { get; }
     AlexaEventGatewayEventType EventType { get; set; }
-    object EventContext { get; set; }
-    AlexaEventCauseType PayloadEventCause { get; set; }
-    object Payload { get; set; }
+    object EventContext { get; }
+    object Payload { get; }
 
     ISendAlexaGatewayEvent For(string receiver, int? connectedAccountId = null);
 
