@@ -52,6 +52,11 @@ namespace DALDANEX.ApiClient.Classes
         public Exception? RequestException { get; private set; }
 
         /// <summary>
+        /// The message describing the failure
+        /// </summary>
+        public string? FailureMessage { get; private set; }
+
+        /// <summary>
         /// True if a <see cref="ResponseContentModel"/> result receives the response content (IncludeResponseContent)
         /// </summary>
         public bool ShouldIncludeResponseContent => RequestAccessor?.ResponseModelShouldIncludeContent ?? false;
@@ -101,6 +106,7 @@ namespace DALDANEX.ApiClient.Classes
         public RequestResponse<TResponse> Failed(string message, Exception? exception, HttpStatusCode? statusCode)
         {
             Success = false;
+            FailureMessage = message;
             RequestException = exception;
             RequestStatusCode = statusCode ?? default;
             return this;
