@@ -13,25 +13,17 @@ public interface IGatewayApiClient : IApiClient
 
     Task<InitializeGatewayRequestResult> InitializeGatewayAsync(GatewayApiRequest apiRequest, string username);
 
-    Task<ExposeDevicesRequestResult> ExposeDeviceAsync(GatewayApiRequest apiRequest, string eventSourceDescription, string deviceAddress, string? forScopedUsername = null, string? scopes = null, bool includeSentEvents = false);
-
     Task<ExposeDevicesRequestResult> ExposeDevicesAsync(GatewayApiRequest apiRequest, string eventSourceDescription, string? forScopedUsername = null, string? scopes = null, bool includeSentEvents = false);
 
     Task<IEnumerable<DeletableDevice>?> DeletableDevicesAsync(GatewayApiRequest apiRequest);
 
     Task<DeleteDevicesRequestResult> DeleteDeviceAsync(GatewayApiRequest apiRequest, string scopedUsers, bool scopedUsersOnly, string deviceAddress, bool includeSentEvents = false);
 
-    Task<DeleteDevicesRequestResult> DeleteDevicesAsync(GatewayApiRequest apiRequest, string scopedUsers, bool scopedUsersOnly, bool includeSentEvents = false);
-
-    Task<DeleteDevicesRequestResult> DeleteDevicesAsync(GatewayApiRequest apiRequest, string scopedUsers, bool scopedUsersOnly, IEnumerable<DeletableDevice> devicesToDelete);
-
     Task<ValidScopesDto?> GetValidScopesAsync(GatewayApiRequest apiRequest);
 
     Task<IEnumerable<HomematicProgram>?> GetHomematicProgramsAsync(GatewayApiRequest apiRequest);
 
     Task<IEnumerable<DoorbellEventSourceDeviceChannelDatapoint>> GetDoorbellEventSourceDatapoints(GatewayApiRequest apiRequest);
-
-    Task<bool> UpdateAlexaEventgatewayAccessTokenAsync(GatewayApiRequest apiRequest, string username, string emailAddress, string accessToken, string refreshToken, string clientId, string clientSecret, DateTime expiration, int? connectedAccountId);
 
     Task<bool> UpdateAlexaEventgatewayAccessTokenAsync(GatewayApiRequest apiRequest, string username, string accessToken, string refreshToken, string clientId, string clientSecret, DateTime expiration, int? connectedAccountId);
 
