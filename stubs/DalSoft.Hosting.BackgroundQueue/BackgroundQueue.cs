@@ -10,38 +10,33 @@ namespace DalSoft.Hosting.BackgroundQueue;
 /// </summary>
 public class BackgroundQueue
 {
+    /// <summary>
+    /// The wait before looking again when nothing can be started (the package's default).
+    /// </summary>
+    internal const int MillisecondsToWaitBeforePickingUpTask = 1000;
+
     private readonly ConcurrentQueue<Func<CancellationToken, Task>> _taskQueue = new();
     private readonly Action<Exception> _onException;
+    private readonly int _maxConcurrentCount;
     private int _concurrentCount;
 
-    internal int MaxConcurrentCount { get; }
-
-    internal int MillisecondsToWaitBeforePickingUpTask { get; }
-
-    public BackgroundQueue(Action<Exception> onException, int maxConcurrentCount, int millisecondsToWaitBeforePickingUpTask)
+    public BackgroundQueue(Action<Exception> onException, int maxConcurrentCount)
     {
-        if (maxConcurrentCount < 1) throw new ArgumentException("maxConcurrentCount must be at least 1", nameof(maxConcurrentCount));
-        if (millisecondsToWaitBeforePickingUpTask < 10) throw new ArgumentException("millisecondsToWaitBeforePickingUpTask cannot be < 10", nameof(millisecondsToWaitBeforePickingUpTask));
-
-        _onException = onException ?? (_ => { });
-        MaxConcurrentCount = maxConcurrentCount;
-        MillisecondsToWaitBeforePickingUpTask = millisecondsToWaitBeforePickingUpTask;
+        _onException = onException;
+        _maxConcurrentCount = maxConcurrentCount;
     }
 
     /// <summary>
     /// Enqueues a work item; it runs in the background with the application's stopping token.
     /// </summary>
-    public void Enqueue(Func<CancellationToken, Task> task)
-    {
-        _taskQueue.Enqueue(task ?? throw new ArgumentNullException(nameof(task)));
-    }
+    public void Enqueue(Func<CancellationToken, Task> task) => _taskQueue.Enqueue(task);
 
     /// <summary>
-    /// Starts the next queued work item unless <see cref="MaxConcurrentCount"/> items are running; false when nothing was started.
+    /// Starts the next queued work item unless the maximum number of items are running; false when nothing was started.
     /// </summary>
     internal bool TryStartNext(CancellationToken cancellationToken)
     {
-        if (Volatile.Read(ref _concurrentCount) >= MaxConcurrentCount || !_taskQueue.TryDequeue(out var task))
+        if (Volatile.Read(ref _concurrentCount) >= _maxConcurrentCount || !_taskQueue.TryDequeue(out var task))
         {
             return false;
         }

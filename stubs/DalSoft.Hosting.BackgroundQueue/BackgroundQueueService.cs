@@ -22,7 +22,7 @@ public class BackgroundQueueService : BackgroundService
         {
             if (!_backgroundQueue.TryStartNext(stoppingToken))
             {
-                await Task.Delay(_backgroundQueue.MillisecondsToWaitBeforePickingUpTask, stoppingToken);
+                await Task.Delay(BackgroundQueue.MillisecondsToWaitBeforePickingUpTask, stoppingToken);
             }
         }
     }

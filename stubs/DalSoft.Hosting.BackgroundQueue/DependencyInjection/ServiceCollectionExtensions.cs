@@ -12,11 +12,10 @@ public static class ServiceCollectionExtensions
     /// <param name="services">The service collection.</param>
     /// <param name="onException">Called with the exception of a failed work item.</param>
     /// <param name="maxConcurrentCount">The number of work items running at the same time.</param>
-    /// <param name="millisecondsToWaitBeforePickingUpTask">The wait before looking again when nothing can be started.</param>
     public static IServiceCollection AddBackgroundQueue(this IServiceCollection services, Action<Exception> onException,
-        int maxConcurrentCount = 1, int millisecondsToWaitBeforePickingUpTask = 1000)
+        int maxConcurrentCount)
     {
-        services.AddSingleton(new BackgroundQueue(onException, maxConcurrentCount, millisecondsToWaitBeforePickingUpTask));
+        services.AddSingleton(new BackgroundQueue(onException, maxConcurrentCount));
         services.AddHostedService<BackgroundQueueService>();
         return services;
     }
