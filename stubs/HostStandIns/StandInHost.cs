@@ -24,7 +24,7 @@ public static class StandInHost
     /// <summary>
     /// Builds the web application with a Kestrel listener for every endpoint of every stand-in.
     /// </summary>
-    /// <param name="args">Command line arguments (settings as --StandIns:Ccu:XmlApiVersion=1.20).</param>
+    /// <param name="args">Command line arguments (settings as --StandIns:Ccu:RegaPort=8182).</param>
     /// <param name="settings">Settings that override the settings file, or null.</param>
     public static WebApplication Build(string[] args, IDictionary<string, string?>? settings = null)
     {

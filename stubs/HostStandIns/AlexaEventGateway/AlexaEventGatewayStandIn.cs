@@ -1,14 +1,13 @@
 // Stands in for the Alexa Event Gateway (a server, Amazon's api.eu.amazonalexa.com/v3/events), on the loopback endpoint
 // of the settings StandIns:AlexaEventGateway:Address and Port, with
-// - POST EventPath (/v3/events): 202 Accepted for a well-formed event sent with a bearer token (JSON with an "event" object
+// - POST /v3/events: 202 Accepted for a well-formed event sent with a bearer token (JSON with an "event" object
 //   holding a "header" with namespace, name, messageId and payloadVersion, and a "payload" object); 401 without a bearer
 //   token; 400 for a body that is no such event. Error answers carry the gateway's body {"header":{"namespace":"System",
 //   "name":"Exception","messageId"},"payload":{"code","description"}};
-// - GET /standin/events: every request received on EventPath, oldest first (time, status answered, bearer token, header
-//   namespace and name, endpoint id, body); DELETE /standin/events forgets them.
+// - GET /standin/events: every request received on /v3/events, oldest first (time, status answered, bearer token, header
+//   namespace and name, endpoint id, body).
 
 using System.Collections.Concurrent;
-using System.Net;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -19,61 +18,25 @@ namespace HostStandIns.AlexaEventGateway;
 /// <summary>
 /// The Alexa Event Gateway stand-in: its settings, the events it received and its routes.
 /// </summary>
-public sealed class AlexaEventGatewayStandIn : IStandIn
+public sealed class AlexaEventGatewayStandIn(IConfiguration settings) : LoopbackStandIn(settings)
 {
-    public AlexaEventGatewayStandIn(IConfiguration settings)
-    {
-        Address = IPAddress.Parse(settings["Address"] ?? "127.0.0.1");
-        Port = settings.GetValue("Port", 8210);
-        EventPath = settings["EventPath"] ?? "/v3/events";
-    }
-
-    public IPAddress Address { get; }
-
-    public int Port { get; }
-
-    /// <summary>
-    /// The path events are posted to.
-    /// </summary>
-    public string EventPath { get; }
-
     /// <summary>
     /// Every request received on the event path, oldest first.
     /// </summary>
-    public ConcurrentQueue<ReceivedEvent> Received { get; } = new();
+    private readonly ConcurrentQueue<ReceivedEvent> _received = new();
 
-    public IEnumerable<IPEndPoint> Endpoints => [new IPEndPoint(Address, Port)];
-
-    public void Map(WebApplication app)
+    public override void Map(WebApplication app)
     {
-        var endpoint = new IPEndPoint(Address, Port);
-
-        app.MapPost(EventPath, ReceiveAsync).RequireLocalEndpoint(endpoint);
-        app.MapGet("/standin/events", () => Results.Json(Received.ToArray())).RequireLocalEndpoint(endpoint);
-        app.MapDelete("/standin/events", () =>
-            {
-                Received.Clear();
-                return Results.NoContent();
-            })
-           .RequireLocalEndpoint(endpoint);
+        app.MapPost("/v3/events", ReceiveAsync).RequireLocalEndpoint(Endpoint);
+        MapRecords(app, "/standin/events", _received);
     }
 
     private async Task<IResult> ReceiveAsync(HttpRequest request)
     {
-        var body = await new StreamReader(request.Body).ReadToEndAsync();
+        var json = await ReadJsonAsync(request);
 
         var authorization = request.Headers.Authorization.ToString();
         var token = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? authorization["Bearer ".Length..].Trim() : "";
-
-        JsonNode? json;
-        try
-        {
-            json = JsonNode.Parse(body);
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            json = null;
-        }
 
         var alexaEvent = (json as JsonObject)?["event"] as JsonObject;
         var header = alexaEvent?["header"] as JsonObject;
@@ -84,8 +47,8 @@ public sealed class AlexaEventGatewayStandIn : IStandIn
                 ? (StatusCodes.Status400BadRequest, Error(StatusCodes.Status400BadRequest, "INVALID_REQUEST_EXCEPTION", "The body is no Alexa event."))
                 : (StatusCodes.Status202Accepted, Results.StatusCode(StatusCodes.Status202Accepted));
 
-        Received.Enqueue(new ReceivedEvent(DateTimeOffset.UtcNow, status, token, Text(header?["namespace"]), Text(header?["name"]),
-                                           Text((alexaEvent?["endpoint"] as JsonObject)?["endpointId"]), json ?? JsonValue.Create(body)));
+        _received.Enqueue(new ReceivedEvent(DateTimeOffset.UtcNow, status, token, Text(header?["namespace"]), Text(header?["name"]),
+                                            Text((alexaEvent?["endpoint"] as JsonObject)?["endpointId"]), json));
 
         return result;
     }
@@ -94,9 +57,6 @@ public sealed class AlexaEventGatewayStandIn : IStandIn
         => header != null
            && new[] { "namespace", "name", "messageId", "payloadVersion" }.All(key => !string.IsNullOrEmpty(Text(header[key])))
            && alexaEvent?["payload"] is JsonObject;
-
-    private static string? Text(JsonNode? node)
-        => node is JsonValue value && value.TryGetValue<string>(out var text) ? text : null;
 
     private static IResult Error(int status, string code, string description)
         => Results.Json(new

@@ -1,18 +1,17 @@
 // Stands in for the HConnect backend (a server, the cloud service of the gateway), on the loopback endpoint of the settings
-// StandIns:Backend:Address and Port, with the routes of the gateway's backend client (settings ApiClients:BackendApiClient).
+// StandIns:Backend:Address and Port, with the routes of the gateway's backend client (settings ApiClients:BackendApiClient)
+// and the client configurations of Backend/client-configurations.json.
 // Every route under /api needs a basic authorization (the gateway's account and secret), else it answers 401.
 // - GET api/router/clientconfiguration?username&homematicHostname: {HasFailure, FailureMessage, ConfigurationFileContent} with the
-//   client's appsettings.json from the data file (DataFile, per VPN user), its Configuration:HomematicHostname set to the
+//   client's appsettings.json from the data file (per VPN user), its Configuration:HomematicHostname set to the
 //   homematicHostname sent (the VPN address of the client's CCU); an unknown user gets HasFailure;
 // - GET api/router/virtualhuedevices?username: {"hueLights":[...]} from the data file (none if it holds none);
 // - POST api/events/homematic|watchedchannel|sms, api/router/information, api/router/connectionflooding?username,
 //   api/homematic/states, api/alexa/eventgatewaylog: recorded, 204;
 // - POST api/router/vpnclients/initial|openvpnclients/initial|vpnclients/update?routerId: recorded, answers a text;
-// - GET /standin/records[?kind=HomematicStates]: everything recorded (client configurations served included), oldest first;
-//   DELETE /standin/records forgets it.
+// - GET /standin/records[?kind=HomematicStates]: everything recorded (client configurations served included), oldest first.
 
 using System.Collections.Concurrent;
-using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json;
@@ -26,33 +25,19 @@ namespace HostStandIns.Backend;
 /// <summary>
 /// The HConnect backend stand-in: its settings, its client configurations, what it recorded and its routes.
 /// </summary>
-public sealed class BackendStandIn : IStandIn
+public sealed class BackendStandIn(IConfiguration settings) : LoopbackStandIn(settings)
 {
-    private readonly JsonObject _data;
-
-    public BackendStandIn(IConfiguration settings)
-    {
-        Address = IPAddress.Parse(settings["Address"] ?? "127.0.0.1");
-        Port = settings.GetValue("Port", 9101);
-        var dataFile = Path.Combine(AppContext.BaseDirectory, settings["DataFile"] ?? "Backend/client-configurations.json");
-        _data = JsonNode.Parse(File.ReadAllText(dataFile), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })!.AsObject();
-    }
-
-    public IPAddress Address { get; }
-
-    public int Port { get; }
+    private readonly JsonObject _data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Backend/client-configurations.json")),
+                                                       documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })!.AsObject();
 
     /// <summary>
     /// Everything the backend received, oldest first.
     /// </summary>
-    public ConcurrentQueue<BackendRecord> Records { get; } = new();
+    private readonly ConcurrentQueue<BackendRecord> _records = new();
 
-    public IEnumerable<IPEndPoint> Endpoints => [new IPEndPoint(Address, Port)];
-
-    public void Map(WebApplication app)
+    public override void Map(WebApplication app)
     {
-        var endpoint = new IPEndPoint(Address, Port);
-        var api = app.MapGroup("/api").RequireLocalEndpoint(endpoint).AddEndpointFilter(async (context, next) =>
+        var api = app.MapGroup("/api").RequireLocalEndpoint(Endpoint).AddEndpointFilter(async (context, next) =>
             Account(context.HttpContext.Request) == null ? Results.Unauthorized() : await next(context));
 
         api.MapGet("/router/clientconfiguration", (HttpRequest request, string? username, string? homematicHostname) =>
@@ -82,7 +67,7 @@ public sealed class BackendStandIn : IStandIn
         {
             api.MapPost(path, async (HttpRequest request) =>
             {
-                Record(request, kind, await Body(request));
+                Record(request, kind, await ReadJsonAsync(request));
                 return Results.NoContent();
             });
         }
@@ -95,39 +80,20 @@ public sealed class BackendStandIn : IStandIn
         {
             api.MapPost(path, async (HttpRequest request, string? routerId) =>
             {
-                var clients = await Body(request);
+                var clients = await ReadJsonAsync(request);
                 Record(request, kind, clients);
                 return Results.Text($"Router '{routerId}': {(clients as JsonArray)?.Count ?? 0} vpn clients received");
             });
         }
 
-        app.MapGet("/standin/records", (string? kind) => Results.Json(Records.Where(r => kind == null || r.Kind == kind).ToArray()))
-           .RequireLocalEndpoint(endpoint);
-        app.MapDelete("/standin/records", () =>
-            {
-                Records.Clear();
-                return Results.NoContent();
-            })
-           .RequireLocalEndpoint(endpoint);
+        app.MapGet("/standin/records", (string? kind) => Results.Json(_records.Where(r => kind == null || r.Kind == kind).ToArray()))
+           .RequireLocalEndpoint(Endpoint);
     }
 
     private JsonObject Clients() => _data["ClientConfigurations"] as JsonObject ?? new JsonObject();
 
     private void Record(HttpRequest request, string kind, JsonNode? body)
-        => Records.Enqueue(new BackendRecord(DateTimeOffset.UtcNow, kind, Account(request) ?? "", request.QueryString.Value ?? "", body));
-
-    private static async Task<JsonNode?> Body(HttpRequest request)
-    {
-        var text = await new StreamReader(request.Body).ReadToEndAsync();
-        try
-        {
-            return JsonNode.Parse(text);
-        }
-        catch (JsonException)
-        {
-            return JsonValue.Create(text);
-        }
-    }
+        => _records.Enqueue(new BackendRecord(DateTimeOffset.UtcNow, kind, Account(request) ?? "", request.QueryString.Value ?? "", body));
 
     /// <summary>
     /// The account of the basic authorization, null if the request has none.

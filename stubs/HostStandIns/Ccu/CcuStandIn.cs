@@ -1,6 +1,6 @@
 // Stands in for the Homematic CCU (a device), on the loopback address of the setting StandIns:Ccu:Address, with
-// - the XML-API add-on on XmlApiPort (80): /addons/xmlapi/*.cgi, incl. the XML-API 2.x token CGIs (from version 2.0 on)
-//   and HConnect's hconnectEntertain.cgi / kodidiscovery.cgi;
+// - the XML-API add-on (version 2.3) on XmlApiPort (80): /addons/xmlapi/*.cgi, incl. the XML-API 2.x token CGIs and
+//   HConnect's hconnectEntertain.cgi / kodidiscovery.cgi; devices from Ccu/ccu-devices.json;
 // - Rega on RegaPort (8181): POST /tclrega.exe. The script texts are written in the gateway (GaldaRel.Homematic.Rega);
 //   the stand-in recognises them by a plain marker anywhere in the script:
 //     "!HConnect:Test"       -> {"Result":"OK"}
@@ -9,9 +9,8 @@
 // - the XML-RPC interfaces on RpcPorts (BidCos-RF 2001, BidCos-Wired 2000, HmIP-RF 2010, VirtualDevices 9292, HVL 8301):
 //   init (records callback URL and interface id; an empty id removes the URL), listDevices, ping (answers, then posts
 //   the PONG event), system.listMethods; an interface named in RpcCredentials answers 401 to requests without its
-//   basic credentials, as a CCU with authentication enabled;
-// - POST /standin/press?address=LEQ0000005:1&key=PRESS_SHORT on XmlApiPort: simulates a button press.
-// Every value stored through statechange.cgi, and every press, is posted as XML-RPC event(interfaceId, address, key,
+//   basic credentials, as a CCU with authentication enabled.
+// Every value stored through statechange.cgi, and every press (PressAsync), is posted as XML-RPC event(interfaceId, address, key,
 // value) to each callback registered by init on the interface of the device.
 
 using System.Collections.Concurrent;
@@ -50,20 +49,15 @@ public sealed class CcuStandIn : IStandIn
 
     private readonly object _lock = new();
 
-    private readonly string _dataFile;
-
     private readonly ConcurrentDictionary<string, string> _tokens = new();
 
     public CcuStandIn(IConfiguration settings)
     {
-        Address = IPAddress.Parse(settings["Address"] ?? "127.0.0.2");
-        XmlApiPort = settings.GetValue("XmlApiPort", 80);
-        RegaPort = settings.GetValue("RegaPort", 8181);
+        Address = IPAddress.Parse(settings["Address"]!);
+        XmlApiPort = settings.GetValue<int>("XmlApiPort");
+        RegaPort = settings.GetValue<int>("RegaPort");
         RpcPorts = settings.GetSection("RpcPorts").GetChildren().ToDictionary(s => s.Key, s => int.Parse(s.Value!, CultureInfo.InvariantCulture));
-        XmlApiVersion = settings["XmlApiVersion"] ?? "2.3";
-        WebUiSessionId = settings["WebUiSessionId"] ?? "@StandInWebUiSession@";
-        _dataFile = Path.Combine(AppContext.BaseDirectory, settings["DataFile"] ?? "Ccu/ccu-devices.json");
-        Data = CcuData.Load(_dataFile);
+        Data = CcuData.Load(Path.Combine(AppContext.BaseDirectory, "Ccu/ccu-devices.json"));
     }
 
     public IPAddress Address { get; }
@@ -78,16 +72,11 @@ public sealed class CcuStandIn : IStandIn
     public IReadOnlyDictionary<string, int> RpcPorts { get; }
 
     /// <summary>
-    /// The version version.cgi answers; below 2.0 the token CGIs do not exist.
-    /// </summary>
-    public string XmlApiVersion { get; set; }
-
-    /// <summary>
     /// The session id of the CCU web interface that the token CGIs accept as sid.
     /// </summary>
-    public string WebUiSessionId { get; }
+    public string WebUiSessionId => "@StandInWebUiSession@";
 
-    public CcuData Data { get; private set; }
+    public CcuData Data { get; }
 
     /// <summary>
     /// The callbacks registered by init: interface name -> (callback URL -> interface id).
@@ -109,32 +98,12 @@ public sealed class CcuStandIn : IStandIn
     /// </summary>
     public ConcurrentQueue<int> ProgramRuns { get; } = new();
 
-    /// <summary>
-    /// The query strings of the hconnectEntertain.cgi requests.
-    /// </summary>
-    public ConcurrentQueue<string> EntertainmentCommands { get; } = new();
-
     public IEnumerable<IPEndPoint> Endpoints
         => new[] { XmlApiPort, RegaPort }.Concat(RpcPorts.Values).Select(port => new IPEndPoint(Address, port));
 
     private ILogger Logger { get; set; } = Microsoft.Extensions.Logging.Abstractions.NullLogger.Instance;
 
     private IHttpClientFactory HttpClientFactory { get; set; } = null!;
-
-    /// <summary>
-    /// Reloads the device data and forgets the registered tokens and the recorded requests (the callbacks stay).
-    /// </summary>
-    public void Reset()
-    {
-        lock (_lock)
-        {
-            Data = CcuData.Load(_dataFile);
-        }
-
-        _tokens.Clear();
-        ProgramRuns.Clear();
-        EntertainmentCommands.Clear();
-    }
 
     /// <summary>
     /// The stored value of a datapoint or system variable, null if there is none with this ise id.
@@ -177,7 +146,7 @@ public sealed class CcuStandIn : IStandIn
         HttpClientFactory = app.Services.GetRequiredService<IHttpClientFactory>();
 
         var xmlApi = app.MapGroup("/addons/xmlapi").RequireLocalEndpoint(new IPEndPoint(Address, XmlApiPort));
-        xmlApi.MapGet("/version.cgi", () => Xml(new XElement("version", XmlApiVersion)));
+        xmlApi.MapGet("/version.cgi", () => Xml(new XElement("version", "2.3")));
         xmlApi.MapGet("/devicelist.cgi", () => Xml(DeviceList()));
         xmlApi.MapGet("/statelist.cgi", () => Xml(StateList()));
         xmlApi.MapGet("/functionlist.cgi", () => Xml(GroupList("functionList", "function", Data.Functions, withAddress: true)));
@@ -193,19 +162,8 @@ public sealed class CcuStandIn : IStandIn
         xmlApi.MapGet("/tokenlist.cgi", (string? sid) => TokenCgi(sid, () => new XElement("tokenList",
             _tokens.Select(t => new XElement("token", new XAttribute("desc", t.Value), t.Key)))));
         xmlApi.MapGet("/tokenregister.cgi", (string? sid, string? desc) => TokenCgi(sid, () => RegisterToken(desc ?? "")));
-        xmlApi.MapGet("/hconnectEntertain.cgi", (HttpContext context) =>
-        {
-            EntertainmentCommands.Enqueue(context.Request.QueryString.Value ?? "");
-            return Xml(new XElement("result", new XElement("executed", new XAttribute("e_command", context.Request.Query["e_command"].ToString()))));
-        });
+        xmlApi.MapGet("/hconnectEntertain.cgi", (string? e_command) => Xml(new XElement("result", new XElement("executed", new XAttribute("e_command", e_command ?? "")))));
         xmlApi.MapGet("/kodidiscovery.cgi", () => Results.Text(KodiDiscovery(), "application/json"));
-
-        app.MapPost("/standin/press", async (string address, string key) =>
-            {
-                var delivered = await PressAsync(address, key);
-                return delivered < 0 ? Results.NotFound() : Results.Ok(new { delivered });
-            })
-           .RequireLocalEndpoint(new IPEndPoint(Address, XmlApiPort));
 
         app.MapPost("/tclrega.exe", async (HttpRequest request) =>
             {
@@ -387,11 +345,6 @@ public sealed class CcuStandIn : IStandIn
 
     private IResult TokenCgi(string? sid, Func<XElement> answer)
     {
-        if (!decimal.TryParse(XmlApiVersion, NumberStyles.Number, CultureInfo.InvariantCulture, out var version) || version < 2.0m)
-        {
-            return Results.NotFound();
-        }
-
         var validSid = !string.IsNullOrEmpty(sid) && (sid == WebUiSessionId || _tokens.ContainsKey(sid));
         return Xml(validSid ? answer() : new XElement("not_authenticated"));
     }

@@ -15,7 +15,6 @@
 // - POST /standin/clients/connect?username=..&virtualIpAddress=127.0.0.2 and /standin/clients/disconnect?username=..: a client
 //   connects (the address is its CCU's VPN address) or disconnects, as tests need it; the change joins the changed inventory.
 
-using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -28,7 +27,7 @@ namespace HostStandIns.OpenVpnAdmin;
 /// <summary>
 /// The OpenVPN admin stand-in: its settings, client inventory, certificates and routes.
 /// </summary>
-public sealed class OpenVpnAdminStandIn : IStandIn
+public sealed class OpenVpnAdminStandIn(IConfiguration settings) : LoopbackStandIn(settings)
 {
     private readonly object _lock = new();
 
@@ -46,34 +45,19 @@ public sealed class OpenVpnAdminStandIn : IStandIn
         return request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(10));
     });
 
-    public OpenVpnAdminStandIn(IConfiguration settings)
-    {
-        Address = IPAddress.Parse(settings["Address"] ?? "127.0.0.1");
-        Port = settings.GetValue("Port", 9102);
-        Token = settings["Token"] ?? "openvpn-admin-standin-token";
-        Remote = settings["Remote"] ?? "127.0.0.1 1194";
-    }
-
-    public IPAddress Address { get; }
-
-    public int Port { get; }
-
     /// <summary>
-    /// The bearer token the API requires.
+    /// The bearer token the API requires (the gateway's setting ApiClients:OpenVpnAdminApiClient:Authorization:Bearer).
     /// </summary>
-    public string Token { get; }
+    private const string Token = "openvpn-admin-standin-token";
 
     /// <summary>
     /// The OpenVPN server ("host port") the profiles connect to.
     /// </summary>
-    public string Remote { get; }
+    private const string Remote = "127.0.0.1 1194";
 
-    public IEnumerable<IPEndPoint> Endpoints => [new IPEndPoint(Address, Port)];
-
-    public void Map(WebApplication app)
+    public override void Map(WebApplication app)
     {
-        var endpoint = new IPEndPoint(Address, Port);
-        var api = app.MapGroup("/api").RequireLocalEndpoint(endpoint).AddEndpointFilter(async (context, next) =>
+        var api = app.MapGroup("/api").RequireLocalEndpoint(Endpoint).AddEndpointFilter(async (context, next) =>
             context.HttpContext.Request.Headers.Authorization.ToString() == $"Bearer {Token}" ? await next(context) : Results.Unauthorized());
 
         api.MapGet("/inventory/initial", () => Inventory(() =>
@@ -111,9 +95,9 @@ public sealed class OpenVpnAdminStandIn : IStandIn
         });
 
         app.MapPost("/standin/clients/connect", (string username, string virtualIpAddress) => Change(username, virtualIpAddress, StateChange.Connected))
-           .RequireLocalEndpoint(endpoint);
+           .RequireLocalEndpoint(Endpoint);
         app.MapPost("/standin/clients/disconnect", (string username) => Change(username, null, StateChange.Disconnected))
-           .RequireLocalEndpoint(endpoint);
+           .RequireLocalEndpoint(Endpoint);
     }
 
     private IResult Inventory(Func<List<ClientState>> select)

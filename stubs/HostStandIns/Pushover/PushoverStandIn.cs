@@ -2,11 +2,9 @@
 // StandIns:Pushover:Address and Port, with
 // - POST /1/messages.json (form fields token, user, message and the optional priority, url, url_title, device, title, sound):
 //   {"status":1,"request":"<id>"} when token, user and message are given, else 400 {"status":0,"errors":[…],"request":"<id>"};
-// - GET /standin/messages: every message received, oldest first (time, status answered, form fields); DELETE /standin/messages
-//   forgets them.
+// - GET /standin/messages: every message received, oldest first (time, status answered, form fields).
 
 using System.Collections.Concurrent;
-using System.Net;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -16,39 +14,19 @@ namespace HostStandIns.Pushover;
 /// <summary>
 /// The Pushover stand-in: its settings, the messages it received and its routes.
 /// </summary>
-public sealed class PushoverStandIn : IStandIn
+public sealed class PushoverStandIn(IConfiguration settings) : LoopbackStandIn(settings)
 {
     private static readonly string[] RequiredFields = ["token", "user", "message"];
-
-    public PushoverStandIn(IConfiguration settings)
-    {
-        Address = IPAddress.Parse(settings["Address"] ?? "127.0.0.1");
-        Port = settings.GetValue("Port", 9103);
-    }
-
-    public IPAddress Address { get; }
-
-    public int Port { get; }
 
     /// <summary>
     /// Every message received, oldest first.
     /// </summary>
-    public ConcurrentQueue<ReceivedMessage> Received { get; } = new();
+    private readonly ConcurrentQueue<ReceivedMessage> _received = new();
 
-    public IEnumerable<IPEndPoint> Endpoints => [new IPEndPoint(Address, Port)];
-
-    public void Map(WebApplication app)
+    public override void Map(WebApplication app)
     {
-        var endpoint = new IPEndPoint(Address, Port);
-
-        app.MapPost("/1/messages.json", ReceiveAsync).RequireLocalEndpoint(endpoint);
-        app.MapGet("/standin/messages", () => Results.Json(Received.ToArray())).RequireLocalEndpoint(endpoint);
-        app.MapDelete("/standin/messages", () =>
-            {
-                Received.Clear();
-                return Results.NoContent();
-            })
-           .RequireLocalEndpoint(endpoint);
+        app.MapPost("/1/messages.json", ReceiveAsync).RequireLocalEndpoint(Endpoint);
+        MapRecords(app, "/standin/messages", _received);
     }
 
     private async Task<IResult> ReceiveAsync(HttpRequest request)
@@ -59,7 +37,7 @@ public sealed class PushoverStandIn : IStandIn
         var errors = RequiredFields.Where(f => string.IsNullOrEmpty(fields.GetValueOrDefault(f))).Select(f => $"{f} is missing").ToArray();
         var status = errors.Length == 0 ? StatusCodes.Status200OK : StatusCodes.Status400BadRequest;
 
-        Received.Enqueue(new ReceivedMessage(DateTimeOffset.UtcNow, status, fields));
+        _received.Enqueue(new ReceivedMessage(DateTimeOffset.UtcNow, status, fields));
 
         var requestId = Guid.NewGuid().ToString();
         return errors.Length == 0
