@@ -6,21 +6,15 @@ namespace DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations
     /// </summary>
     public enum AlexaInterfaceCapabilityName
     {
-        [AlexaApiValue("powerState")]
         powerState,
-        [AlexaApiValue("brightness")]
         brightness,
         [AlexaApiValue("color")]
         Color,
         [AlexaApiValue("colorTemperatureInKelvin")]
         ColorTemperatureInKelvin,
-        [AlexaApiValue("percentage")]
         percentage,
-        [AlexaApiValue("targetSetpoint")]
         targetSetpoint,
-        [AlexaApiValue("thermostatMode")]
         thermostatMode,
-        [AlexaApiValue("temperature")]
         temperature,
         [AlexaApiValue("mode")]
         Mode,

@@ -6,15 +6,10 @@ namespace DALDANEX.Amazon.Alexa.Models.AlexaScheme.Enumerations
     /// </summary>
     public enum SemanticActionDirective
     {
-        [AlexaApiValue("SetMode")]
         SetMode,
-        [AlexaApiValue("SetRangeValue")]
         SetRangeValue,
-        [AlexaApiValue("AdjustRangeValue")]
         AdjustRangeValue,
-        [AlexaApiValue("TurnOn")]
         TurnOn,
-        [AlexaApiValue("TurnOff")]
         TurnOff,
 
         [AlexaApiValue("SetMode")]
