@@ -68,17 +68,19 @@ namespace DALDANEX.ApiClient.Classes
 
         private RequestAccessor? RequestAccessor { get; set; }
 
-        private ResponseContentModel ResponseContentModel { get; } = new();
+        private HttpStatusCode ResponseStatusCode { get; set; }
 
-        public HttpStatusCode GetResponseStatusCode() => ResponseContentModel.ResponseStatusCode;
+        private string? FailedLogMessage { get; set; }
+
+        public HttpStatusCode GetResponseStatusCode() => ResponseStatusCode;
 
         public RequestAccessor? GetRequestAccessor() => RequestAccessor;
 
-        public string? GetResponseContent() => ResponseContentModel.ResponseContent;
+        public string? GetResponseContent() => RequestResponseContent;
 
-        public string? GetResponseFailedLogMessage() => ResponseContentModel.FailedLogMessage;
+        public string? GetResponseFailedLogMessage() => FailedLogMessage;
 
-        public bool GetResponseSuccess() => ResponseContentModel.Success;
+        public bool GetResponseSuccess() => Success;
 
         /// <summary>
         /// Gets the result configured for the status code of the response (OnStatus, OnNotAuthorized, OnFailedStatus)
@@ -124,13 +126,14 @@ namespace DALDANEX.ApiClient.Classes
             return this;
         }
 
+        /// <summary>
+        /// Keeps the response content, the status code read from the response and the log message (success is set by Failed or Successfull)
+        /// </summary>
         public RequestResponse<TResponse> WithResponseContent(string? content, HttpStatusCode statusCode, bool success, string logMessage)
         {
             RequestResponseContent = content;
-            ResponseContentModel.ResponseContent = content;
-            ResponseContentModel.ResponseStatusCode = statusCode;
-            ResponseContentModel.Success = success;
-            ResponseContentModel.FailedLogMessage = logMessage;
+            ResponseStatusCode = statusCode;
+            FailedLogMessage = logMessage;
             return this;
         }
     }
