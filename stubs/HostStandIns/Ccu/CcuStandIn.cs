@@ -79,6 +79,11 @@ public sealed class CcuStandIn : IStandIn
     public CcuData Data { get; }
 
     /// <summary>
+    /// The installed XML-API add-on version that version.cgi answers.
+    /// </summary>
+    public string XmlApiVersion { get; set; } = "2.3";
+
+    /// <summary>
     /// The callbacks registered by init: interface name -> (callback URL -> interface id).
     /// </summary>
     public ConcurrentDictionary<string, ConcurrentDictionary<string, string>> Callbacks { get; } = new();
@@ -146,7 +151,8 @@ public sealed class CcuStandIn : IStandIn
         HttpClientFactory = app.Services.GetRequiredService<IHttpClientFactory>();
 
         var xmlApi = app.MapGroup("/addons/xmlapi").RequireLocalEndpoint(new IPEndPoint(Address, XmlApiPort));
-        xmlApi.MapGet("/version.cgi", () => Xml(new XElement("version", "2.3")));
+        xmlApi.MapGet("/version.cgi", () => Xml(new XElement("version", XmlApiVersion)));
+        xmlApi.MapPost("/standin/press", async (string address, string key) => await PressAsync(address, key) < 0 ? Results.NotFound() : Results.Ok());
         xmlApi.MapGet("/devicelist.cgi", () => Xml(DeviceList()));
         xmlApi.MapGet("/statelist.cgi", () => Xml(StateList()));
         xmlApi.MapGet("/functionlist.cgi", () => Xml(GroupList("functionList", "function", Data.Functions, withAddress: true)));

@@ -74,6 +74,18 @@ public class GatewayApiTests(SystemFixture system, GatewayApiClientFixture fixtu
 
         Assert.Equal(XmlApiResultStatus.Ok, result.Status);
         Assert.Equal("HConnectXmlApi", ccu.Tokens[Encoding.UTF8.GetString(Convert.FromBase64String(result.XmlApiAuthorization))]);
+
+        ccu.XmlApiVersion = "1.20";
+        try
+        {
+            var tooOld = await _client.AddXmlApiAuthorizationAsync(Request(), $"http://{system.StandIns.CcuHost}/pages/index.htm?sid={ccu.WebUiSessionId}");
+
+            Assert.Equal(XmlApiResultStatus.XmlApiVersionTooOld, tooOld.Status);
+        }
+        finally
+        {
+            ccu.XmlApiVersion = "2.3";
+        }
     }
 
     [Theory]
