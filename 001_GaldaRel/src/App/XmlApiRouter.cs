@@ -91,6 +91,11 @@ namespace GaldaRel.Controllers
 
         public async Task<(XmlApiResultStatus ConnectionBack, string TokenBack)> AddXmlApiAuthorizationAsync(string authorizedCcuUrl)
         {
+            if (InitializationStatus != "INITIALIZED" || ClientConfiguration == null)
+            {
+                throw new InvalidOperationException($"XmlApiRouter is not initialized: {InitializationStatus}");
+            }
+
             if (!TryExtractSidFromAuthorizedUrl(authorizedCcuUrl, out var sid, out var errorState))
             {
                 return (errorState, null);
