@@ -285,8 +285,8 @@ public partial class HomematicController : BaseController
                 ? $"<speak>Die Temperatur {model.RoomPrefix} {model.Room} beträgt zur Zeit <say-as interpret-as=\"unit\">{tempString}Grad</say-as>. " +
                     $"Die Heizung in diesem Raum ist ausgeschaltet im {controlMode.ToSpeakingString()}.</speak>"
                 : $"<speak>Die Temperatur {model.RoomPrefix} {model.Room} beträgt zur Zeit <say-as interpret-as=\"unit\">{tempString}Grad</say-as>. " +
-                    $"Die Heizung in diesem Raum ist zur Zeit auf <say-as interpret-as=\"unit\">{humidString}Grad im {controlMode.ToSpeakingString()}" +
-                    $" eingestellt.</say-as></speak>";
+                    $"Die Heizung in diesem Raum ist zur Zeit auf <say-as interpret-as=\"unit\">{humidString}Grad</say-as> im {controlMode.ToSpeakingString()}" +
+                    $" eingestellt.</speak>";
 
             return GetSpeechInformationResult(speech, true, false, false, "");
         }
