@@ -237,7 +237,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
             switch (mode)
             {
                 case TemperatureSettingMode.NONE:
-                    var x = stateManager.GetValue(config.Username, DeviceChannelIseId(channels, DeviceChannelDatapointType.SetTemperature).ToString());
+                    var x = stateManager.GetValue(config.Username, SetTemperatureIseId(channels).ToString());
                     iseId = SetTemperatureIseId(channels);
                     value = x;
                     break;
@@ -384,12 +384,12 @@ namespace GaldaRel.Homematic.Entities.Attributes
                         {
                             if (deviceAction.DeviceActionRequest == HomematicDeviceActionRequestEnum.DecrementTargetTemperatureRequest)
                             {
-                                x = decimal.Parse(gateway.DeviceStateList.GetValue(config.Username, DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.SetTemperature).ToString()), culture) - x;
+                                x = decimal.Parse(gateway.DeviceStateList.GetValue(config.Username, SetTemperatureIseId(deviceChannels).ToString()), culture) - x;
                                 deviceAction.NewValue = x.HmStringValue();
                             }
                             else if (deviceAction.DeviceActionRequest == HomematicDeviceActionRequestEnum.IncrementTargetTemperatureRequest)
                             {
-                                x = decimal.Parse(gateway.DeviceStateList.GetValue(config.Username, DeviceChannelIseId(deviceChannels, DeviceChannelDatapointType.SetTemperature).ToString()), culture) + x;
+                                x = decimal.Parse(gateway.DeviceStateList.GetValue(config.Username, SetTemperatureIseId(deviceChannels).ToString()), culture) + x;
                                 deviceAction.NewValue = x.HmStringValue();
                             }
 
