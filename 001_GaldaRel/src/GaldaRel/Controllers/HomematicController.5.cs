@@ -199,7 +199,7 @@ public partial class HomematicController : BaseController
                     if (conditionInformationValue.Equals(informationValue, StringComparison.OrdinalIgnoreCase) || (conditionInformationValue.Equals("ALL", StringComparison.OrdinalIgnoreCase)))
                     {
                         model.AdditionalUtteranceParameter = conditionInformationTranslation;
-                        informationValue = conditionInformationValue;
+                        informationValue = conditionInformationValue.Equals("ALL", StringComparison.OrdinalIgnoreCase) ? informationValue : conditionInformationValue;
                         break;
                     }
                 }
@@ -272,7 +272,7 @@ public partial class HomematicController : BaseController
                     case "DEC":
 
                         //Formate für die Temperatur
-                        modifide = informationValue?.Replace(regExUnit, ".") ?? "";
+                        modifide = (string.IsNullOrEmpty(regExUnit) ? informationValue : informationValue?.Replace(regExUnit, ".")) ?? "";
 
                         modifide = $"<say-as interpret-as=\"unit\">{modifide}{unit}</say-as>";
 
