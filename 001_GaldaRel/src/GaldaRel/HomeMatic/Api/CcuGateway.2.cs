@@ -79,7 +79,8 @@ namespace GaldaRel.Homematic.Api
             if (queryIds.Any())
             {
                 var systemVariableList = DeviceRepository.GetSysvarList();
-                return systemVariableList?.SystemVariables.Where(sv => queryIds.Contains(Convert.ToInt32(sv.IseId)));
+                return systemVariableList?.SystemVariables?.Where(sv => queryIds.Contains(Convert.ToInt32(sv.IseId))) ??
+                       Enumerable.Empty<Systemvariable>();
             }
             return Enumerable.Empty<Systemvariable>();
         }
