@@ -140,7 +140,6 @@ namespace GaldaRel.Homematic.Entities.Attributes
             DeviceChannelDatapointType datapointType)
         {
             return deviceChannels
-                .Where(dc => dc.Type == DeviceChannelTypeEnum.ClimateControl)
                 .Select(dc => dc.Datapoints.FirstOrDefault(dp => dp.Type == datapointType))
                 .FirstOrDefault(dp => dp?.IseId > 0);
         }
@@ -369,7 +368,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             deviceAction.DeviceActionRequest,
                             AlexaSmartHomeInterface.PowerController,
                             "powerState",
-                            DeviceChannelIseId(channels),
+                            FirstDatapointOfType(channels, DeviceChannelDatapointType.Level)?.IseId ?? 0,
                             typeof(string),
                             typeof(decimal),
                             o => ((decimal) o) > 0 ? "ON" : "OFF"));
@@ -398,7 +397,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             deviceAction.DeviceActionRequest,
                             AlexaSmartHomeInterface.PowerController,
                             "powerState",
-                            DeviceChannelIseId(channels),
+                            FirstDatapointOfType(channels, DeviceChannelDatapointType.Level)?.IseId ?? 0,
                             typeof(string),
                             typeof(decimal),
                             o => ((decimal) o) > 0 ? "ON" : "OFF"));
@@ -427,7 +426,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             deviceAction.DeviceActionRequest,
                             AlexaSmartHomeInterface.PowerController,
                             "powerState",
-                            DeviceChannelIseId(channels),
+                            FirstDatapointOfType(channels, DeviceChannelDatapointType.Level)?.IseId ?? 0,
                             typeof(string),
                             typeof(decimal),
                             o => ((decimal) o) > 0 ? "ON" : "OFF"));
@@ -456,7 +455,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
                             deviceAction.DeviceActionRequest,
                             AlexaSmartHomeInterface.PowerController,
                             "powerState",
-                            DeviceChannelIseId(channels),
+                            FirstDatapointOfType(channels, DeviceChannelDatapointType.Level)?.IseId ?? 0,
                             typeof(string),
                             typeof(decimal),
                             o => ((decimal) o) > 0 ? "ON" : "OFF"));
