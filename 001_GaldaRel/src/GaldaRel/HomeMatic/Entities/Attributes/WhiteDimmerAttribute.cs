@@ -187,6 +187,7 @@ namespace GaldaRel.Homematic.Entities.Attributes
             switch (deviceAction.DeviceActionRequest)
             {
                 case HomematicDeviceActionRequestEnum.QueryStateRequest:
+                case HomematicDeviceActionRequestEnum.SetColorTemperatureRequest:
                     break;
                 default:
                     deviceAction.UpdateDeviceActionState(FirstDatapointOfType, deviceChannels, DeviceChannelDatapointType.Level, "LEVEL", "double");
