@@ -58,7 +58,7 @@ public class Channel : InvalidateableObjectBase {
          var newScopes = value.Where(v => v.StartsWith("Scope:", StringComparison.OrdinalIgnoreCase)).ToList();
          _rooms = value.Except(newScopes).ToList();
 
-         Scopes = newScopes.Select(i => i.Replace("Scope:", "", StringComparison.OrdinalIgnoreCase).Trim()).ToHashSet();
+         Scopes = newScopes.Select(i => i.Replace("Scope:", "", StringComparison.OrdinalIgnoreCase).Trim()).ToHashSet(StringComparer.OrdinalIgnoreCase);
       }
    }
 
