@@ -207,7 +207,7 @@ namespace GaldaRel.Homematic.Entities
                     }
                     if (string.IsNullOrEmpty(roomName))
                     {
-                        roomName = nameAfterRoom ? origName.Substring(0, origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase)).Trim() : origName.Substring(origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) + 1).Trim();
+                        roomName = nameAfterRoom ? origName.Substring(0, origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) < 0 ? origName.Length : origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase)).Trim() : origName.Substring(origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) + 1).Trim();
                         var wherePrefix = wherePrefixes.FirstOrDefault(wp => wp.RoomNames.Contains(roomName, StringComparison.OrdinalIgnoreCase));
                         var where = wherePrefix == null ? string.Empty : wherePrefix.Prefix;
                         roomName = roomName.ReplaceCaseInsensitive("[where]", where).Trim();
@@ -242,7 +242,7 @@ namespace GaldaRel.Homematic.Entities
             }
             if (string.IsNullOrEmpty(roomName))
             {
-                roomName = nameAfterRoom ? origName.Substring(0, origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase)).Trim() : origName.Substring(origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) + 1).Trim();
+                roomName = nameAfterRoom ? origName.Substring(0, origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) < 0 ? origName.Length : origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase)).Trim() : origName.Substring(origName.IndexOf(" ", StringComparison.OrdinalIgnoreCase) + 1).Trim();
                 roomName = roomName.ReplaceCaseInsensitive("[where]", "").Trim();
             }
 
