@@ -40,7 +40,7 @@ public class RegaScripts : IRegaScripts
           if (oDevice.ReadyConfig())
           {
             oInterface = dom.GetObject(oDevice.Interface());
-            Write("<device name='" # oDevice.Name() # "' address='" # oDevice.Address() # "' ise_id='" # sDevId);
+            Write("<device name='"); WriteXML(oDevice.Name()); Write("' address='" # oDevice.Address() # "' ise_id='" # sDevId);
             Write("' interface='" # oInterface.Name() # "' device_type='" # oDevice.HssType() # "' ready_config='" # oDevice.ReadyConfig() # "'>");
             foreach (sChnId, oDevice.Channels().EnumUsedIDs())
             {
@@ -49,7 +49,7 @@ public class RegaScripts : IRegaScripts
               if (oChannel.ChnDirection() == 1) { sDirection = "SENDER"; }
               if (oChannel.ChnDirection() == 2) { sDirection = "RECEIVER"; }
               bOperate = (oChannel.UserAccessRights(iulOtherThanAdmin) == iarFullAccess);
-              Write("<channel name='" # oChannel.Name() # "' type='" # oChannel.ChannelType() # "' address='" # oChannel.Address());
+              Write("<channel name='"); WriteXML(oChannel.Name()); Write("' type='" # oChannel.ChannelType() # "' address='" # oChannel.Address());
               Write("' ise_id='" # sChnId # "' direction='" # sDirection # "' parent_device='" # sDevId # "' index='" # oChannel.ChnNumber());
               Write("' group_partner='" # oChannel.ChnGroupPartnerId() # "' aes_available='" # oChannel.ChnAESAvailable());
               Write("' transmission_mode='" # oChannel.ChnTransmissionMode() # "' visible='" # oChannel.Visible());
