@@ -497,7 +497,7 @@ public partial class CcuGateway : ICcuGateway
     /// <returns>List of available rooms</returns>
     public IEnumerable<Room> GetHomematicRooms()
     {
-        var result = DeviceRepository.GetRoomList()?.Rooms;
+        var result = DeviceRepository?.GetRoomList()?.Rooms;
         return result ?? Enumerable.Empty<Room>();
     }
 
