@@ -576,7 +576,7 @@ namespace GaldaRel.XmlRpc.Base
                 var stateList = currentGateway.DeviceStateList;
                 if (stateList == null)
                 {
-                    return processedEvents;
+                    continue;
                 }
                 foreach (var eventOfInterface in eventsOfInterface)
                 {
