@@ -30,8 +30,12 @@ public class BinRpcBinaryMessageReader : IBinRpcMessageReader
             throw new InvalidDataException("No BIN-RPC message (header 'Bin' missing)");
         }
 
-        var body = new byte[BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(4))];
-        Stream.ReadExactly(body);
+        var bodyLength = BinaryPrimitives.ReadInt32BigEndian(header.AsSpan(4));
+        if (bodyLength < 0)
+        {
+            throw new InvalidDataException("BIN-RPC message body length is negative");
+        }
+        var body = ReadBody(bodyLength);
         var offset = 0;
 
         switch ((BinRpcMessageType)header[3])
@@ -58,6 +62,24 @@ public class BinRpcBinaryMessageReader : IBinRpcMessageReader
             default:
                 throw new InvalidDataException($"Unknown BIN-RPC message type 0x{header[3]:X2}");
         }
+    }
+
+    private byte[] ReadBody(int length)
+    {
+        using var buffer = new MemoryStream();
+        var chunk = new byte[Math.Min(length, 81920)];
+        var remaining = length;
+        while (remaining > 0)
+        {
+            var read = Stream.Read(chunk, 0, Math.Min(chunk.Length, remaining));
+            if (read == 0)
+            {
+                throw new EndOfStreamException();
+            }
+            buffer.Write(chunk, 0, read);
+            remaining -= read;
+        }
+        return buffer.ToArray();
     }
 
     private static object ReadValue(byte[] body, ref int offset)
