@@ -187,8 +187,8 @@ namespace GaldaRel.XmlRpc.Manager
 		{
 			string homematicHost, callbackUrl;
 
-			var gatewayHost = NetworkConfiguration.RpcInterfaceAddress;
-			var binGatewayHost = NetworkConfiguration.BinRpcInterfaceAddress;
+			var gatewayHost = NetworkConfiguration.ExposedRpcInterfaceAddress;
+			var binGatewayHost = NetworkConfiguration.ExposedBinRpcInterfaceAddress;
 
 			switch (rpcClient.InterfaceType)
 			{
