@@ -47,7 +47,7 @@ namespace GaldaRel.HostedService.Models
                 }
 
                 DeviceDiscoveryAccounts.TryRemove(entry.account.ToLower(), out _);
-                entry.gateway.LastDequeuedAt = DateTime.UtcNow;
+                if (entry.gateway != null) entry.gateway.LastDequeuedAt = DateTime.UtcNow;
                 
                 entries.Add(entry);
                 takeEntries--;
