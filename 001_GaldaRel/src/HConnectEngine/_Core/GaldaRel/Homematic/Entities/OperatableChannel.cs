@@ -122,7 +122,7 @@ public class OperatableChannel: IEquatable<OperatableChannel>
     /// <summary>
     /// The operational datapoint ISE-IDs of the current channel by datapoint type
     /// </summary>
-    public Dictionary<OperationDatapointNameEnum, int> OperationDatapointIseIds { get; set; }
+    public Dictionary<OperationDatapointNameEnum, int> OperationDatapointIseIds { get; set; } = new();
 
     /// <summary>
     /// Adds an operational datapoint ISE-ID that belongs to a certain channel
