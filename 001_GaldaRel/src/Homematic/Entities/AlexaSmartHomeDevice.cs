@@ -242,7 +242,7 @@ public class AlexaSmartHomeDevice
         List<string> allIseIdList = allIseIds.Where(i => !string.IsNullOrEmpty(i)).ToList();
         allIseIdList.AddRange(parameter.AdditionalDeviceActions.Select(i => i.IseId.ToString()));
 
-        List<string> allIseValueList = allIseValueArray.Where(i => !string.IsNullOrEmpty(i)).ToList();
+        List<string> allIseValueList = allIseValueArray.Where((v, idx) => idx >= allIseIds.Length || !string.IsNullOrEmpty(allIseIds[idx])).ToList();
         allIseValueList.AddRange(parameter.AdditionalDeviceActions.Select(i => i.IseValue));
 
         allIseIdsString = string.Join(",", allIseIdList);
@@ -1432,9 +1432,9 @@ public class AlexaSmartHomeDevice
                                                                => operatableChannel.OperationDatapointIseIds.ContainsKey(operationDatapointName) switch
                                                                   {
                                                                       false
-                                                                          => "",
+                                                                          => current,
                                                                       true when operatableChannel.OperationDatapointIseIds[operationDatapointName] == -1
-                                                                          => "",
+                                                                          => current,
                                                                       _
                                                                           => current + (!string.IsNullOrEmpty(current) ? "," : "") + operatableChannel.OperationDatapointIseIds[operationDatapointName]
                                                                   });
@@ -1509,7 +1509,7 @@ public class AlexaSmartHomeDevice
         string iseIdsString = OperatableChannels.Aggregate(string.Empty,
                                                            (current, operatableChannel) => operatableChannel.OperationDatapointIseIds[parameter.HomematicDeviceAction.ToOperationDatapointName()] != -1
                                                                                                ? current + (!string.IsNullOrEmpty(current) ? "," : "") + operatableChannel.OperationDatapointIseIds[parameter.HomematicDeviceAction.ToOperationDatapointName()]
-                                                                                               : "");
+                                                                                               : current);
 
         if (string.IsNullOrEmpty(iseIdsString))
         {
@@ -2262,9 +2262,20 @@ public class AlexaSmartHomeDevice
 
                 if (virtualGroupDevice)
                 {
-                    IseIdWithValue changeValue = newAndModifiedDeviceAction.Single(c => c.IseId == originalIseId);
-                    changeValue.IseId = tci;
-                    changeValue.IseValue = newDeviceOperationValue;
+                    IseIdWithValue? changeValue = newAndModifiedDeviceAction.FirstOrDefault(c => c.IseId == originalIseId);
+                    if (changeValue == null)
+                    {
+                        newAndModifiedDeviceAction.Add(new IseIdWithValue
+                                                       {
+                                                           IseId = tci,
+                                                           IseValue = newDeviceOperationValue
+                                                       });
+                    }
+                    else
+                    {
+                        changeValue.IseId = tci;
+                        changeValue.IseValue = newDeviceOperationValue;
+                    }
                 }
                 else
                 {
