@@ -265,12 +265,13 @@ public class ColorDimmerAttribute : HomematicPropertyAttribute
 	{
 		var operatableChannels = new List<OperatableChannel>();
 		var lowBatIseId = deviceChannels.SelectMany(dc => dc.Datapoints).FirstOrDefault(dp => dp.Type == DeviceChannelDatapointType.LowBattery)?.IseId ?? 0;
+		HasOldLevel = false;
 		deviceChannels
 			.Where(dc => dc.Type == DeviceChannelTypeEnum.Dimmer || dc.Type == DeviceChannelTypeEnum.ClimateControl)
 			.ToList().ForEach(dc =>
 			{
 				var name = MainChannelIndex == -1 ? dc.Name : deviceChannels.First(devChannel => devChannel.Index == MainChannelIndex && dc.Type == DeviceChannelTypeEnum.Dimmer || dc.Type == DeviceChannelTypeEnum.ClimateControl).Name;
-				HasOldLevel = dc.Datapoints.FirstOrDefault(dp => dp.Type == DeviceChannelDatapointType.OldLevel) is not null;
+				HasOldLevel |= dc.Datapoints.FirstOrDefault(dp => dp.Type == DeviceChannelDatapointType.OldLevel) is not null;
 				var withBrigtnessLevel = HasOldLevel
 					? dc.Datapoints.FirstOrDefault(dp => dp.Type == DeviceChannelDatapointType.OldLevel)
 					: dc.Datapoints.FirstOrDefault(dp => dp.Type == DeviceChannelDatapointType.Level);
