@@ -31,6 +31,8 @@ namespace GaldaRel.Homematic.Manager.Implementations
 
         private DateTime? LastUpdated { get; set; }
 
+        private readonly object _syncRoot = new object();
+
         public DatapointStateRepository(IServiceProvider serviceProvider) : base(serviceProvider)
         {
             DatapointValuesByDatapointName = new Dictionary<string, ValueStateResponseValues>();
@@ -160,20 +162,26 @@ namespace GaldaRel.Homematic.Manager.Implementations
 
         public string GetValue(string iseId)
         {
-            return !DatapointValuesByIseId.TryGetValue(iseId, out var datapoint) ? null : datapoint.Value;
+            lock (_syncRoot)
+            {
+                return !DatapointValuesByIseId.TryGetValue(iseId, out var datapoint) ? null : datapoint.Value;
+            }
         }
 
         public void Initialize(StateList currentStatelist)
         {
             try
             {
-                if (IsInitialized)
+                lock (_syncRoot)
                 {
-                    Logger.LogTrace("Initializing an already existing repository for user '{User}'. Removing old values before", Username);
-                    DatapointValuesByDatapointName = new Dictionary<string, ValueStateResponseValues>();
-                    DatapointValuesByIseId = new Dictionary<string, ValueStateResponseValues>();
+                    if (IsInitialized)
+                    {
+                        Logger.LogTrace("Initializing an already existing repository for user '{User}'. Removing old values before", Username);
+                        DatapointValuesByDatapointName = new Dictionary<string, ValueStateResponseValues>();
+                        DatapointValuesByIseId = new Dictionary<string, ValueStateResponseValues>();
+                    }
+                    InitializeRepository(currentStatelist);
                 }
-                InitializeRepository(currentStatelist);
             }
             catch (Exception ex)
             {
@@ -186,13 +194,16 @@ namespace GaldaRel.Homematic.Manager.Implementations
             if (string.IsNullOrEmpty(datapointIseId) || string.IsNullOrEmpty(value))
                 return null;
 
-            if (!DatapointValuesByIseId.TryGetValue(datapointIseId, out var datapointObject))
+            lock (_syncRoot)
+            {
+                if (!DatapointValuesByIseId.TryGetValue(datapointIseId, out var datapointObject))
+                    return value;
+
+                UpdateValue(datapointIseId, value);
+                UpdateDatapointObject(datapointObject, value, "DpOfIseId:" + datapointIseId, false);
+
                 return value;
-
-            UpdateValue(datapointIseId, value);
-            UpdateDatapointObject(datapointObject, value, "DpOfIseId:" + datapointIseId, false);
-
-            return value;
+            }
         }
 
         public string UpdateDatapointValue(HomematicEvent homematicEvent)
@@ -215,17 +226,20 @@ namespace GaldaRel.Homematic.Manager.Implementations
             var eventValue = homematicEvent.EventValue;
 
             var debugEntity = DebugSettings.EnabledFor(deviceAddress);
-            if (!DatapointValuesByDatapointName.TryGetValue(compositeDatapointName, out var datapointObject))
+            lock (_syncRoot)
             {
-                if (debugEntity)
-                    Logger.LogDebug("Update Datapoint failed. Datapoint not found {DatapointName}", compositeDatapointName);
-                else
-                    Logger.LogTrace("Update Datapoint failed. Datapoint not found {DatapointName}", compositeDatapointName);
-                return statelistValue;
-            }
+                if (!DatapointValuesByDatapointName.TryGetValue(compositeDatapointName, out var datapointObject))
+                {
+                    if (debugEntity)
+                        Logger.LogDebug("Update Datapoint failed. Datapoint not found {DatapointName}", compositeDatapointName);
+                    else
+                        Logger.LogTrace("Update Datapoint failed. Datapoint not found {DatapointName}", compositeDatapointName);
+                    return statelistValue;
+                }
 
-            UpdateValue(datapointObject.RealIseId, statelistValue);
-            UpdateDatapointObject(datapointObject, eventValue, compositeDatapointName, debugEntity);
+                UpdateValue(datapointObject.RealIseId, statelistValue);
+                UpdateDatapointObject(datapointObject, eventValue, compositeDatapointName, debugEntity);
+            }
 
             return statelistValue;
         }
@@ -234,7 +248,10 @@ namespace GaldaRel.Homematic.Manager.Implementations
         {
             var name = CleanDatapointName(statelistDatapointName, false);
             name = name + "." + datapointPostfix;
-            return !DatapointValuesByDatapointName.TryGetValue(name, out var datapointObject) ? null : datapointObject.Value;
+            lock (_syncRoot)
+            {
+                return !DatapointValuesByDatapointName.TryGetValue(name, out var datapointObject) ? null : datapointObject.Value;
+            }
         }
     }
 }
