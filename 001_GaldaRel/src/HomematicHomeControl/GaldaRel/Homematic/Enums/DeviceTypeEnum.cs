@@ -229,7 +229,7 @@ namespace GaldaRel.Homematic.Enums
         HM_LC_Dim1T_Pl_3,
         [EnumMember(Value = "HM-LC-Dim1T-CV-2"), Description("Funk-Abschnitt-Dimmaktor"), Dimmer()]
         HM_LC_Dim1T_CV_2,
-        [EnumMember(Value = "HM-LC-Dim1T-FM-2,"), Description("Funk-Abschnitt-Dimmaktor"), Dimmer()]
+        [EnumMember(Value = "HM-LC-Dim1T-FM-2"), Description("Funk-Abschnitt-Dimmaktor"), Dimmer()]
         HM_LC_Dim1T_FM_2,
         [EnumMember(Value = "HM-LC-Dim1T-DR"), Description("Funk-Abschnitt-Dimmaktor"), Dimmer()]
         HM_LC_Dim1T_DR,
