@@ -56,11 +56,11 @@ public class RouterModeTests(SystemFixture system, RouterGateway router) : IClas
 
         (await openVpn.PostAsync($"/standin/clients/connect?username={Username}&virtualIpAddress={standIns.CcuHost}", null)).EnsureSuccessStatusCode();
         (await openVpnServer.GetAsync("/Homematic/UpdateOpenVpnClients")).EnsureSuccessStatusCode();
+        await standIns.BackendRecordsAsync("InitialOpenVpnClientInventory", body => StandInsFixture.Names(body, Username, "State", (int)VpnClientState.Connecting));
         (await openVpnServer.GetAsync("/Homematic/UpdateClients")).EnsureSuccessStatusCode();
 
         await standIns.StateReportedAsync(Username, HomematicStatusEnum.Available);
         await standIns.BackendRecordsAsync("UpdateVpnClientInventory", body => StandInsFixture.Names(body, Username, "State", (int)VpnClientState.Connected));
-        await standIns.BackendRecordsAsync("InitialOpenVpnClientInventory", body => StandInsFixture.Names(body, Username, "State", (int)VpnClientState.Connecting));
         await standIns.BackendRecordsAsync("ClientConfiguration", body => (string?)body == Username);
         Assert.Contains(standIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
 
@@ -75,6 +75,7 @@ public class RouterModeTests(SystemFixture system, RouterGateway router) : IClas
 
         Assert.DoesNotContain(standIns.Ccu.Callbacks["BidCos-RF"].Values, id => id.Contains(Username));
         Assert.False(File.Exists(Path.Combine(AppContext.BaseDirectory, "ConnectedClients", Username, "appsettings.json")));
+        Assert.DoesNotContain(await standIns.BackendRecordsAsync("InitialOpenVpnClientInventory", _ => true), body => body.AsArray().Count == 0);
     }
 
     /// <summary>

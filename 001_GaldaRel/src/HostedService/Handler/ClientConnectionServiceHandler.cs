@@ -79,6 +79,8 @@ public class ClientConnectionServiceHandler : BaseDiServiceLoggable, IClientConn
     
     private bool PendingClientActions { get; set; }
 
+    private bool PendingOpenVpnClientActions { get; set; }
+
     #endregion
     
     #region Handle functions
@@ -87,7 +89,13 @@ public class ClientConnectionServiceHandler : BaseDiServiceLoggable, IClientConn
         IEnumerable<ClientConnectionCommand> clientActions)
     {
         Logger.LogDebug("Retrieving complete inventory of openvpn clients from openvpn");
-        var completeInventory = clientActions.Any(ca => ca == ClientConnectionCommand.TriggerOpenVpnClient);
+        var completeInventory = PendingOpenVpnClientActions
+                                || clientActions.Any(ca => ca == ClientConnectionCommand.TriggerOpenVpnClient);
+        if (!completeInventory)
+        {
+            return HandleClientTriggerResult.NotNeeded;
+        }
+
         var inventory = completeInventory
             ? await OpenVpnAdminClient.TotalRemoteInventoryAsync()
             : new List<DALDANEX.HConnect.OpenVpnAdmin.ApiClient.Models.OpenVpnClientState>();
@@ -252,7 +260,10 @@ public class ClientConnectionServiceHandler : BaseDiServiceLoggable, IClientConn
                                || clientActions.Any(ca => ca == ClientConnectionCommand.TriggerRegularClient)
                                || completeInventory;
 
-        if (!webServiceConnected || !PendingClientActions)
+        PendingOpenVpnClientActions = PendingOpenVpnClientActions
+                                      || clientActions.Any(ca => ca == ClientConnectionCommand.TriggerOpenVpnClient);
+
+        if (!webServiceConnected || (!PendingClientActions && !PendingOpenVpnClientActions))
         {
             if (!webServiceConnected)
             {
@@ -264,7 +275,15 @@ public class ClientConnectionServiceHandler : BaseDiServiceLoggable, IClientConn
         }
 
         // Analyze the enqueued actions
-        await PossibleHandleOpenVpnClientTriggerAsync(clientActions);
+        var openVpnResult = await PossibleHandleOpenVpnClientTriggerAsync(clientActions);
+        if (openVpnResult == HandleClientTriggerResult.Handled)
+        {
+            PendingOpenVpnClientActions = false;
+        }
+        else if (openVpnResult == HandleClientTriggerResult.Failed)
+        {
+            Logger.LogWarning("OpenVPN inventory could not be retrieved or sent. It will be retried on the next check");
+        }
         var result = await PossibleHandleRegularClientTriggerAsync(completeInventory);
 
         switch (result)
