@@ -137,7 +137,7 @@ public partial class CcuGateway : ICcuGateway
                     throw new ArgumentOutOfRangeException();
             }
 
-            if (fullFail)
+            if (successfulChunk && distinctAppliances.Where(i => deviceIdChunk.Contains(i.ApplianceId)).All(i => i.DeleteDeviceStatus == Enumerations.DeleteDeviceStatus.Complete))
             {
                 successfulChunks.Add(deviceIdChunk);
             }
@@ -233,6 +233,8 @@ public partial class CcuGateway : ICcuGateway
                     {
                         break;
                     }
+
+                    continue;
                 }
 
                 distinctAppliances.Where(i => deviceIdChunk.Contains(i.ApplianceId)).ToList().ForEach(i => i.DeleteDeviceStatus = Enumerations.DeleteDeviceStatus.Complete);
