@@ -24,11 +24,7 @@ namespace GaldaRel.HttpFilter
 
         public static HandleLambdaMetric StartMetric(string correllationToken, bool startRecord = true)
         {
-            Stopwatch? watch = null;
-            if (startRecord)
-            {
-                watch = new Stopwatch();
-            }
+            Stopwatch? watch = new Stopwatch();
 
             HandleLambdaMetric metric = new HandleLambdaMetric()
             {
@@ -49,6 +45,7 @@ namespace GaldaRel.HttpFilter
         {
             StopWatch.Stop();
             var duration = StopWatch.Elapsed.TotalMilliseconds;
+            StopWatch.Reset();
             Durations.Add(metric, duration);
 
             if (restart)
