@@ -80,7 +80,9 @@ public class GaldaRelClientLog : IGaldaRelClientLog
             return; // not logging enabled?
         }
 
-        var (newEntry, queue) = ClientLogs.GetOrAdd(username, CreateUserClientLogQueue());
+        var createdQueue = CreateUserClientLogQueue();
+        var storedQueue = ClientLogs.GetOrAdd(username, createdQueue);
+        var (newEntry, queue) = (ReferenceEquals(storedQueue, createdQueue), storedQueue.Item2);
         if (newEntry == true)
         {
             CreatedAt.AddOrUpdate(username, DateTime.Now, (s, time) => DateTime.Now);
