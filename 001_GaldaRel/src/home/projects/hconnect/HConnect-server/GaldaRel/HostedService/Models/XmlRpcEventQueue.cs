@@ -45,9 +45,7 @@ public class XmlRpcEventQueue : BaseDiServiceLoggable, IXmlRpcEventQueue
             Queued.Add(document);
             return;
         }
-        var all = Queued.ToList();
-        Queued.Clear();
-        foreach (var d in all)
+        while (Queued.TryTake(out var d))
         {
             XmlRpcDocuments.Enqueue(d);
         }
