@@ -101,7 +101,7 @@ namespace GaldaRel.Homematic
                 DeviceStreamFailures.Add(deviceFailed);
             }
 
-            if (discoveredBidCosInterfaces != null)
+            if (discoveredBidCosInterfaces != null && devicelist != null)
             {
                 var supportedInterfaces = devicelist.Devices.Select(d => d.Interface).Distinct().ToList();
                 foreach (var supportedInterface in supportedInterfaces)
