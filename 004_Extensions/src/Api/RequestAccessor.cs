@@ -1135,7 +1135,7 @@ internal class RequestAccessor<TResponse, TEndpointEnum> : RequestAccessor,
                 catch (HttpRequestException e)
                 {
                     Response = new HttpResponseMessage(HttpStatusCode.OK);
-                    exception = e.InnerException;
+                    exception = e.InnerException ?? e;
                 }
                 catch (Exception e)
                 {
@@ -1154,7 +1154,7 @@ internal class RequestAccessor<TResponse, TEndpointEnum> : RequestAccessor,
                 catch (HttpRequestException e)
                 {
                     Response = new HttpResponseMessage(HttpStatusCode.OK);
-                    exception = e.InnerException;
+                    exception = e.InnerException ?? e;
                 }
                 catch (Exception e)
                 {
@@ -1191,7 +1191,7 @@ internal class RequestAccessor<TResponse, TEndpointEnum> : RequestAccessor,
                 catch (HttpRequestException e)
                 {
                     Response = new HttpResponseMessage(HttpStatusCode.OK);
-                    return e.InnerException;
+                    return e.InnerException ?? e;
                 }
                 catch (Exception e)
                 {
