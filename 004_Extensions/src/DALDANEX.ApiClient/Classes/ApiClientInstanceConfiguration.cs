@@ -138,6 +138,12 @@ namespace DALDANEX.ApiClient.Classes
                 Identifier = identifier,
                 Url = url
             });
+
+            EndpointAuthorizations ??= new Dictionary<string, ApiClientAuthorization>();
+            if (!string.IsNullOrEmpty(authorization) && TryGetAuthorizationConfiguration(authorization, out var endpointAuthorization))
+            {
+                EndpointAuthorizations[identifier] = endpointAuthorization;
+            }
         }
 
         public void AddAuthorization(string authorizationName, ApiClientAuthorization authorization)
