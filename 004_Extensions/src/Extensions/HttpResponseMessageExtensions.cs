@@ -89,7 +89,7 @@ namespace DALDANEX.ApiClient.Extensions
 				responseHeaders = Environment.NewLine + $"Response-Headers: {responseHeaders}";
 			}
 			
-			logger.Log(logLevel, "{Method}Request to '{RequestUrl}' {State} with StatusCode of '{StatusCode}/{Reason}'{Request}{ResponseHeaders}{ResponseContent}",
+			logger?.Log(logLevel, "{Method}Request to '{RequestUrl}' {State} with StatusCode of '{StatusCode}/{Reason}'{Request}{ResponseHeaders}{ResponseContent}",
 			            method, url, state, (int)status, reason, requestContent,responseHeaders, responseContent);
 		}
 	}
