@@ -16,7 +16,7 @@ namespace DALDANEX.ApiClient.Extensions
 			{
 				var type = ApiClientRegistration.UserMessageExceptionType(response.GetRequestAccessor()
 				                                                                   .ApiClientInterfaceType);
-				if (type is not null && Activator.CreateInstance(type, "Test") is Exception ex)
+				if (type is not null && Activator.CreateInstance(type, response.GetResponseContent()) is Exception ex)
 				{
 					throw ex;
 				}
