@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using DALDANEX.ApiClient.Classes;
@@ -10,48 +11,36 @@ namespace DALDANEX.ApiClient.Extensions
 {
 	public static class ServiceCollectionExtensions
 	{
-		#region private fields
-
-		private static bool _requestAccessorRegistered;
-		private static bool _apiClientDataRepositoryRegistered;
-		private static bool _httpClientNameRepositoryRegistered;
-		private static HttpClientNameRepository _httpClientNameRepository;
-
-		#endregion
-
 		#region private methods
 
 		private static HttpClientNameRepository RegisterHttpClientNameRepository(
 			this IServiceCollection serviceCollection)
 		{
-			if (_httpClientNameRepositoryRegistered)
+			if (serviceCollection.FirstOrDefault(d => d.ServiceType == typeof(HttpClientNameRepository))?.ImplementationInstance is HttpClientNameRepository existing)
 			{
-				return _httpClientNameRepository;
+				return existing;
 			}
-			_httpClientNameRepository = new HttpClientNameRepository();
-			serviceCollection.AddSingleton(typeof(HttpClientNameRepository), _ => _httpClientNameRepository);
-			_httpClientNameRepositoryRegistered = true;
-			return _httpClientNameRepository;
+			var httpClientNameRepository = new HttpClientNameRepository();
+			serviceCollection.AddSingleton(typeof(HttpClientNameRepository), httpClientNameRepository);
+			return httpClientNameRepository;
 		}
 
 		private static void RegisterApiClientDataRepository(this IServiceCollection serviceCollection)
 		{
-			if (_apiClientDataRepositoryRegistered)
+			if (serviceCollection.Any(d => d.ServiceType == typeof(ApiClientDataRepository)))
 			{
 				return;
 			}
 			serviceCollection.AddSingleton<ApiClientDataRepository, ApiClientDataRepository>();
-			_apiClientDataRepositoryRegistered = true;
 		}
 
 		private static void RegisterRequestAccessor(this IServiceCollection serviceCollection)
 		{
-			if (_requestAccessorRegistered)
+			if (serviceCollection.Any(d => d.ServiceType == typeof(IRequestAccessor<,>)))
 			{
 				return;
 			}
 			serviceCollection.AddTransient(typeof(IRequestAccessor<,>), typeof(RequestAccessor<,>));
-			_requestAccessorRegistered = true;
 		}
 
 		#endregion

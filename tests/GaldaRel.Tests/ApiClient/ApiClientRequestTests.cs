@@ -69,7 +69,7 @@ public sealed class ApiClientFixture : IAsyncLifetime
         }).Build();
 
         var services = new ServiceCollection().AddLogging().AddSingleton<IConfiguration>(configuration);
-        _provider = ApiClients.Register(services.UseApiClient<ITestApiClient>).BuildServiceProvider();
+        _provider = services.UseApiClient<ITestApiClient>().BuildServiceProvider();
         Client = _provider.ApiClient<ITestApiClient>();
     }
 

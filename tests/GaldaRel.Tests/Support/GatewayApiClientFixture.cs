@@ -30,7 +30,7 @@ public sealed class GatewayApiClientFixture : IDisposable
         {
             ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
         });
-        _provider = ApiClients.Register(services.UseGatewayApiClient).BuildServiceProvider();
+        _provider = services.UseGatewayApiClient().BuildServiceProvider();
         Client = _provider.GatewayApiClient();
     }
 

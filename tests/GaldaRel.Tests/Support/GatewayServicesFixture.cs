@@ -59,7 +59,7 @@ public sealed class GatewayServicesFixture : IAsyncLifetime
         var services = new ServiceCollection()
                        .AddLogging()
                        .AddSingleton<IConfiguration>(configuration);
-        ApiClients.Register(() => services.UseApiClient<IBackendApiClient>().AddAlexaEventGatewayApiClient())
+        services.UseApiClient<IBackendApiClient>().AddAlexaEventGatewayApiClient()
                 .AddHomematicApiClient()
                 .AddTrustedCcuHttpClient()
                 .AddHttpContextAccessor()
