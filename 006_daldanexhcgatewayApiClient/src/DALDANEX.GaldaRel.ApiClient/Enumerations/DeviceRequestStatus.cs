@@ -22,5 +22,5 @@ public enum DeleteDeviceRequestStatus
      NoDevicesSelected = NoDevicesToDelete,
      AllDeleted = Success,
      PartialSuccess = PartiallyFailed,
-     AllAlreadyDeleted
+     AllAlreadyDeleted = Failed + 1
 }
