@@ -406,6 +406,10 @@ namespace DALDANEX.SecureShell
                 Logger.LogDebug("Process termination of process '{Process}' successfully processed", processDescription);
                 Logger.LogDebug("Stopping output monitoring for process '{Process}'", processDescription);
                 
+                var commandResult = string.Join(Environment.NewLine, outputCollection);
+                var commandError = string.Join(Environment.NewLine, errorCollection);
+                var exitCode = shellCommand.ExitStatus;
+
                 Logger.LogDebug("Cleaning up ressources for process '{Process}'", processDescription);
                 shellCommand.Dispose();
                 shell.Disconnect();
@@ -414,10 +418,6 @@ namespace DALDANEX.SecureShell
                 outputReader.Dispose();
                 errorReader.Dispose();
                 Logger.LogDebug("Successfully cleaned up ressources for process '{Process}'", processDescription);
-
-                var commandResult = shellCommand.Result;
-                var commandError = shellCommand.Error;
-                var exitCode = shellCommand.ExitStatus;
                 if (exitCode == 0)
                 {
                     Logger.LogDebug("Successfully finished with exitcode '{ExitCode}' / Result: '{Result}' / Error: '{Error}'", exitCode, commandResult, commandError);

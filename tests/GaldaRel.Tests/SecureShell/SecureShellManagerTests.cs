@@ -32,6 +32,7 @@ public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<
         Assert.True(created.Success, created.Error);
         Assert.Equal(0, created.ExitCode);
         Assert.Equal($"Proxy entry hm_{user} -> 127.0.0.2 written", created.ProcessOutputConsole);
+        Assert.Equal(created.ProcessOutputConsole, created.Result);
         Assert.Equal($"{user}:{password}\n", File.ReadAllText(entry + ".htpasswd"));
         Assert.Contains("proxy_pass http://127.0.0.2/;", File.ReadAllText(entry + ".conf"));
 
@@ -51,6 +52,7 @@ public class SecureShellManagerTests(OpenSshServerFixture sshd) : IClassFixture<
         Assert.False(failed.Success);
         Assert.Equal(1, failed.ExitCode);
         Assert.Contains($"Client {user} is revoked already", failed.ProcessOutputConsole + failed.ProcessErrorConsole);
+        Assert.Contains($"Client {user} is revoked already", failed.Error);
     }
 
     [Fact]
