@@ -478,11 +478,11 @@ namespace GaldaRel.Homematic.Entities.Attributes
 
         private int DeviceChannelIseId(IEnumerable<Channel> deviceChannels, DeviceChannelDatapointType datapointType)
         {
-            var asdf = from dc in deviceChannels.Where(dc => dc.Type == DeviceChannelTypeEnum.ClimateControl
+            var datapointIseIds = from dc in deviceChannels.Where(dc => dc.Type == DeviceChannelTypeEnum.ClimateControl
                                                        || dc.Type == DeviceChannelTypeEnum.WeatherTransmit).ToList()
                        select dc.Datapoints?.FirstOrDefault(dp => dp.Type == datapointType)?.IseId;
 
-            var currentTemp = asdf.FirstOrDefault(iseId => iseId != null);
+            var currentTemp = datapointIseIds.FirstOrDefault(iseId => iseId != null);
             return currentTemp != null ? currentTemp.Value : 0;
         }
 
