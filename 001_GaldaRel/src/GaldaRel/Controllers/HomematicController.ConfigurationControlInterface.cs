@@ -24,7 +24,7 @@ namespace GaldaRel.Controllers
             ApplicationLifetime.StopApplication();
 
             EncryptModelResult();
-            var modelResult = new w<string>("OK");
+            var modelResult = new ConfigurationControlResult<string>("OK");
             return Content(JsonConvert.SerializeObject(modelResult, Formatting.None));
         }
 
@@ -40,7 +40,7 @@ namespace GaldaRel.Controllers
             Backend.InitialServerManagedConfigRetrieved = true;
             
             EncryptModelResult();
-            var modelResult = new w<string>("OK");
+            var modelResult = new ConfigurationControlResult<string>("OK");
             return Content(JsonConvert.SerializeObject(modelResult, Formatting.None));
         }
     }

@@ -3,14 +3,14 @@ namespace GaldaRel.Controllers;
 /// <summary>
 /// A wrapper of a result value of a configuration control command.
 /// </summary>
-public class w<T>
+public class ConfigurationControlResult<T>
 {
     /// <summary>
     /// The wrapped result value.
     /// </summary>
     public T Value { get; }
 
-    public w(T value)
+    public ConfigurationControlResult(T value)
     {
         Value = value;
     }
