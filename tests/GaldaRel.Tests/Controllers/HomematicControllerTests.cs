@@ -12,7 +12,7 @@ using Xunit;
 namespace GaldaRel.Tests.Controllers;
 
 /// <summary>
-/// J2 through a running program: DiscoverDevices answers the endpoints, and the AddOrUpdateReport follows 60 s later
+/// Alexa discovery through a running program: DiscoverDevices answers the endpoints, and the AddOrUpdateReport follows 60 s later
 /// (HomematicController), so this test runs in the collection Discovery beside the collection System.
 /// </summary>
 [Collection(DiscoveryCollection.Name)]

@@ -55,8 +55,8 @@ public sealed class RpcGatewayFixture : IAsyncLifetime
 }
 
 /// <summary>
-/// Job 5: CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler to the Alexa Event Gateway stand-in. Each
-/// test stores its own event gateway token in the program through the GatewayApiClient (AccessToken/Alexa/Eventgateway, J16)
+/// CCU events (XML-RPC and BIN-RPC) through queue, handler and RpcHandler to the Alexa Event Gateway stand-in. Each
+/// test stores its own event gateway token in the program through the GatewayApiClient (AccessToken/Alexa/Eventgateway)
 /// and looks only at events with it.
 /// </summary>
 [Collection(SystemCollection.Name)]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace GaldaRel.Tests.AlexaModels;
 
-public class AlexaModelsMendTests
+public class AlexaModelMappingTests
 {
     [Theory]
     [InlineData(AlexaEventCauseType.None, "UNDEFINED")]
