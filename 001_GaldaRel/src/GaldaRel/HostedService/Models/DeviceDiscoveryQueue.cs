@@ -17,7 +17,7 @@ namespace GaldaRel.HostedService.Models
         public int Pending => DeviceDiscoveries.Count;
         public void Enqueue(string account, ICcuGateway? gateway, bool reEnqueuedWithFailure = false)
         {
-            if(reEnqueuedWithFailure)
+            if(reEnqueuedWithFailure && gateway != null)
                 gateway.LastDequeuedAt = DateTime.UtcNow;
             
             DeviceDiscoveries.Enqueue((account, gateway));
