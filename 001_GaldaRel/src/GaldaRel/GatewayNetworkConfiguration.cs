@@ -112,13 +112,41 @@ public class GatewayNetworkConfiguration : IGatewayNetworkConfiguration
 
     public string ExternalUrl => $"https://{this.ExternalAddress}:{this.ExternalAddressPort}";
 
-    public string RpcInterfaceAddress => $"{(object)this.InternalAddress}:{this.InternalRpcPort}";
+    public string RpcInterfaceAddress
+    {
+        get
+        {
+            this.EnsureInitialized();
+            return $"{(object)this.InternalAddress}:{this.InternalRpcPort}";
+        }
+    }
 
-    public string BinRpcInterfaceAddress => $"{(object)this.InternalAddress}:{this.InternalBinRpcPort}";
+    public string BinRpcInterfaceAddress
+    {
+        get
+        {
+            this.EnsureInitialized();
+            return $"{(object)this.InternalAddress}:{this.InternalBinRpcPort}";
+        }
+    }
 
-    public string ExposedRpcInterfaceAddress => $"{this.ExposedRpcEventListenerAddressInternal}:{this.InternalRpcPort}";
+    public string ExposedRpcInterfaceAddress
+    {
+        get
+        {
+            this.EnsureInitialized();
+            return $"{this.ExposedRpcEventListenerAddressInternal}:{this.InternalRpcPort}";
+        }
+    }
 
-    public string ExposedBinRpcInterfaceAddress => $"{this.ExposedRpcEventListenerAddressInternal}:{this.InternalBinRpcPort}";
+    public string ExposedBinRpcInterfaceAddress
+    {
+        get
+        {
+            this.EnsureInitialized();
+            return $"{this.ExposedRpcEventListenerAddressInternal}:{this.InternalBinRpcPort}";
+        }
+    }
 
     [ConfigurationKeyName("ExternalAddress")]
     public string ExternalAddressConfiguration { get; set; }
