@@ -1,5 +1,7 @@
 using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
+using GaldaRel.NetConfig.Interfaces;
 using GaldaRel.Tests.Support;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace GaldaRel.Tests.Router;
@@ -24,5 +26,20 @@ public class SelfHostedGatewayTests(SystemFixture system)
         // a self-hosted gateway is pinged when the program starts
         await system.UnreachableAsync();
         await system.StandIns.StateReportedAsync(SystemFixture.Unreachable, HomematicStatusEnum.Disconnected);
+    }
+
+    [Fact]
+    public void StoppedRouterReleasesItsBinRpcPortAndStartsAgain()
+    {
+        var configuration = GatewayServicesFixture.Configuration(new() { ["Network:RpcPorts:1"] = $"{GaldaRelHostFixture.FreeLoopbackPort()}" });
+        using var services = GatewayServicesFixture.BuildServices(configuration);
+        var router = services.GetRequiredService<IHConnectRouter>();
+        router.SetupSelfHostedRouter();
+        Assert.True(router.SetupWebserviceAsSelfHostedRouter(GatewayServicesFixture.Username, "secret", configuration["ApiClients:BackendApiClient:BaseUrl"]!, "", "SelfHosted", "127.0.0.2", "1.0", ""));
+
+        Assert.True(router.Start());
+        router.Stop();
+        Assert.True(router.Start());
+        router.Stop();
     }
 }

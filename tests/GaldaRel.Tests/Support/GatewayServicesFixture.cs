@@ -8,6 +8,7 @@ using GaldaRel.Homematic.Api;
 using GaldaRel.NetConfig;
 using GaldaRel.NetConfig.Interfaces;
 using GaldaRel.XmlRpc;
+using GaldaRel.XmlRpc.RequestHandler;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -52,7 +53,7 @@ public sealed class GatewayServicesFixture : IAsyncLifetime
            .Build();
 
     /// <summary>
-    /// The services of Program.cs that the gateway and the Alexa events use, on <paramref name="configuration"/> (no web host, no hosted services).
+    /// The services of Program.cs that the gateway, the router and the Alexa events use, on <paramref name="configuration"/> (no web host, no hosted services).
     /// </summary>
     public static ServiceProvider BuildServices(IConfigurationRoot configuration)
     {
@@ -63,6 +64,7 @@ public sealed class GatewayServicesFixture : IAsyncLifetime
                 .AddHomematicApiClient()
                 .AddTrustedCcuHttpClient()
                 .AddHttpContextAccessor()
+                .AddSingleton<HConnectBinRpcRequestHandler>()
                 .AddTransient<RpcClient>()
                 .AddTransient<XmlRpcMethodCall>()
                 .AddSingleton(sp =>

@@ -27,6 +27,7 @@ namespace GaldaRel.NetConfig
         private bool IsRunning { get; set; }
         private Timer UpdateTimer { get; set; }
         private Timer QueuedUpdateTimer { get; set; }
+        private BinRpcServer BinRpcServer { get; set; }
         public string DockerHost { get; set; }
         public RouterConfiguration RouterConfiguration { get; private set; }
 
@@ -246,8 +247,8 @@ namespace GaldaRel.NetConfig
             try
             {
                 var binRpcRequestHandler = ServiceProvider.GetRequiredService<HConnectBinRpcRequestHandler>();
-                var binRpcServer = new BinRpcServer(binRpcRequestHandler,bothAddresses);
-                binRpcServer.Start();
+                BinRpcServer = new BinRpcServer(binRpcRequestHandler,bothAddresses);
+                BinRpcServer.Start();
             }
             catch (Exception e)
             {
@@ -304,6 +305,8 @@ namespace GaldaRel.NetConfig
             UpdateTimer?.Dispose();
             QueuedUpdateTimer?.Dispose();
             UpdateTimer = QueuedUpdateTimer = null;
+            BinRpcServer?.Stop();
+            BinRpcServer = null;
 
             IsRunning = false;
 

@@ -34,6 +34,11 @@ public class BinRpcServer
         _ = Task.Run(AcceptConnectionsAsync);
     }
 
+    /// <summary>
+    /// Stops listening: the port is released.
+    /// </summary>
+    public void Stop() => Listener?.Stop();
+
     private async Task AcceptConnectionsAsync()
     {
         while (true)
@@ -43,7 +48,7 @@ public class BinRpcServer
             {
                 client = await Listener.AcceptTcpClientAsync();
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException or InvalidOperationException)
             {
                 return;
             }
