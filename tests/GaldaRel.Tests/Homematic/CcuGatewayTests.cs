@@ -2,7 +2,9 @@ using System.Globalization;
 using DALDANEX.HConnect.Backend.ApiClient.Enumerations;
 using GaldaRel.Controllers;
 using GaldaRel.ConnectedDevices.Configuration.Enumerations;
+using GaldaRel.ConnectedDevices.Configuration.Models;
 using GaldaRel.ConnectedDevices.Extensions;
+using GaldaRel.Homematic.Api;
 using GaldaRel.NetConfig;
 using GaldaRel.NetConfig.Interfaces;
 using GaldaRel.Tests.Support;
@@ -52,22 +54,21 @@ public class CcuGatewayTests : IClassFixture<GatewayServicesFixture>
         Assert.Equal(new[] { 1011, 1031, 1052 }.ToDictionary(id => $"{id}", id => _standIns.Ccu.GetValue(id)), values);
     }
 
-    [Fact]
-    public async Task UnreachableCcuGivesNetworkFailureMappedToAccessFailed()
+    /// <summary>
+    /// The device discovery of a gateway of another <paramref name="user"/>, set up and added as Program.cs does it on the program's settings
+    /// with the client <paramref name="settings"/> on top.
+    /// </summary>
+    private async Task<(ICcuGateway Gateway, DeviceConfigStreams Streams)> DiscoverAsync(string user, Dictionary<string, string?> settings)
     {
-        const string user = "unreachable@galdarel.local";
         var folder = Directory.CreateTempSubdirectory("galdarel-core-").FullName;
         var directory = _services.Services.GetRequiredService<IHConnectClientDirectory>();
         try
         {
-            var configuration = GatewayServicesFixture.Configuration(new() { ["Configuration:Username"] = user, ["Configuration:HomematicHostname"] = "127.0.0.3" });
-            Assert.True(await directory.SingleConfigurationSetup(configuration, user, Path.Combine(folder, "appsettings.json")));
+            settings["Configuration:Username"] = user;
+            Assert.True(await directory.SingleConfigurationSetup(GatewayServicesFixture.Configuration(settings), user, Path.Combine(folder, "appsettings.json")));
             Assert.True(directory.TryGetGateway(user, out var gateway));
-
-            var streams = await gateway.DiscoverDevices(gateway.CreateClientLogger(LogEntryCategoryEnum.Debug, LogEntryEventTypeEnum.DeviceDiscovery), false);
-
-            Assert.Equal((DeviceConfigStreamStateEnum.Failure, DeviceConfigApiStateEnum.NetworkFailure), (streams.StreamState, streams.ApiState));
-            Assert.Equal(HomematicStatusEnum.AccessFailed, streams.ApiState.ToHConnectStatus());
+            await directory.AddGateway(user, gateway);
+            return (gateway, await gateway.DiscoverDevices(gateway.CreateClientLogger(LogEntryCategoryEnum.Debug, LogEntryEventTypeEnum.DeviceDiscovery), false));
         }
         finally
         {
@@ -75,6 +76,29 @@ public class CcuGatewayTests : IClassFixture<GatewayServicesFixture>
             directory.RemoveConfiguration(user, true);
             Directory.Delete(folder, true);
         }
+    }
+
+    [Fact]
+    public async Task UnreachableCcuGivesNetworkFailureMappedToAccessFailed()
+    {
+        var (_, streams) = await DiscoverAsync("unreachable@galdarel.local", new() { ["Configuration:HomematicHostname"] = "127.0.0.3" });
+
+        Assert.Equal((DeviceConfigStreamStateEnum.Failure, DeviceConfigApiStateEnum.NetworkFailure), (streams.StreamState, streams.ApiState));
+        Assert.Equal(HomematicStatusEnum.AccessFailed, streams.ApiState.ToHConnectStatus());
+    }
+
+    [Fact]
+    public async Task ChannelOfANameReversalWithAnInvalidPatternKeepsItsOwnName()
+    {
+        var (gateway, streams) = await DiscoverAsync("namereversal@galdarel.local", new()
+        {
+            ["Configuration:NameReversals:0:NameReversalName"] = "Lampen",
+            ["Configuration:NameReversals:0:Names:0"] = "Stehlampe",
+            ["Configuration:NameReversals:0:ReversalPattern"] = "{name}",
+        });
+
+        Assert.Equal(DeviceConfigStreamStateEnum.Success, streams.StreamState);
+        Assert.Equal("Stehlampe Wohnzimmer", Assert.Single(gateway.DiscoveredDevices, d => d.ApplianceId == "LEQ0000001:1_1").FriendlyName);
     }
 
     [Theory]

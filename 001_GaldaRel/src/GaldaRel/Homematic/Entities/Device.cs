@@ -383,7 +383,7 @@ namespace GaldaRel.Homematic.Entities
                             clientLogger.Log(LogEntryActionTypeEnum.DeviceDiscovery, "UseRealRoomName: false without [room] and {name} pattern is not valid. Ignoring naming for this device and continue with default naming");
 
                             invalidConfigurationError = "NameReversals Configuration Error ==> UseRealRoomName: false without [room] and {name} pattern is not valid. Ignoring naming for this device and continue with default naming.";
-                            return new List<string>();
+                            return new List<string> { operatableChannel.FriendlyName };
                         }
                     }
 
@@ -392,7 +392,7 @@ namespace GaldaRel.Homematic.Entities
                         clientLogger.Log(LogEntryActionTypeEnum.DeviceDiscovery, "Usage of {name} without usage of [room] is not valid. Ignoring naming for this device and continue with default naming");
 
                         invalidConfigurationError = "NameReversals Configuration Error ==> Usage of {name} without usage of [room] is not valid. Ignoring naming for this device and continue with default naming.";
-                        return new List<string>();
+                        return new List<string> { operatableChannel.FriendlyName };
                     }
 
                     var roomNameReplacements = GetRoomNameReplacements(operatableChannel, nameRoomName, nameNamePattern, new List<string>(), wherePrefixes, matchedName);
