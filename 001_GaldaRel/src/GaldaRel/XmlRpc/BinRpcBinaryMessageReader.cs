@@ -11,6 +11,11 @@ namespace GaldaRel.XmlRpc;
 /// </summary>
 public class BinRpcBinaryMessageReader : IBinRpcMessageReader
 {
+    /// <summary>
+    /// How deep arrays and structs may be nested in a value: deeper data would overflow the stack of the reading.
+    /// </summary>
+    private const int MaximumNestingDepth = 64;
+
     private Stream Stream { get; }
 
     public BinRpcBinaryMessageReader(Stream stream)
@@ -82,8 +87,12 @@ public class BinRpcBinaryMessageReader : IBinRpcMessageReader
         return buffer.ToArray();
     }
 
-    private static object ReadValue(byte[] body, ref int offset)
+    private static object ReadValue(byte[] body, ref int offset, int depth = 0)
     {
+        if (depth > MaximumNestingDepth)
+        {
+            throw new InvalidDataException("BIN-RPC values are nested too deeply");
+        }
         var dataType = (BinRpcDataType)ReadInt32(body, ref offset);
         switch (dataType)
         {
@@ -107,7 +116,7 @@ public class BinRpcBinaryMessageReader : IBinRpcMessageReader
                 var array = new List<object>(count);
                 for (var i = 0; i < count; i++)
                 {
-                    array.Add(ReadValue(body, ref offset));
+                    array.Add(ReadValue(body, ref offset, depth + 1));
                 }
                 return array;
 
@@ -117,7 +126,7 @@ public class BinRpcBinaryMessageReader : IBinRpcMessageReader
                 for (var i = 0; i < memberCount; i++)
                 {
                     var name = ReadString(body, ref offset);
-                    members[name] = ReadValue(body, ref offset);
+                    members[name] = ReadValue(body, ref offset, depth + 1);
                 }
                 return members;
 
