@@ -6,11 +6,7 @@ namespace GaldaRel.Tests.Start;
 
 public class GatewayNetworkConfigurationTests
 {
-    [Theory]
-    [InlineData("9001", "9001")]
-    [InlineData("9001", null)]
-    [InlineData("0", "9002")]
-    public void RpcPortsThatAreNotTwoDistinctPortsAreRejected(string first, string? second)
+    private static IGatewayNetworkConfiguration Network(string first, string? second)
     {
         var settings = new Dictionary<string, string?>
         {
@@ -21,24 +17,23 @@ public class GatewayNetworkConfigurationTests
         };
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings.Where(s => s.Value != null)).Build();
 
-        var network = GatewayNetworkConfiguration.FromConfigurationSection(new ServiceCollection(), configuration, "Network", Serilog.Core.Logger.None);
+        return GatewayNetworkConfiguration.FromConfigurationSection(new ServiceCollection(), configuration, "Network", Serilog.Core.Logger.None);
+    }
 
-        var exception = Assert.Throws<InvalidOperationException>(() => network.Bindings.ToList());
+    [Theory]
+    [InlineData("9001", "9001")]
+    [InlineData("9001", null)]
+    [InlineData("0", "9002")]
+    public void RpcPortsThatAreNotTwoDistinctPortsAreRejected(string first, string? second)
+    {
+        var exception = Assert.Throws<InvalidOperationException>(() => Network(first, second).Bindings.ToList());
         Assert.Contains("rpc port", exception.Message);
     }
 
     [Fact]
     public void RpcInterfaceAddressesReadBeforeTheBindingsAreTheConfiguredOnes()
     {
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["Network:ExternalAddress"] = "127.0.0.1:9443",
-            ["Network:LocalAddress"] = "127.0.0.1:9443",
-            ["Network:RpcPorts:0"] = "9001",
-            ["Network:RpcPorts:1"] = "9002",
-        }).Build();
-
-        var network = GatewayNetworkConfiguration.FromConfigurationSection(new ServiceCollection(), configuration, "Network", Serilog.Core.Logger.None);
+        var network = Network("9001", "9002");
 
         Assert.Equal("127.0.0.1:9002", network.BinRpcInterfaceAddress);
         Assert.Equal("127.0.0.1:9001", network.ExposedRpcInterfaceAddress);
