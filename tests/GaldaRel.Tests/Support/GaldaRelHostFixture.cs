@@ -190,12 +190,24 @@ public sealed class GaldaRelHostFixture : IAsyncLifetime
         }
     }
 
+    private static readonly HashSet<int> HandedOutPorts = new();
+
+    /// <summary>A free loopback port that no earlier call of this test run handed out (the system may offer one twice)</summary>
     internal static int FreeLoopbackPort()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        lock (HandedOutPorts)
+        {
+            while (true)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                if (HandedOutPorts.Add(port))
+                {
+                    return port;
+                }
+            }
+        }
     }
 }
